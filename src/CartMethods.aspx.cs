@@ -8,8 +8,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 
 using Evdanix.Genie.Utilities;
-using Evdanix.Genie.Business;
-using Evdanix.Genie.Controller;
 
 
 namespace Evdanix.Genie

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using Evdanix.Genie.Utilities;
 using Evdanix.Genie.Components;
-using Evdanix.Genie.UserControls;
 using System.Xml;
 using System.Data;
 using System.Web.UI.WebControls;

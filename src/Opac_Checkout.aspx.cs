@@ -13,7 +13,6 @@ using System.Xml;
 using System.IO;
 using Evdanix.Genie.Components;
 using Evdanix.Genie.Utilities;
-using Global;
 using System.Xml.Xsl;
 using System.Xml.XPath;
 
@@ -488,7 +487,7 @@ namespace Evdanix.Genie
 		{
 			ItemTextbase itemTextbase = new ItemTextbase();
 			XmlElement xmlItems = itemTextbase.QueryX("find '" + ItemTextbase.UserItemBarCode + "' = " + SearchArg, null, null);
-			return itemTextbase.GetEntriesStringX(ItemTextbase.DbItemCatID, xmlItems, " / ");
+			return itemTextbase.GetEntriesStringX(ItemTextbase.ItemCatID, xmlItems, " / ");
 		}
 
 		public void Borrower_Changed(object sender, EventArgs e)
@@ -688,13 +687,13 @@ namespace Evdanix.Genie
 		{
 			// these are the fields to get from Item for adding to loan
 			Hashtable htFieldsToGet = new Hashtable();
-            htFieldsToGet.Add(LoanTextbase.DbLoanBorrID, "");
-            htFieldsToGet.Add(LoanTextbase.DbLoanDateDue, "");
-            htFieldsToGet.Add(LoanTextbase.DbLoanIfPermanent, "");
-            htFieldsToGet.Add(LoanTextbase.DbLoanTerm, "");
-            htFieldsToGet.Add(LoanTextbase.DbLoanItemBC, "");
-            htFieldsToGet.Add(LoanTextbase.DbLoanCatID, "");
-            string[] itemArray = { ItemTextbase.DbItemID, ItemTextbase.UserItemCatID, ItemTextbase.UserItemBarCode };
+            htFieldsToGet.Add(LoanTextbase.LoanBorrID, "");
+            htFieldsToGet.Add(LoanTextbase.LoanDateDue, "");
+            htFieldsToGet.Add(LoanTextbase.LoanIfPermanent, "");
+            htFieldsToGet.Add(LoanTextbase.LoanTerm, "");
+            htFieldsToGet.Add(LoanTextbase.LoanItemBC, "");
+            htFieldsToGet.Add(LoanTextbase.LoanCatID, "");
+            string[] itemArray = { ItemTextbase.ItemID, ItemTextbase.UserItemCatID, ItemTextbase.UserItemBarCode };
 
             string genie_activity = "";
             try
@@ -712,28 +711,28 @@ namespace Evdanix.Genie
                     return 0;
                 }
 				// no need to normalize the return of catids
-				sCatID = itemLocal.GetEntriesStringX(ItemTextbase.DbItemCatID,xite," ").Trim();
+				sCatID = itemLocal.GetEntriesStringX(ItemTextbase.ItemCatID,xite," ").Trim();
 
 				// Populate the loan data
                 genie_activity = ResUtil.GetString("LabelText_LoanCreating", itemBC);
                 loanTextbase.ClearDocument();
                 loanTextbase.CreateRecord();
-                loanTextbase.PutEntriesX(LoanTextbase.DbLoanItemBC, itemBC);
-                loanTextbase.PutEntriesX(LoanTextbase.DbLoanBorrID, sBorrID);
-				loanTextbase.PutEntriesX(LoanTextbase.DbLoanCatID, sCatID);
+                loanTextbase.PutEntriesX(LoanTextbase.LoanItemBC, itemBC);
+                loanTextbase.PutEntriesX(LoanTextbase.LoanBorrID, sBorrID);
+				loanTextbase.PutEntriesX(LoanTextbase.LoanCatID, sCatID);
 				if (loanTerm.SelectedItem.Value == "-1")
 				{
 					// indefinite loan
-					loanTextbase.PutEntriesX(LoanTextbase.DbLoanIfPermanent, "Yes");
-					loanTextbase.PutEntriesX(LoanTextbase.DbLoanDateDue, "");
+					loanTextbase.PutEntriesX(LoanTextbase.LoanIfPermanent, "Yes");
+					loanTextbase.PutEntriesX(LoanTextbase.LoanDateDue, "");
 				}
 				else
 				{
-					loanTextbase.PutEntriesX(LoanTextbase.DbLoanTerm, loanTerm.SelectedItem.Value);
+					loanTextbase.PutEntriesX(LoanTextbase.LoanTerm, loanTerm.SelectedItem.Value);
 					// DateDue is filled in by the web form; no need to calculate it twice
 					EditFieldInterface uiDateDue = EditScreenControl1.GetFieldInterface(LoanTextbase.UserLoanDateDue);
                     if (uiDateDue != null)
-                        loanTextbase.PutEntriesX(LoanTextbase.DbLoanDateDue, uiDateDue.Text);
+                        loanTextbase.PutEntriesX(LoanTextbase.LoanDateDue, uiDateDue.Text);
                 }
                 #endregion
                 #region load from form fields 
@@ -749,7 +748,7 @@ namespace Evdanix.Genie
 					{
 						if ((uiField.NeedPersists) && (uiField.IsTextBox))
 						{
-							if (strFieldName == LoanTextbase.DbLoanBorrID)
+							if (strFieldName == LoanTextbase.LoanBorrID)
 							{
 								// have to use the original field: the sbBorrID is really a keybase
                                 Utils.SetPersistsCookie(uiField.AppName, borrower.Text);
@@ -828,14 +827,14 @@ namespace Evdanix.Genie
 
 			if (reserveTextbase.NumRecs(xmlReserves) > 0)
 			{
-				string sIDs = reserveTextbase.GetEntriesStringX(ReserveTextbase.DbResID, xmlReserves, " ");
+				string sIDs = reserveTextbase.GetEntriesStringX(ReserveTextbase.ResID, xmlReserves, " ");
 				string[] sResArray = sIDs.Split(' ');
                 reserveTextbase.ClearDocument();
 				foreach (string sResID in sResArray)
 				{
 					reserveTextbase.CreateRecord(sResID);
-                    reserveTextbase.PutEntriesX(ReserveTextbase.DbResDateLoaned, GenieAppConfig.Instance.GetToday());
-                    reserveTextbase.PutEntriesX(ReserveTextbase.DbResStatus, "closed");
+                    reserveTextbase.PutEntriesX(ReserveTextbase.ResDateLoaned, GenieAppConfig.Instance.GetToday());
+                    reserveTextbase.PutEntriesX(ReserveTextbase.ResStatus, "closed");
 				}
 				int count = reserveTextbase.Update();
                 updateCount += count;

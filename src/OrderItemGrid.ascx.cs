@@ -12,7 +12,6 @@ namespace Evdanix.Genie
 
 	using Evdanix.Genie.Utilities;
 	using Evdanix.Genie.Components;
-	using Evdanix.Genie.Errors;
 
 	/// <summary>
 	///	Summary description for OrderItemGrid.

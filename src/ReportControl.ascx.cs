@@ -643,7 +643,7 @@ namespace Evdanix.Genie
             currentTextbaseName = textBaseName;
             currentReportName = briefReportName;
             currentFullReportName = fullReportName;
-            strNamespace = "http://www.publisher.example/webpublisher/schemas/";
+            strNamespace = "http://www.evdanix.com/webpublisher/schemas/";
             try
             {
                 strNamespace += GetNameSpace(currentTextbaseName);
@@ -1081,7 +1081,7 @@ namespace Evdanix.Genie
 
         private bool CheckError(string textbaseName, XmlDocument  searchResult)
         {
-            string query = @"http://www.publisher.example/webpublisher/query";
+            string query = @"http://www.evdanix.com/webpublisher/query";
 
             NameTable nt = new NameTable();
             XmlNamespaceManager nsmgr = new XmlNamespaceManager(nt);
@@ -2805,14 +2805,14 @@ namespace Evdanix.Genie
                                 {
                                     if (reportField.HasDot())
                                     {
-                                        strTemp = this.GetEntriesX(ReserveTextbase.TextbaseName, 
+                                        strTemp = GetEntriesX(ReserveTextbase.TextbaseName, 
                                             GenieTextbase.StrNamespace, (XmlElement)node,
                                             reportField.SecondaryField + "."
                                             + reportField.PrimaryField);
                                     }
                                     else
                                     {
-                                        strTemp = this.GetEntriesX(ReserveTextbase.TextbaseName, 
+                                        strTemp = GetEntriesX(ReserveTextbase.TextbaseName, 
                                             GenieTextbase.StrNamespace, (XmlElement)node,
                                             reportField.PrimaryField);
                                     }
@@ -2955,7 +2955,7 @@ namespace Evdanix.Genie
                                     }
                                     else
                                     {
-                                        strTemp = this.GetEntriesX(SerialTextbase.TextbaseName,
+                                        strTemp = GetEntriesX(SerialTextbase.TextbaseName,
                                             GenieTextbase.StrNamespace, (XmlElement)xnSer, reportField.PrimaryField);
                                     }
                                 }
@@ -3468,7 +3468,7 @@ namespace Evdanix.Genie
             res.Close();
 
             // Setup the query result namesppace manager
-            string query = @"http://www.publisher.example/webpublisher/query";
+            string query = @"http://www.evdanix.com/webpublisher/query";
             NameTable nt = new NameTable();
             XmlNamespaceManager nsmgr = new XmlNamespaceManager(nt);
             nsmgr.AddNamespace("inm", query);

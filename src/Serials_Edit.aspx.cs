@@ -855,7 +855,7 @@ namespace Evdanix.Genie
 			try
 			{
 				string fullQuery = "find " + idField + " = " + thisID;
-				System.Xml.XmlNode xn = thisTextbase.QueryX(fullQuery, fieldList, null);
+				System.Xml.XmlElement xn = thisTextbase.QueryX(fullQuery, fieldList, null);
 				int numHits = thisTextbase.NumRecs(xn);
 				if (numHits > 0)
 				{
@@ -966,7 +966,7 @@ namespace Evdanix.Genie
 			string[] args = {SupplierTextbase.UserSuppName, "SuppID"};
 			int nHits;
 			SupplierTextbase supptextbase = new SupplierTextbase();
-			XmlNode hits = supptextbase.QueryX("find SuppID = *", args, args);
+			XmlElement hits = supptextbase.QueryX("find SuppID = *", args, args);
 			XmlNodeList records = supptextbase.RecordNodes(hits);
 			nHits = records.Count;
 			ddl.Items.Clear();

@@ -42,7 +42,7 @@ namespace Evdanix.Genie
         /// Field initializers run in declaration order, so this reads textbaseName before its own
         /// initializer below has been assigned.
         /// </summary>
-        private string historyLinkText = Utils.GenieFieldMaps.Instance.HistoryLink(textbaseName);
+        private string historyLinkText = GenieFieldMaps.Instance.HistoryLink(textbaseName);
         private static readonly string textbaseName = Evdanix.Genie.Components.SerialTextbase.TextbaseName;
         private static readonly string idField = Utils.GetTextbaseID(textbaseName);
         private string reportName = "SerialsBrief";

@@ -11,7 +11,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.Data;
 using Saxon.Api;
-using XmlCache = Evdanix.Genie.XmlCache;
 using System.Drawing;
 
 using Evdanix.Genie.Utilities;

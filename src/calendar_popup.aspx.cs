@@ -6,8 +6,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 
 using Evdanix.Genie.Utilities;
-using Evdanix.Genie.Business;
-using Evdanix.Genie.Controller;
 using System.Globalization;
 
 namespace Evdanix.Genie

@@ -4,7 +4,6 @@ using Evdanix.Genie.Components;
 using Evdanix.Genie.Utilities;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using Evdanix.Genie.UserControls;
 using System.Xml.Xsl;
 using System.Data;
 using System.Text;

@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using Evdanix.Genie.Components;
 using Evdanix.Genie.Utilities;
-using Evdanix.Genie.UserControls;
 using System.Data;
 using System.Web.UI;
 using System.Web.UI.WebControls;

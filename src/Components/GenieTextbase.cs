@@ -194,7 +194,7 @@ namespace Evdanix.Genie.Components
         /// <param name="returnFields"></param>
         /// <param name="sortFields"></param>
         /// <returns></returns>
-        public XmlElement QueryX(string queryString, string[] returnFields, string[] sortFields)
+        public XmlElement QueryX(string queryString, string[] returnFields = null, string[] sortFields = null)
         {
             int numTries = 0;
             Exception caughtException = new Exception("success");

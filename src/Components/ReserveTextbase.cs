@@ -59,7 +59,7 @@ namespace Evdanix.Genie.Components
 			string expr  = "find '" + UserResBorrID + "' = '" + sBorrID + "' and '" + UserResStatus + "' = active";
 			StringBuilder xmlbmq = new StringBuilder();			
 			xmlbmq.Append("<?xml version=\"1.0\" ?>");
-			xmlbmq.Append("<Query SOAPFormat='Y' xmlns=\"http://www.publisher-vendor.example/webpublisher/query\">");
+			xmlbmq.Append("<Query SOAPFormat='Y' xmlns=\"http://www.evdanix.com/webpublisher/query\">");
 			xmlbmq.Append("<AC batchModAction='substEntry' batchModEntry='all'>BATCH_MODIFY</AC>");
 			xmlbmq.Append("<TN>" + TextbaseName + "</TN>");
 			xmlbmq.Append("<QY>" + SecurityElement.Escape(expr) + "</QY>");

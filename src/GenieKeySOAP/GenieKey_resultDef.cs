@@ -73,4 +73,45 @@ namespace Evdanix.Genie.GenieKeySOAP {
             }
         }
     }
+
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "2.0.50727.1433")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true, Namespace="http://www.evdanix.com/webpublisher/schemas/GenieKey_result")]
+    public class GenieKey_resulttypeRecord {
+        
+        private string @__resultField;
+        
+        private string @__errorTextField;
+        
+        private string keyIDField;
+        
+        public string @__result {
+            get {
+                return this.@__resultField;
+            }
+            set {
+                this.@__resultField = value;
+            }
+        }
+        
+        public string @__errorText {
+            get {
+                return this.@__errorTextField;
+            }
+            set {
+                this.@__errorTextField = value;
+            }
+        }
+        
+        public string KeyID {
+            get {
+                return this.keyIDField;
+            }
+            set {
+                this.keyIDField = value;
+            }
+        }
+    }
 }

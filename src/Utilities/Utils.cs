@@ -2051,7 +2051,7 @@ namespace Evdanix.Genie.Utilities {
 			if (ppQY == null) {
 				// no free text search
 				//just walk QI fields pairs and build a query based on the params
-				List<ParamPair> qlist = qc.GetQueryList();
+				ArrayList qlist = qc.GetQueryList();
 				foreach (ParamPair pp in qlist) {
 					string paramKey = pp.PName.ToUpper();
 
