@@ -77,11 +77,13 @@ namespace Evdanix.Genie.Utilities
         public static string GetCookie(string key)
         {
             // retrieve from the response if possible first
+            // AllKeys, because reading Response.Cookies[key] adds an empty cookie that would hide
+            // the request's value and clear the browser's copy
             if (HttpContext.Current.Response != null
-                && HttpContext.Current.Response.Cookies[key] != null 
+                && Array.IndexOf(HttpContext.Current.Response.Cookies.AllKeys, key) >= 0
                 && HttpContext.Current.Response.Cookies[key].Value != null)
             {
-                HttpContext.Current.Request.Cookies[key].Value = HttpContext.Current.Response.Cookies[key].Value;
+                HttpContext.Current.Request.Cookies.Set(HttpContext.Current.Response.Cookies[key]);
                 return HttpContext.Current.Response.Cookies[key].Value;
             }
 

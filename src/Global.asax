@@ -1,0 +1,1 @@
+<%@ Application Inherits="Evdanix.Genie.Global" Language="C#" %>

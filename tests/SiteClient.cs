@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+
+namespace Genie.Tests
+{
+    // Drives the running site (./start; GENIE_URL, default http://127.0.0.1:8080/) as a browser
+    // would: cookies, redirects, and postbacks of the page's own form.
+    public class SiteClient : IDisposable
+    {
+        public static readonly string BaseUrl = Environment.GetEnvironmentVariable("GENIE_URL") ?? "http://127.0.0.1:8080/";
+        public readonly CookieContainer Cookies = new CookieContainer();
+        private readonly HttpClient http;
+        public Uri Url;
+        public string Html;
+
+        public SiteClient()
+        {
+            http = new HttpClient(new HttpClientHandler { CookieContainer = Cookies }) { BaseAddress = new Uri(BaseUrl) };
+        }
+
+        // The page a user sees after signing in on the way to 'page' (a role or user name and its password).
+        public static SiteClient SignedIn(string user, string password, string page = "catalog_search.aspx")
+        {
+            var site = new SiteClient();
+            site.Get(page);
+            site.Post(new Dictionary<string, string> { { "UserName", user }, { "UserPass", password } }, "LoginBtn");
+            return site;
+        }
+
+        public string Page => Url.AbsolutePath.Substring(Url.AbsolutePath.LastIndexOf('/') + 1);
+
+        public string Get(string path) => Send(new HttpRequestMessage(HttpMethod.Get, path));
+
+        // Posts the current page's form back with its own fields, the given values (matched on the
+        // end of each field's name) and the named button or __doPostBack target.
+        public string Post(IDictionary<string, string> values, string button = null, string eventTarget = null)
+        {
+            var form = FormFields();
+            foreach (var v in values)
+                form[form.Keys.FirstOrDefault(k => k == v.Key || k.EndsWith("$" + v.Key)) ?? v.Key] = v.Value;
+            if (button != null)
+            {
+                var name = Regex.Match(Html, "<input[^>]*name=\"([^\"]*" + Regex.Escape(button) + ")\"[^>]*>");
+                var key = name.Success ? name.Groups[1].Value : button;
+                form[key] = Attr(name.Value, "value") ?? button;
+            }
+            if (eventTarget != null)
+                form["__EVENTTARGET"] = eventTarget;
+            var action = WebUtility.HtmlDecode(Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
+            return Send(new HttpRequestMessage(HttpMethod.Post, new Uri(Url, action)) { Content = new FormUrlEncodedContent(form) });
+        }
+
+        private Dictionary<string, string> FormFields()
+        {
+            var form = new Dictionary<string, string>();
+            foreach (Match m in Regex.Matches(Html, "<input[^>]*>", RegexOptions.IgnoreCase))
+            {
+                string name = Attr(m.Value, "name"), type = (Attr(m.Value, "type") ?? "text").ToLower();
+                if (name == null || type == "submit" || type == "button" || type == "image"
+                    || ((type == "checkbox" || type == "radio") && !m.Value.Contains("checked")))
+                    continue;
+                form[name] = Attr(m.Value, "value") ?? "";
+            }
+            foreach (Match m in Regex.Matches(Html, "<select[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
+            {
+                var option = Regex.Match(m.Groups[2].Value, "<option[^>]*selected[^>]*>");
+                if (!option.Success) option = Regex.Match(m.Groups[2].Value, "<option[^>]*>");
+                if (option.Success) form[WebUtility.HtmlDecode(m.Groups[1].Value)] = Attr(option.Value, "value") ?? "";
+            }
+            foreach (Match m in Regex.Matches(Html, "<textarea[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
+                form[WebUtility.HtmlDecode(m.Groups[1].Value)] = WebUtility.HtmlDecode(m.Groups[2].Value).TrimStart('\n');
+            return form;
+        }
+
+        private static string Attr(string tag, string name)
+        {
+            var m = Regex.Match(tag, "\\s" + name + "=\"([^\"]*)\"", RegexOptions.IgnoreCase);
+            return m.Success ? WebUtility.HtmlDecode(m.Groups[1].Value) : null;
+        }
+
+        private string Send(HttpRequestMessage request)
+        {
+            var response = http.SendAsync(request).Result;
+            Url = response.RequestMessage.RequestUri;
+            Html = response.Content.ReadAsStringAsync().Result;
+            return Html;
+        }
+
+        public void Dispose() => http.Dispose();
+    }
+}
