@@ -127,8 +127,9 @@ namespace Evdanix.Genie
                     }
                     returnUrl += queryString;
 
-                    // beware of loops
-                    if (returnUrl.IndexOf("WebResource.axd") == -1)
+                    // beware of loops; only pages are kept, because images and other files also
+                    // pass through here when the host sends every request to the application
+                    if (returnUrl.IndexOf("WebResource.axd") == -1 && pageName.ToLower().EndsWith(".aspx"))
                     {
                         // The cookie keeps the most recent anonymous page request, so each later
                         // request of this kind overwrites it.

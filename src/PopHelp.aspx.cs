@@ -21,7 +21,7 @@ namespace Evdanix.Genie
 		private void Page_Load(object sender, System.EventArgs e)
 		{
 			string culture = ResUtil.GetCultureHelpFolder();
-            helpFile = this.Page.Request.ApplicationPath + "/" + culture + "/GenieWebHelp.htm>" + Server.HtmlEncode(Request.Params["htp"]);
+            helpFile = this.Page.Request.ApplicationPath.TrimEnd('/') + "/" + culture + "/GenieWebHelp.htm>" + Server.HtmlEncode(Request.Params["htp"]);
             helpId = Server.HtmlEncode(Request.Params["hid"]);
             helpTopic = Server.HtmlEncode(Request.Params["htp"]);
 		}
