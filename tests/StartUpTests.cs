@@ -1,0 +1,166 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using Xunit;
+
+namespace Genie.Tests
+{
+    // Sign-in, sign-out, access and error pages, the About and library settings pages, the popups
+    // and the shared frame, on the running site.
+    public class StartUpTests
+    {
+        private static Dictionary<string, string> Login(string user, string password) =>
+            new Dictionary<string, string> { { "UserName", user }, { "UserPass", password } };
+
+        [Fact]
+        public void SignInByRoleAndByUserReturnsToTheRequestedPage()
+        {
+            using (var site = SiteClient.SignedIn("cataloger", "cataloger", "GenieAbout.aspx"))
+            {
+                Assert.Equal("GenieAbout.aspx", site.Page);
+                Assert.Contains("Catalogers", site.Html);
+            }
+            using (var site = SiteClient.SignedIn("sam", "sam", "GenieAbout.aspx"))
+                Assert.Contains("Circulation, Staff", site.Html);
+        }
+
+        [Fact]
+        public void WrongPasswordAndUnknownUserAreRefusedWithTheirMessages()
+        {
+            using (var site = SiteClient.SignedIn("admin", "wrong"))
+            {
+                Assert.Equal("login.aspx", site.Page);
+                Assert.Contains(WebUtility.HtmlEncode("The password is not correct. Please try again."), site.Html);
+            }
+            using (var site = SiteClient.SignedIn("nobody", "x"))
+                Assert.Contains(WebUtility.HtmlEncode("The user name was not found. Please try again."), site.Html);
+        }
+
+        [Fact]
+        public void NewUserConfirmsAPasswordAndIsSignedIn()
+        {
+            using (var site = SiteClient.SignedIn("newbie", "first-pass", "GenieAbout.aspx"))
+            {
+                Assert.Contains("New user", site.Html);
+                site.Post(new Dictionary<string, string> { { "UserPass", "first-pass" }, { "ConfirmBox", "other" } }, "LoginBtn");
+                Assert.Equal("login.aspx", site.Page);
+                site.Post(new Dictionary<string, string> { { "UserPass", "first-pass" }, { "ConfirmBox", "first-pass" } }, "LoginBtn");
+                Assert.Equal("GenieAbout.aspx", site.Page);
+            }
+            using (var again = SiteClient.SignedIn("newbie", "first-pass", "GenieAbout.aspx"))
+                Assert.Contains("Staff", again.Html);
+        }
+
+        [Fact]
+        public void ReturnUrlOutsideTheSiteFallsBackToTheCatalogueSearch()
+        {
+            using (var site = new SiteClient())
+            {
+                site.Get("GenieAbout.aspx");
+                site.Cookies.Add(new System.Uri(SiteClient.BaseUrl), new Cookie("MixedSecurity.ReturnUrl", "http://elsewhere.invalid/x"));
+                site.Post(Login("admin", "admin"), "LoginBtn");
+                Assert.Equal("catalog_search.aspx", site.Page);
+            }
+        }
+
+        [Fact]
+        public void SignOutClearsTheRoleAndAsksForSignInAgain()
+        {
+            using (var site = SiteClient.SignedIn("admin", "admin", "GenieAbout.aspx"))
+            {
+                site.Get("logout.aspx");
+                site.Get("GenieAbout.aspx");
+                Assert.Equal("login.aspx", site.Page);
+            }
+        }
+
+        [Fact]
+        public void APageTheRoleMayNotUseGoesToAccessDenied()
+        {
+            using (var site = SiteClient.SignedIn("staff", "staff", "ConfigurePage.aspx"))
+                Assert.Equal("access_denied.aspx", site.Page);
+        }
+
+        [Fact]
+        public void AFailingConfigurationShowsTheErrorPageWithItsMessage()
+        {
+            string broken = Path.Combine(SiteContext.Root, "ConfigFiles", "GenieFieldMaps.fr-FR.config");
+            File.WriteAllText(broken, "<GenieFieldMaps><unclosed></GenieFieldMaps>");
+            try
+            {
+                using (var site = new SiteClient())
+                {
+                    site.Cookies.Add(new System.Uri(SiteClient.BaseUrl), new Cookie("UserLocale", "fr-FR"));
+                    site.Get("login.aspx");
+                    Assert.Contains("unclosed", site.Html);
+                    Assert.Contains("LogoImage", site.Html);
+                }
+            }
+            finally
+            {
+                File.Delete(broken);
+            }
+        }
+
+        [Fact]
+        public void AboutShowsVersionUserAndRoleAndAnAdministratorResetsTheConfiguration()
+        {
+            using (var site = SiteClient.SignedIn("alice", "alice", "GenieAbout.aspx"))
+            {
+                Assert.Contains("alice", site.Html);
+                Assert.Contains("Administrators", site.Html);
+                Assert.Contains("lblVersion\">3.", site.Html);
+                site.Post(new Dictionary<string, string>(), "btnReset");
+                Assert.Contains("The configuration files were reloaded.", site.Html);
+            }
+        }
+
+        [Fact]
+        public void LibrarySettingsAreReadChangedAndSavedToGenieConfig()
+        {
+            string config = Path.Combine(SiteContext.Root, "ConfigFiles", "Genie.config");
+            using (var site = SiteClient.SignedIn("admin", "admin", "ConfigurePage.aspx"))
+            {
+                string old = System.Text.RegularExpressions.Regex.Match(site.Html, "id=\"TelephoneBox\"[^>]*value=\"([^\"]*)\"|value=\"([^\"]*)\"[^>]*id=\"TelephoneBox\"").Groups[1].Value;
+                try
+                {
+                    site.Post(new Dictionary<string, string> { { "TelephoneBox", "555-0199" } }, "SaveButton");
+                    Assert.Contains("555-0199", File.ReadAllText(config));
+                    site.Get("ConfigurePage.aspx");
+                    Assert.Contains("value=\"555-0199\"", site.Html);
+                }
+                finally
+                {
+                    site.Post(new Dictionary<string, string> { { "TelephoneBox", old } }, "SaveButton");
+                }
+            }
+        }
+
+        [Fact]
+        public void HelpAndCalendarPopupsHandBackTheirValues()
+        {
+            using (var site = SiteClient.SignedIn("staff", "staff", "PopHelp.aspx?hid=20000&htp=CSHW"))
+                Assert.Contains("/GenieWebHelp.htm", site.Html);
+            using (var site = SiteClient.SignedIn("staff", "staff", "calendar_popup.aspx?QI=QI1"))
+            {
+                site.Post(new Dictionary<string, string> { { "__EVENTARGUMENT", "s20261220" } }, eventTarget: "Calendar1");
+                site.Post(new Dictionary<string, string> { { "rbSearchRelations", ">" } }, "Select");
+                Assert.Contains("getElementById('QI1')", site.Html);
+                Assert.Contains(">\"20 Dec 2026\"", site.Html);
+            }
+        }
+
+        [Fact]
+        public void TheFrameRendersNavigationHelpAndTheCart()
+        {
+            using (var site = SiteClient.SignedIn("admin", "admin", "ConfigurePage.aspx"))
+            {
+                Assert.Contains("logout.aspx", site.Html);
+                Assert.Contains("key_search.aspx", site.Html);
+                Assert.Contains("OpenHelpWindow", site.Html);
+            }
+            using (var site = SiteClient.SignedIn("cataloger", "cataloger", "ConfigurePage.aspx"))
+                Assert.DoesNotContain("key_search.aspx", site.Html);
+        }
+    }
+}
