@@ -140,7 +140,10 @@ namespace Genie.Tests
         public void HelpAndCalendarPopupsHandBackTheirValues()
         {
             using (var site = SiteClient.SignedIn("staff", "staff", "PopHelp.aspx?hid=20000&htp=CSHW"))
-                Assert.Contains("/GenieWebHelp.htm", site.Html);
+            {
+                Assert.Contains("src=\"/en-US/GenieWebHelp.htm#20000\"", site.Html);
+                Assert.Contains("id=\"20000\"", site.Get("en-US/GenieWebHelp.htm"));
+            }
             using (var site = SiteClient.SignedIn("staff", "staff", "calendar_popup.aspx?QI=QI1"))
             {
                 site.Post(new Dictionary<string, string> { { "__EVENTARGUMENT", "s20261220" } }, eventTarget: "Calendar1");
