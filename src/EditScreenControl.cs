@@ -2539,7 +2539,7 @@ namespace Evdanix.Genie
 				edTableCell0.CssClass = "screentip_space";
 				HtmlImage img1 = new HtmlImage();
 				img1.Width = 1;
-				img1.Src = "~/../images/spacer.gif";
+				img1.Src = "../images/spacer.gif";
 				img1.Attributes.Add("alt","");
 				edTableCell0.Controls.Add(img1);
 

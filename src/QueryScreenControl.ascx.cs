@@ -1452,9 +1452,9 @@ namespace Evdanix.Genie
 
                 if(qfnum >=0)
                 {
-                    // The posted key uses the naming-container prefix "QueryScreenControl1:", so
+                    // The posted key uses the naming-container prefix "QueryScreenControl1$", so
                     // this lookup only matches while the control keeps that ID on the page.
-                    String value = Request.Params["QueryScreenControl1:QI"+qfnum];
+                    String value = Request.Params["QueryScreenControl1$QI"+qfnum];
                     if (value != null && value.Trim() != "")
                     {
                         Utils.SetPersistsCookie("RememberMeQuery", value.Trim(), true);
@@ -1780,9 +1780,9 @@ namespace Evdanix.Genie
             int count = 0;
             while (true)
             {
-                // This depends on the same "QueryScreenControl1:" prefix; if the control gets a
+                // This depends on the same "QueryScreenControl1$" prefix; if the control gets a
                 // different ID, this always returns -1.
-                String qfnum = Request.Params["QueryScreenControl1:QF" + count];
+                String qfnum = Request.Params["QueryScreenControl1$QF" + count];
                 if (String.IsNullOrEmpty(qfnum)) { return -1; }
                 if (qfnum.IndexOf(fieldName) >= 0) { return count; }
 

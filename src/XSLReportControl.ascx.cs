@@ -472,7 +472,7 @@ namespace Evdanix.Genie
 
         private XmlDocument WppRequest(string QueryParams)
 		{
-			QueryParams = QueryParams + "xm=1&";
+			QueryParams = QueryParams + "&xm=1&";
 			QueryParams = QueryParams + "xe=2&";
 
 			string StrWebQuery = GenieAppConfig.Instance.GetWebApplicationHostUrl() + Keys.WppDll() + "?" + QueryParams;

@@ -36,8 +36,10 @@ namespace Genie.Tests
         public string Get(string path) => Send(new HttpRequestMessage(HttpMethod.Get, path));
 
         // Posts the current page's form back with its own fields, the given values (matched on the
-        // end of each field's name) and the named button or __doPostBack target.
-        public string Post(IDictionary<string, string> values, string button = null, string eventTarget = null)
+        // end of each field's name) and the named button or __doPostBack target; with a file, as
+        // multipart form data with that file in the named file input.
+        public string Post(IDictionary<string, string> values, string button = null, string eventTarget = null,
+            string fileInput = null, string fileName = null, byte[] fileContent = null)
         {
             var form = FormFields();
             foreach (var v in values)
@@ -51,7 +53,17 @@ namespace Genie.Tests
             if (eventTarget != null)
                 form["__EVENTTARGET"] = eventTarget;
             var action = WebUtility.HtmlDecode(Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
-            return Send(new HttpRequestMessage(HttpMethod.Post, new Uri(Url, action)) { Content = new FormUrlEncodedContent(form) });
+            HttpContent content = new FormUrlEncodedContent(form);
+            if (fileInput != null)
+            {
+                var name = Regex.Match(Html, "<input[^>]*name=\"([^\"]*" + Regex.Escape(fileInput) + ")\"[^>]*type=\"file\"").Groups[1].Value;
+                var multipart = new MultipartFormDataContent();
+                foreach (var f in form)
+                    multipart.Add(new StringContent(f.Value), f.Key);
+                multipart.Add(new ByteArrayContent(fileContent), name, fileName);
+                content = multipart;
+            }
+            return Send(new HttpRequestMessage(HttpMethod.Post, new Uri(Url, action)) { Content = content });
         }
 
         private Dictionary<string, string> FormFields()

@@ -184,7 +184,7 @@ namespace Evdanix.Genie.Utilities
       private void CreateControls()
       {
         string cfgFile;
-        string[] cfgArray = new string[] { "Queries", "Reports","EditScreens", "Genie", "Labels", "GenieFieldMaps", "NavBarMenuData","Statistics", "UserData" };
+        string[] cfgArray = new string[] { "Queries", "Reports","EditScreens", "Genie", "Labels", "GenieFieldMaps", "NavbarMenuData","Statistics", "UserData" };
 
         DataTable dataTable = new DataTable();
         dataTable.Columns.Add("Type", typeof(System.String));

@@ -214,7 +214,7 @@ namespace Evdanix.Genie.Utilities {
 						&& (!key.StartsWith("Navbar")) 
 						) {
 						string sParam = HttpContext.Current.Server.UrlEncode(fields[key]);
-						queryString += key.Replace("QueryScreenControl1:","") + "=" + sParam + "&"; // remove query screen prefix before submitting
+						queryString += key.Replace("QueryScreenControl1$","") + "=" + sParam + "&"; // remove query screen prefix before submitting
 					}
 				}
 				queryString += "xm=1&";

@@ -1,0 +1,372 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Xml;
+using Evdanix.Genie.Utilities;
+using Xunit;
+
+namespace Genie.Tests
+{
+    // The catalogue and items jobs on the running site, signed in as a cataloguer, on records each
+    // test enters itself; then the rules they rest on, run in this process.
+    public class CatalogTests
+    {
+        private static Dictionary<string, string> Values(params string[] pairs)
+        {
+            var values = new Dictionary<string, string>();
+            for (int i = 0; i < pairs.Length; i += 2)
+                values[pairs[i]] = pairs[i + 1];
+            return values;
+        }
+
+        // A word no other record holds, so a search finds only what the test entered.
+        private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        // Adds a catalogue record on the edit screen and returns its ID.
+        private static string AddRecord(SiteClient site, string title, params string[] fields)
+        {
+            site.Get("catalog_edit.aspx");
+            var values = Values(fields);
+            values["txtCatTitle"] = title;
+            site.Post(values, "EditScreenControl1$add");
+            return Regex.Match(site.Url.Query, "RecordID=(\\d+)").Groups[1].Value;
+        }
+
+        private static void Search(SiteClient site, string page, params string[] boxes)
+        {
+            site.Get(page);
+            site.Post(Values(boxes), Regex.Match(site.Html, "<input type=\"submit\" name=\"([^\"]*)\" value=\"Search\"").Groups[1].Value);
+        }
+
+        // The __doPostBack targets on the page whose name ends with the given part.
+        private static string[] Targets(SiteClient site, string part) =>
+            Regex.Matches(site.Html, "__doPostBack\\(&#39;([^&]*" + Regex.Escape(part) + ")&#39;").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+
+        private static string Wpp(SiteClient site, string textbase, string query) =>
+            site.Get("ics-wpd/exec/icswppro.dll?AC=QBE_QUERY&TN=" + textbase + "&QY=" + WebUtility.UrlEncode(query));
+
+        [Fact]
+        public void CatalogSearchFindsOnOneAndOnSeveralFieldsSaysWhenNothingMatchesAndSwitchesTheLanguage()
+        {
+            using (var site = SiteClient.SignedIn("cataloger", "cataloger"))
+            {
+                string word = Unique("Lantern");
+                AddRecord(site, word + " Atlas", "txtCatAuthor", "Mira Holt");
+                AddRecord(site, word + " Guide", "txtCatAuthor", "Ivo Brandt");
+
+                Search(site, "catalog_search.aspx", "QI0", word);
+                Assert.Contains("2 record(s) found", site.Html);
+                Search(site, "catalog_search.aspx", "QI0", word, "QI1", "Brandt");
+                Assert.Contains("1 record(s) found", site.Html);
+                Assert.Contains(word + " Guide", site.Html);
+                Search(site, "catalog_search.aspx", "QI0", Unique("Nothing"));
+                Assert.Contains("0 record(s) found", site.Html);
+
+                site.Get("catalog_search.aspx");
+                site.Post(Values("ddlCulture", "de-DE"), null, "NavbarUserControl1$ddlCulture");
+                Assert.Equal("de-DE", site.Cookies.GetCookies(site.Url)["UserLocale"].Value);
+                Assert.Contains("selected=\"selected\" value=\"de-DE\"", site.Html);
+            }
+        }
+
+        [Fact]
+        public void CatalogResultsShowBriefPagesFullRecordWithItemsXsltListAndAddToTheCart()
+        {
+            using (var site = SiteClient.SignedIn("cataloger", "cataloger"))
+            {
+                string word = Unique("Harbour");
+                string id = AddRecord(site, word + " One");
+                foreach (string n in new[] { "Two", "Three", "Four" })
+                    AddRecord(site, word + " " + n);
+                site.Get("items_generate.aspx?CatalogID=" + id);
+                site.Post(Values("txtnumberofitems", "1", "txtItemBarCode", word), "EditScreenControl1$createitems");
+
+                Search(site, "catalog_search.aspx", "QI0", word);
+                Assert.Contains("4 record(s) found", site.Html);
+                Assert.DoesNotContain(word + " Four", site.Html);
+                site.Post(Values(), null, "ReportControl1$TopActionBar$NextRecords");
+                Assert.Contains(word + " Four", site.Html);
+                site.Post(Values(), null, "ReportControl1$TopActionBar$PrevRecords");
+
+                site.Post(Values(), null, Targets(site, "DetailButton")[0]);
+                Assert.Contains("Record 1 of 4", site.Html);
+                Assert.Contains("Item Information", site.Html);
+                Assert.Contains(word, Regex.Match(site.Html, "Item Information.*", RegexOptions.Singleline).Value);
+                site.Post(Values(), null, "ReportControl1$btnAddToCart");
+                Assert.Contains("id=\"ReportControl1_CartImage\"", site.Html);
+                Assert.DoesNotContain("ReportControl1$btnAddToCart", site.Html);
+
+                site.Post(Values("ReportOptions", "1"), null, "ReportControl1$ReportSelection1$ReportOptions");
+                Assert.Contains("ReportName=CatalogList.xslt", site.Url.Query);
+                Assert.Contains("Full display", site.Html);
+                Assert.Contains("Remove from Cart", site.Html);
+                Assert.Contains("Next 2", site.Html);
+
+                site.Get("catalog_cart.aspx?AC=QBE_QUERY");
+                Assert.Contains(word + " One", site.Html);
+            }
+        }
+
+        [Fact]
+        public void CatalogEditRefusesAnEmptyTitleAddsSavesDuplicatesStepsSwitchesTabsAndDeletes()
+        {
+            using (var site = SiteClient.SignedIn("cataloger", "cataloger", "catalog_edit.aspx"))
+            {
+                site.Post(Values("txtCatAuthor", "Nobody"), "EditScreenControl1$add");
+                Assert.Equal("", site.Url.Query);
+                Assert.Contains("Title is required.", site.Html);
+
+                string word = Unique("Meadow");
+                string id = AddRecord(site, word);
+                Assert.Contains("The record was added.", site.Html);
+                site.Post(Values("txtCatPublisher", "Fieldfare Press"), "EditScreenControl1$save");
+                Assert.Contains("The record was updated.", site.Html);
+                Assert.Contains("value=\"Fieldfare Press\"", site.Html);
+
+                site.Post(Values(), "EditScreenControl1$duplicate");
+                Assert.Contains("Duplicate=true", site.Url.Query);
+                Assert.Contains("value=\"Fieldfare Press\"", site.Html);
+                site.Post(Values("txtCatTitle", word + " Copy"), "EditScreenControl1$add");
+                string copy = Regex.Match(site.Url.Query, "RecordID=(\\d+)").Groups[1].Value;
+                Assert.NotEqual(id, copy);
+
+                Search(site, "catalog_search.aspx", "QI0", word);
+                site.Get("catalog_edit.aspx?StartPage=search&RecordID=" + id);
+                site.Post(Values(), "EditScreenControl1$nextrecord");
+                Assert.Contains("RecordID=" + copy, site.Url.Query);
+                site.Post(Values(), "EditScreenControl1$prevrecord");
+                Assert.Contains("RecordID=" + id, site.Url.Query);
+
+                Assert.Contains("<option value=\"Quarterly\">", site.Html);
+                Assert.Contains("id=\"EditScreenControl1_serial\" class=\"PageContent\" style=\"display:none;\"", site.Html);
+                site.Post(Values("__EVENTARGUMENT", "1"), null, "EditScreenControl1$MultiPage1");
+                Assert.Contains("id=\"EditScreenControl1_record\" class=\"PageContent\" style=\"display:none;\"", site.Html);
+
+                site.Get("catalog_edit.aspx?RecordID=" + copy);
+                site.Post(Values(), "EditScreenControl1$delete");
+                Assert.Contains("setCount=\"0\"", Wpp(site, "Catalog", "find CatID = " + copy));
+            }
+        }
+
+        [Fact]
+        public void AnImageAndADocumentAreAttachedToARecordAndRemoved()
+        {
+            using (var site = SiteClient.SignedIn("cataloger", "cataloger"))
+            {
+                string id = AddRecord(site, Unique("Quarry"));
+                string image = Unique("cover") + ".gif", document = Unique("contents") + ".txt";
+                foreach (var file in new[] { new[] { "image", image, "RecordImages" }, new[] { "document", document, "Documents" } })
+                {
+                    site.Get("catalog_edit.aspx?RecordID=" + id);
+                    string upload = WebUtility.HtmlDecode(Regex.Match(site.Html, "NewWindow\\(&#39;(fileupload\\.aspx[^#]*UploadType=" + file[0] + "[^#]*)&#39;").Groups[1].Value);
+                    site.Get(upload);
+                    site.Post(Values(), "btnUpload", null, "fileSource", file[1], Encoding.ASCII.GetBytes("GIF89a"));
+                    Assert.Contains("window.close()", site.Html);
+                    Assert.True(File.Exists(Path.Combine(SiteContext.Root, file[2], file[1])));
+                }
+                site.Get("catalog_edit.aspx?RecordID=" + id);
+                Assert.Contains("href=\"RecordImages/" + image + "\"", site.Html);
+                Assert.Contains("href=\"Documents/" + document + "\"", site.Html);
+                site.Post(Values(), null, "EditScreenControl1$imageremove");
+                Assert.DoesNotContain("RecordImages/" + image, site.Html);
+                Assert.Contains("<inm:CatImage />", Wpp(site, "Catalog", "find CatID = " + id));
+                File.Delete(Path.Combine(SiteContext.Root, "RecordImages", image));
+                File.Delete(Path.Combine(SiteContext.Root, "Documents", document));
+            }
+        }
+
+        [Fact]
+        public void InfoCartListsRemovesMailsPrintsAndDownloadsAndCartMethodsAddsAndRemoves()
+        {
+            using (var site = SiteClient.SignedIn("cataloger", "cataloger"))
+            {
+                string word = Unique("Willow");
+                string first = AddRecord(site, word + " First"), second = AddRecord(site, word + " Second");
+                site.Get("CartMethods.aspx?action=add&id=" + first + "&Return=catalog_cart.aspx");
+                Assert.Equal("catalog_cart.aspx", site.Page);
+                site.Get("CartMethods.aspx?action=add&id=" + second + "&Return=catalog_cart.aspx");
+                site.Get("catalog_cart.aspx?AC=QBE_QUERY");
+                Assert.Contains("2 record(s) found", site.Html);
+
+                site.Post(Values(), null, Targets(site, "RemoveFromCartButton")[1]);
+                Assert.Contains("1 record(s) found", site.Html);
+                Assert.DoesNotContain(word + " Second", site.Html);
+
+                string subject = Unique("Reading list ");
+                site.Post(Values("ActionList", "EmailText"), "GoButton");
+                site.Post(Values("EmailSender", "cataloger@library.test", "EmailTo", "reader@library.test", "EmailSubject", subject), "EmailSendButton");
+                Assert.Contains("The cart was sent to reader@library.test.", site.Html);
+                Assert.Contains(Directory.GetFiles("/tmp/genie-mail", "*.eml"), f => File.ReadAllText(f).Contains("Subject: " + subject));
+
+                site.Post(Values("ActionList", "DownloadXml"), "GoButton");
+                Assert.Contains("<inm:CatTitle>" + word + " First</inm:CatTitle>", site.Html);
+                site.Get("catalog_cart.aspx?AC=QBE_QUERY");
+                site.Post(Values("ActionList", "Print"), "GoButton");
+                Assert.Contains("RF=WebPrint", site.Url.Query);
+                Assert.Contains(word + " First", site.Html);
+
+                site.Get("/CartMethods.aspx?action=remove&id=" + first + "&Return=catalog_cart.aspx");
+                site.Get("catalog_cart.aspx?AC=QBE_QUERY");
+                Assert.Contains("The cart is empty.", site.Html);
+            }
+        }
+
+        [Fact]
+        public void ItemsAreGeneratedEditedDuplicatedSearchedAndReported()
+        {
+            using (var site = SiteClient.SignedIn("cataloger", "cataloger"))
+            {
+                string id = AddRecord(site, Unique("Orchard"));
+                string barcode = new Random().Next(10000000, 90000000).ToString();
+                site.Get("items_generate.aspx?CatalogID=" + id);
+                site.Post(Values("txtnumberofitems", "2", "txtItemBarCode", barcode, "txtItemLocation", "Main"), "EditScreenControl1$createitems");
+                Assert.Contains("2 item(s) added.", site.Html);
+
+                site.Get("items_edit.aspx?CatalogID=" + id + "&Opener=CatalogEdit");
+                Assert.Contains(">" + (int.Parse(barcode) + 1) + "<", site.Html);
+                site.Post(Values("txtItemShelf", "K4"), "EditScreenControl1$save");
+                Assert.Contains("The record was updated.", site.Html);
+                site.Post(Values(), "EditScreenControl1$duplicate");
+                site.Post(Values("txtItemBarCode", barcode + "9"), "EditScreenControl1$add");
+                Assert.Contains("The record was added.", site.Html);
+                Assert.Contains(">" + barcode + "9<", site.Html);
+
+                Search(site, "items_search.aspx", "QI4", id);
+                Assert.Equal("items_report.aspx", site.Page);
+                Assert.Contains("3 record(s) found", site.Html);
+                Assert.Contains("items_edit.aspx?CatalogID=" + id, site.Html);
+            }
+        }
+
+        [Fact]
+        public void CheckCatalogFromTheOrderScreenListsTheMatchAndLinksThePickedRecord()
+        {
+            using (var site = SiteClient.SignedIn("cataloger", "cataloger"))
+            {
+                string isbn = new Random().Next(100000000, 999999999) + "0";
+                string id = AddRecord(site, Unique("Estuary"), "txtCatISBN", isbn);
+                site.Get("orders_edit.aspx");
+                site.Post(Values("txtOrdOrderNumber", Unique("O"), "txtOrdItemNumber", isbn, "txtOrdCatTitle", Unique("Other")), "EditScreenControl1$add");
+                Assert.Contains("NewWindow(&#39;check_catalog.aspx&#39;", site.Html);
+
+                site.Get("check_catalog.aspx");
+                Assert.Contains("1 catalog record(s) found for ISBN: " + isbn, site.Html);
+                site.Post(Values(), null, Targets(site, "ItemListGrid$ctl01$ctl00")[0]);
+                Assert.Contains("The catalog record was linked to the order.", site.Html);
+                Assert.Contains("value==&#39;true&#39;){window.opener.location.href", site.Html);
+                Assert.Contains("<inm:OrdCatID>" + id + "</inm:OrdCatID>", Wpp(site, "Orders", "find OrdItemNumber = " + isbn));
+            }
+        }
+
+        [Fact]
+        public void ImportAndConfigFilesAreUploadedAndTheActiveConfigDownloaded()
+        {
+            using (var site = SiteClient.SignedIn("cataloger", "cataloger", "bookwhere_upload.aspx?Type=ImportFile&Name=CatalogImport"))
+            {
+                string import = Unique("marc") + ".xml", config = Unique("MyCheck") + ".config";
+                site.Post(Values(), "EditScreenControl1$save", null, "inImportFileUpload", import, Encoding.UTF8.GetBytes("<collection />"));
+                Assert.Contains("Uploaded " + import, site.Html);
+                Assert.True(File.Exists(Path.Combine(SiteContext.Root, "Import", import)));
+
+                site.Get("bookwhere_upload.aspx?Type=configfile");
+                site.Post(Values(), "EditScreenControl1$save", null, "inConfigFileUpload", "Other.config", Encoding.UTF8.GetBytes("<x />"));
+                Assert.Contains("Only my*.config files can be uploaded.", site.Html);
+                site.Post(Values(), "EditScreenControl1$save", null, "inConfigFileUpload", config, Encoding.UTF8.GetBytes("<x />"));
+                Assert.Contains("Uploaded " + config, site.Html);
+                Assert.True(File.Exists(Path.Combine(SiteContext.Root, "MyConfigFiles", config)));
+                site.Post(Values("ddlConfigFiles", Path.Combine(SiteContext.Root, "ConfigFiles", "Queries.config")), "EditScreenControl1$download");
+                Assert.Contains("<Queries xmlns=\"www.evdanix.com/genie\">", site.Html);
+
+                File.Delete(Path.Combine(SiteContext.Root, "Import", import));
+                File.Delete(Path.Combine(SiteContext.Root, "MyConfigFiles", config));
+            }
+        }
+
+        [Fact]
+        public void BatchModifyIsForCataloguersAndBatchDeleteForAdministrators()
+        {
+            string word = Unique("Thistle");
+            using (var site = SiteClient.SignedIn("cataloger", "cataloger"))
+            {
+                string first = AddRecord(site, word + " A");
+                AddRecord(site, word + " B");
+                Search(site, "catalog_search.aspx", "QI0", word);
+                Assert.DoesNotContain("BatchDelete", site.Html);
+                var ticked = Regex.Matches(site.Html, "name=\"([^\"]*chkSelection)\"").Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => "on");
+                site.Post(ticked, null, "ReportControl1$TopActionBar$BatchModify");
+                site.Post(Values("ddlFields", "CatStatus", "btnListActions", "insertEntry", "tbNewEntry", "Withdrawn"), "GoButton");
+                Assert.Contains("was updated in 2 of 2 records", site.Html);
+                Assert.Contains("<inm:CatStatus>Withdrawn</inm:CatStatus>", Wpp(site, "Catalog", "find CatID = " + first));
+            }
+            using (var site = SiteClient.SignedIn("admin", "admin"))
+            {
+                Search(site, "catalog_search.aspx", "QI0", word);
+                var ticked = Regex.Matches(site.Html, "name=\"([^\"]*chkSelection)\"").Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => "on");
+                site.Post(ticked, null, "ReportControl1$TopActionBar$BatchDelete");
+                Assert.Contains("2 record(s) deleted.", site.Html);
+                Assert.Contains("setCount=\"0\"", Wpp(site, "Catalog", "find CatTitle ct " + word));
+            }
+        }
+
+        [Fact]
+        public void QueryFieldsAndPostedBoxesBuildTheTextbaseQuery()
+        {
+            SiteContext.Request();
+            var doc = new XmlDocument();
+            doc.LoadXml("<QueryField FieldList=\"CatTitle|CatSubtitle\" ShowBoolean=\"false\" BooleanValue=\"OR\" />");
+            var field = new QueryField(doc.DocumentElement);
+            Assert.Equal("CatTitle", field.GetFirstField());
+            Assert.True(field.ShowBrowse);
+            Assert.False(field.ShowBoolean);
+            Assert.Equal("OR", field.BooleanValue);
+
+            string posted = "AC=QBE_QUERY&TN=Catalog&QB0=AND&QF0=CatTitle%7cCatSubtitle&QI0=lantern&QB1=OR&QF1=CatAuthor&QI1=holt&QB2=AND&QF2=CatISBN&QI2=&";
+            Assert.Contains("<QY><![CDATA[Find ((('CatTitle' / 'CatSubtitle') ct lantern) OR (('CatAuthor') ct holt))]]></QY>",
+                Utils.BuildXmlQueryInput("Catalog", posted, "", ""));
+            Assert.Contains("<QY><![CDATA[Find ((('CatDatePublished') >2000))]]></QY>",
+                Utils.BuildXmlQueryInput("Catalog", "QF0=CatDatePublished&QI0=%3e2000&", "", ""));
+        }
+
+        [Fact]
+        public void ReportAndEditFieldsMapTheirNames()
+        {
+            SiteContext.Request();
+            var doc = new XmlDocument();
+            doc.LoadXml("<Fields><Field Name=\"CatTitle.ItemCatID\" /><Field Name=\"CatTitle\" Required=\"true\" ReadOnly=\"true\" /></Fields>");
+            var linked = new ReportField(doc.DocumentElement.ChildNodes[0], "Items");
+            Assert.True(linked.HasDot());
+            Assert.Equal("CatTitle", linked.SecondaryField);
+            Assert.Equal("ItemCatID", linked.PrimaryField);
+            Assert.Equal("CatTitle_at_ItemCatID", linked.SubstituteName);
+
+            string keys = Utils.CollectSummaryReportKeyFields("Items", "ItemsBrief");
+            Assert.StartsWith("<KeyFields>\r\n<KeyField>ItemID</KeyField>", keys);
+            Assert.Contains("<KeyField>ItemCatID</KeyField>", keys);
+
+            var edit = new EditField("record", doc.DocumentElement.ChildNodes[1], "Catalog");
+            Assert.Equal("CatTitle", edit.AppName);
+            Assert.True(edit.Required);
+            Assert.True(edit.ReadOnly);
+        }
+
+        [Fact]
+        public void TheCartHoldsIdsOnceAndBecomesTheCartQuery()
+        {
+            var context = SiteContext.Request();
+            var cart = new DataTable();
+            cart.Columns.Add("ID", typeof(string));
+            cart.Rows.Add("1");
+            cart.Rows.Add("5");
+            context.Session["CatalogCart"] = cart;
+            Assert.True(Utils.IsInCart("5"));
+            Assert.False(Utils.IsInCart("2"));
+            Assert.Equal(2, Utils.GetCartCount());
+            Assert.Contains("&QY=find+CatID%3d1+%2f+5&TN=Catalog&RF=InfoCartBrief", Utils.BuildCartQueryString("InfoCartBrief", true));
+        }
+    }
+}
