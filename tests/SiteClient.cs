@@ -54,25 +54,30 @@ namespace Genie.Tests
             return Send(new HttpRequestMessage(HttpMethod.Post, new Uri(Url, action)) { Content = new FormUrlEncodedContent(form) });
         }
 
+        // The form's fields in document order, as a browser posts them.
         private Dictionary<string, string> FormFields()
         {
             var form = new Dictionary<string, string>();
-            foreach (Match m in Regex.Matches(Html, "<input[^>]*>", RegexOptions.IgnoreCase))
+            foreach (Match m in Regex.Matches(Html, "<input[^>]*>|<select[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>|<textarea[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.IgnoreCase | RegexOptions.Singleline))
             {
+                if (m.Groups[1].Success)
+                {
+                    var option = Regex.Match(m.Groups[2].Value, "<option[^>]*selected[^>]*>");
+                    if (!option.Success) option = Regex.Match(m.Groups[2].Value, "<option[^>]*>");
+                    if (option.Success) form[WebUtility.HtmlDecode(m.Groups[1].Value)] = Attr(option.Value, "value") ?? "";
+                    continue;
+                }
+                if (m.Groups[3].Success)
+                {
+                    form[WebUtility.HtmlDecode(m.Groups[3].Value)] = WebUtility.HtmlDecode(m.Groups[4].Value).TrimStart('\n');
+                    continue;
+                }
                 string name = Attr(m.Value, "name"), type = (Attr(m.Value, "type") ?? "text").ToLower();
                 if (name == null || type == "submit" || type == "button" || type == "image"
                     || ((type == "checkbox" || type == "radio") && !m.Value.Contains("checked")))
                     continue;
                 form[name] = Attr(m.Value, "value") ?? "";
             }
-            foreach (Match m in Regex.Matches(Html, "<select[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
-            {
-                var option = Regex.Match(m.Groups[2].Value, "<option[^>]*selected[^>]*>");
-                if (!option.Success) option = Regex.Match(m.Groups[2].Value, "<option[^>]*>");
-                if (option.Success) form[WebUtility.HtmlDecode(m.Groups[1].Value)] = Attr(option.Value, "value") ?? "";
-            }
-            foreach (Match m in Regex.Matches(Html, "<textarea[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
-                form[WebUtility.HtmlDecode(m.Groups[1].Value)] = WebUtility.HtmlDecode(m.Groups[2].Value).TrimStart('\n');
             return form;
         }
 
