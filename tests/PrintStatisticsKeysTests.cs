@@ -78,16 +78,17 @@ namespace Genie.Tests
                     Assert.Contains("Back to Statistics", site.Html);
 
                     // a result set (the query a search or View leaves in the session), printed one record a page
+                    int records = new CatalogTextbase().NumRecs(new CatalogTextbase().QueryX("find CatID = *", new[] { "CatID" }));
                     Statistic(site, "Catalog records", "ViewStats");
                     site.Get("batch_print.aspx?AC=QBE_QUERY&ReportName=CatalogPrint&TextbaseName=Catalog");
-                    Assert.Equal(4, Count(site.Html, "PAGE-BREAK-AFTER"));
+                    Assert.Equal(records - 1, Count(site.Html, "PAGE-BREAK-AFTER"));
                     Assert.Contains("Practical Statistics for Librarians", site.Html);
-                    Assert.Contains("<option selected=\"selected\" value=\"3\">Print records</option>", site.Html);
+                    Assert.Contains("<option selected=\"selected\" value=\"4\">Print records</option>", site.Html);
 
                     // the report selection switches to a label layout of the same records
-                    site.Post(new Dictionary<string, string> { { "ReportOptions", "2" } }, eventTarget: "ReportSelection1$ReportOptions");
+                    site.Post(new Dictionary<string, string> { { "ReportOptions", "3" } }, eventTarget: "ReportSelection1$ReportOptions");
                     Assert.Equal("BookLabel.aspx", site.Page);
-                    Assert.Equal(5, Count(site.Html, "_TitleLabel\""));
+                    Assert.Equal(records, Count(site.Html, "_TitleLabel\""));
                 }
             }
             finally
