@@ -154,6 +154,20 @@ namespace Genie.Tests
         }
 
         [Fact]
+        public void AValidationListFieldOffersTheEntriesOfItsFieldToPickFrom()
+        {
+            using (var site = SiteClient.SignedIn("cataloger", "cataloger", "catalog_edit.aspx?RecordID=1"))
+            {
+                var link = System.Text.RegularExpressions.Regex.Match(System.Net.WebUtility.HtmlDecode(site.Html), "NewWindow\\('(/EvdanixBrowse/[^']*)'\\+myRootDirectory");
+                Assert.True(link.Success);
+                site.Get(link.Groups[1].Value + "/&Opener=Form1");
+                Assert.Contains("getElementById(\"EditScreenControl1_txtCatSubjects\")", site.Html);
+                Assert.Contains("pick(&quot;Gardening&quot;)", site.Html);
+                Assert.Contains("pick(&quot;Bridges&quot;)", site.Html);
+            }
+        }
+
+        [Fact]
         public void AnImageAndADocumentAreAttachedToARecordAndRemoved()
         {
             using (var site = SiteClient.SignedIn("cataloger", "cataloger"))

@@ -1,6 +1,8 @@
 <%@ Control Language="C#" AutoEventWireup="false" Inherits="Evdanix.Genie.QueryScreenControl" %>
 <%@ Import Namespace="Evdanix.Genie.Utilities" %>
 <script type="text/javascript">
+// read by the index browser links
+var myRootDirectory = location.pathname.substring(0, location.pathname.lastIndexOf('/')), OpenerName = window.name;
 function NewWindow(url, name, w, h) {
   return window.open(url, name, 'width=' + w + ',height=' + h + ',resizable=yes,scrollbars=yes');
 }

@@ -1,0 +1,1 @@
+Index_browse.aspx
