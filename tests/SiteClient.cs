@@ -81,7 +81,7 @@ namespace Genie.Tests
                 }
                 if (m.Groups[3].Success)
                 {
-                    form[WebUtility.HtmlDecode(m.Groups[3].Value)] = WebUtility.HtmlDecode(m.Groups[4].Value).TrimStart('\n');
+                    form[WebUtility.HtmlDecode(m.Groups[3].Value)] = Regex.Replace(WebUtility.HtmlDecode(m.Groups[4].Value), "^\r?\n", "");
                     continue;
                 }
                 string name = Attr(m.Value, "name"), type = (Attr(m.Value, "type") ?? "text").ToLower();
