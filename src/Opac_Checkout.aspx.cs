@@ -192,8 +192,8 @@ namespace Evdanix.Genie
 
 			if (IsPostBack)
 			{
-                borrowerShadow.Text = Request.Form.Get("EditScreenControl1:txtLoanBorrID_shadow");
-                itemShadow.Text = Request.Form.Get("EditScreenControl1:txtLoanItemBC_shadow");
+                borrowerShadow.Text = Request.Form.Get("EditScreenControl1$txtLoanBorrID_shadow");
+                itemShadow.Text = Request.Form.Get("EditScreenControl1$txtLoanItemBC_shadow");
 			}
 
 			DataBind();
