@@ -119,6 +119,7 @@ namespace Genie.Tests
         public void LibrarySettingsAreReadChangedAndSavedToGenieConfig()
         {
             string config = Path.Combine(SiteContext.Root, "ConfigFiles", "Genie.config");
+            byte[] original = File.ReadAllBytes(config);
             using (var site = SiteClient.SignedIn("admin", "admin", "ConfigurePage.aspx"))
             {
                 string old = System.Text.RegularExpressions.Regex.Match(site.Html, "id=\"TelephoneBox\"[^>]*value=\"([^\"]*)\"|value=\"([^\"]*)\"[^>]*id=\"TelephoneBox\"").Groups[1].Value;
@@ -132,6 +133,7 @@ namespace Genie.Tests
                 finally
                 {
                     site.Post(new Dictionary<string, string> { { "TelephoneBox", old } }, "SaveButton");
+                    File.WriteAllBytes(config, original);
                 }
             }
         }
