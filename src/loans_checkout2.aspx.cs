@@ -194,8 +194,8 @@ namespace Evdanix.Genie
             // read from the form variables on a postback
             if (IsPostBack)
             {
-                borrowerShadow.Text = Request.Form.Get("EditScreenControl1:txtLoanBorrID_shadow");
-                itemShadow.Text = Request.Form.Get("EditScreenControl1:txtLoanItemBC_shadow");
+                borrowerShadow.Text = Request.Form.Get("EditScreenControl1$txtLoanBorrID_shadow");
+                itemShadow.Text = Request.Form.Get("EditScreenControl1$txtLoanItemBC_shadow");
             }
 
             this.DataBind();
@@ -298,7 +298,7 @@ namespace Evdanix.Genie
             if (itemsLoaned.Text.Trim() != "")
             {
                 // Show bib information for the current item being searched - may be an unlinked item
-                itemsFeedback.Text += "<ul style=\"margin-left:25px;\">";
+                itemsFeedback.Text = "<ul style=\"margin-left:25px;\">";
 
                 string[] arrItemIDs = PutEntries(itemsLoaned.Text.Trim());
 

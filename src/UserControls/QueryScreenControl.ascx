@@ -14,6 +14,21 @@ function ClearScreen(form) {
   }
   return false;
 }
+function LoanBox(kind, n) {
+  return document.getElementsByName('QueryScreenControl1$' + kind + n)[0];
+}
+function NotReturned(ret, on) {
+  LoanBox('QB', ret).value = on ? 'NOT' : 'AND';
+  LoanBox('QI', ret).value = on ? '=*' : '';
+}
+function ActiveToggle(due, ret) {
+  NotReturned(ret, document.getElementById('QueryScreenControl1_ActiveLoanCheckBox').checked);
+}
+function OverdueToggle(due, ret) {
+  var on = document.getElementById('QueryScreenControl1_OverdueLoanCheckBox').checked;
+  LoanBox('QI', due).value = on ? '\x3c"' + document.getElementById('LoanToday').innerHTML + '"' : '';
+  NotReturned(ret, on);
+}
 </script>
 <asp:Image ID="imgOpac" runat="server" Visible="false" />
 <asp:Image ID="imgCorpLogo" runat="server" Visible="false" />
@@ -22,6 +37,7 @@ function ClearScreen(form) {
 <h2><asp:Label ID="lblSearchPanelHeader" runat="server" /></h2>
 <asp:DropDownList ID="ddlScreenOptions" runat="server" AutoPostBack="true" Visible="false" />
 <input type="hidden" name="AC" value="QBE_QUERY" />
+<span id="LoanToday" style="display:none"><%= DateTime.Today.ToString(Evdanix.Genie.Components.LoanTextbase.DateFormat) %></span>
 <input id="TN" type="hidden" runat="server" />
 <input id="RF" type="hidden" runat="server" />
 <input id="DF" type="hidden" runat="server" />

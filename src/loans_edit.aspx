@@ -1,0 +1,19 @@
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="Evdanix.Genie.Loans_Edit" %>
+<%@ Register TagPrefix="genie" TagName="EditScreen" Src="UserControls/EditScreenControl.ascx" %>
+<!DOCTYPE html>
+<html>
+<head><title><%# PageTitle %></title>
+<script type="text/javascript">
+function NewWindow(url, name, w, h) {
+  return window.open(url, name, 'width=' + w + ',height=' + h + ',resizable=yes,scrollbars=yes');
+}
+</script>
+</head>
+<body>
+<form id="EditForm" runat="server">
+<genie:EditScreen ID="EditScreenControl1" runat="server" />
+<h2><asp:Label ID="EditTipsHead" runat="server" /></h2>
+<p><asp:Label ID="EditTipsBody" runat="server" /></p>
+</form>
+</body>
+</html>
