@@ -17,20 +17,24 @@ namespace Genie.Tests
             return tb.RecordNodes(result).Cast<XmlElement>().Select(r => tb.GetEntriesStringX(tb.IDField, r)).ToArray();
         }
 
+        // Only the seeded records (IDs up to 5), as other tests add records of their own.
+        private static string[] Seeded(GenieTextbase tb, string query, string[] sort = null) =>
+            Ids(tb, query, sort).Where(id => int.Parse(id) <= 5).ToArray();
+
         [Fact]
         public void QuerySelectsByEachConstructTheCodeWrites()
         {
             SiteContext.Request();
             var loans = new LoanTextbase();
-            Assert.Equal(new[] { "1", "3" }, Ids(loans, "find LoanItemBC = B0001 / B0004"));
-            Assert.Equal(new[] { "1", "4" }, Ids(loans, "find LoanBorrID = 1 and LoanDateDue = *"));
-            Assert.Equal(new[] { "1", "2", "4" }, Ids(loans, "find LoanBorrID = 1 or LoanBorrID = 3"));
-            Assert.Equal(new[] { "1", "2", "4" }, Ids(loans, "find LoanID = * not LoanDateReturned = *"));
-            Assert.Equal(new[] { "1", "2", "3" }, Ids(loans, "find LoanItemBC = B000*"));
-            Assert.Equal(new[] { "1", "3" }, Ids(loans, "find LoanDateDue < '14 Dec 2026'"));
-            Assert.Equal(new[] { "2", "3" }, Ids(loans, "find LoanID = 2:3"));
-            Assert.Equal(new[] { "3", "1", "2" }, Ids(new SupplierTextbase(), "find SuppID = 1:3", new[] { "SuppName" }));
-            Assert.Empty(Ids(loans, "find LoanItemBC = NOSUCH"));
+            Assert.Equal(new[] { "1", "3" }, Seeded(loans, "find LoanItemBC = B0001 / B0004"));
+            Assert.Equal(new[] { "1", "4" }, Seeded(loans, "find LoanBorrID = 1 and LoanDateDue = *"));
+            Assert.Equal(new[] { "1", "2", "4" }, Seeded(loans, "find LoanBorrID = 1 or LoanBorrID = 3"));
+            Assert.Equal(new[] { "1", "2", "4" }, Seeded(loans, "find LoanID = * not LoanDateReturned = *"));
+            Assert.Equal(new[] { "1", "2", "3" }, Seeded(loans, "find LoanItemBC = B000*"));
+            Assert.Equal(new[] { "1", "3" }, Seeded(loans, "find LoanDateDue < '14 Dec 2026'"));
+            Assert.Equal(new[] { "2", "3" }, Seeded(loans, "find LoanID = 2:3"));
+            Assert.Equal(new[] { "3", "1", "2" }, Seeded(new SupplierTextbase(), "find SuppID = 1:3", new[] { "SuppName" }));
+            Assert.Empty(Seeded(loans, "find LoanItemBC = NOSUCH"));
         }
 
         [Fact]
