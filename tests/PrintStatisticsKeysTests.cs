@@ -100,6 +100,27 @@ namespace Genie.Tests
         }
 
         [Fact]
+        public void TheCartPrintsItsRecordsAndItsLabels()
+        {
+            using (var site = SiteClient.SignedIn("staff", "staff", "GenieAbout.aspx"))
+            {
+                site.Get("CartMethods.aspx?id=2&action=add&Return=catalog_cart.aspx");
+                site.Get("CartMethods.aspx?id=5&action=add&Return=catalog_cart.aspx");
+                site.Get("catalog_cart.aspx?AC=QBE_QUERY");
+                site.Post(new Dictionary<string, string> { { "ActionList", "CartPrint" } }, "GoButton");
+                Assert.Equal("batch_print.aspx", site.Page);
+                Assert.Equal(1, Count(site.Html, "PAGE-BREAK-AFTER"));
+                Assert.Contains("A Short History of Bridges", site.Html);
+                Assert.Contains("Garden Journal", site.Html);
+
+                site.Get("catalog_cart.aspx?AC=QBE_QUERY");
+                site.Post(new Dictionary<string, string> { { "ActionList", "TitleLabel" } }, "GoButton");
+                Assert.Equal("BookLabel.aspx", site.Page);
+                Assert.Equal(2, Count(site.Html, "_TitleLabel\""));
+            }
+        }
+
+        [Fact]
         public void BookLabelsOfTheCartStartAtTheChosenPosition()
         {
             using (var site = SiteClient.SignedIn("staff", "staff", "GenieAbout.aspx"))
