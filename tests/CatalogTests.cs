@@ -9,6 +9,7 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using Evdanix.Genie.Utilities;
 using Xunit;
+using static Genie.Tests.SiteClient;
 
 namespace Genie.Tests
 {
@@ -16,17 +17,6 @@ namespace Genie.Tests
     // test enters itself; then the rules they rest on, run in this process.
     public class CatalogTests
     {
-        private static Dictionary<string, string> Values(params string[] pairs)
-        {
-            var values = new Dictionary<string, string>();
-            for (int i = 0; i < pairs.Length; i += 2)
-                values[pairs[i]] = pairs[i + 1];
-            return values;
-        }
-
-        // A word no other record holds, so a search finds only what the test entered.
-        private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-
         // Adds a catalogue record on the edit screen and returns its ID.
         private static string AddRecord(SiteClient site, string title, params string[] fields)
         {
@@ -42,13 +32,6 @@ namespace Genie.Tests
             site.Get(page);
             site.Post(Values(boxes), Regex.Match(site.Html, "<input type=\"submit\" name=\"([^\"]*)\" value=\"Search\"").Groups[1].Value);
         }
-
-        // The __doPostBack targets on the page whose name ends with the given part.
-        private static string[] Targets(SiteClient site, string part) =>
-            Regex.Matches(site.Html, "__doPostBack\\(&#39;([^&]*" + Regex.Escape(part) + ")&#39;").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
-
-        private static string Wpp(SiteClient site, string textbase, string query) =>
-            site.Get("ics-wpd/exec/icswppro.dll?AC=QBE_QUERY&TN=" + textbase + "&QY=" + WebUtility.UrlEncode(query));
 
         [Fact]
         public void CatalogSearchFindsOnOneAndOnSeveralFieldsSaysWhenNothingMatchesAndSwitchesTheLanguage()
@@ -93,7 +76,7 @@ namespace Genie.Tests
                 Assert.Contains(word + " Four", site.Html);
                 site.Post(Values(), null, "ReportControl1$TopActionBar$PrevRecords");
 
-                site.Post(Values(), null, Targets(site, "DetailButton")[0]);
+                site.Post(Values(), null, site.Targets("DetailButton")[0]);
                 Assert.Contains("Record 1 of 4", site.Html);
                 Assert.Contains("Item Information", site.Html);
                 Assert.Contains(word, Regex.Match(site.Html, "Item Information.*", RegexOptions.Singleline).Value);
@@ -149,7 +132,7 @@ namespace Genie.Tests
 
                 site.Get("catalog_edit.aspx?RecordID=" + copy);
                 site.Post(Values(), "EditScreenControl1$delete");
-                Assert.Contains("setCount=\"0\"", Wpp(site, "Catalog", "find CatID = " + copy));
+                Assert.Contains("setCount=\"0\"", site.Wpp("Catalog", "find CatID = " + copy));
             }
         }
 
@@ -188,7 +171,7 @@ namespace Genie.Tests
                 Assert.Contains("href=\"Documents/" + document + "\"", site.Html);
                 site.Post(Values(), null, "EditScreenControl1$imageremove");
                 Assert.DoesNotContain("RecordImages/" + image, site.Html);
-                Assert.Contains("<inm:CatImage />", Wpp(site, "Catalog", "find CatID = " + id));
+                Assert.Contains("<inm:CatImage />", site.Wpp("Catalog", "find CatID = " + id));
                 File.Delete(Path.Combine(SiteContext.Root, "RecordImages", image));
                 File.Delete(Path.Combine(SiteContext.Root, "Documents", document));
             }
@@ -207,7 +190,7 @@ namespace Genie.Tests
                 site.Get("catalog_cart.aspx?AC=QBE_QUERY");
                 Assert.Contains("2 record(s) found", site.Html);
 
-                site.Post(Values(), null, Targets(site, "RemoveFromCartButton")[1]);
+                site.Post(Values(), null, site.Targets("RemoveFromCartButton")[1]);
                 Assert.Contains("1 record(s) found", site.Html);
                 Assert.DoesNotContain(word + " Second", site.Html);
 
@@ -270,10 +253,10 @@ namespace Genie.Tests
 
                 site.Get("check_catalog.aspx");
                 Assert.Contains("1 catalog record(s) found for ISBN: " + isbn, site.Html);
-                site.Post(Values(), null, Targets(site, "ItemListGrid$ctl01$ctl00")[0]);
+                site.Post(Values(), null, site.Targets("ItemListGrid$ctl01$ctl00")[0]);
                 Assert.Contains("The catalog record was linked to the order.", site.Html);
                 Assert.Contains("value==&#39;true&#39;){window.opener.location.href", site.Html);
-                Assert.Contains("<inm:OrdCatID>" + id + "</inm:OrdCatID>", Wpp(site, "Orders", "find OrdItemNumber = " + isbn));
+                Assert.Contains("<inm:OrdCatID>" + id + "</inm:OrdCatID>", site.Wpp("Orders", "find OrdItemNumber = " + isbn));
             }
         }
 
@@ -315,7 +298,7 @@ namespace Genie.Tests
                 site.Post(ticked, null, "ReportControl1$TopActionBar$BatchModify");
                 site.Post(Values("ddlFields", "CatStatus", "btnListActions", "insertEntry", "tbNewEntry", "Withdrawn"), "GoButton");
                 Assert.Contains("was updated in 2 of 2 records", site.Html);
-                Assert.Contains("<inm:CatStatus>Withdrawn</inm:CatStatus>", Wpp(site, "Catalog", "find CatID = " + first));
+                Assert.Contains("<inm:CatStatus>Withdrawn</inm:CatStatus>", site.Wpp("Catalog", "find CatID = " + first));
             }
             using (var site = SiteClient.SignedIn("admin", "admin"))
             {
@@ -323,7 +306,7 @@ namespace Genie.Tests
                 var ticked = Regex.Matches(site.Html, "name=\"([^\"]*chkSelection)\"").Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => "on");
                 site.Post(ticked, null, "ReportControl1$TopActionBar$BatchDelete");
                 Assert.Contains("2 record(s) deleted.", site.Html);
-                Assert.Contains("setCount=\"0\"", Wpp(site, "Catalog", "find CatTitle ct " + word));
+                Assert.Contains("setCount=\"0\"", site.Wpp("Catalog", "find CatTitle ct " + word));
             }
         }
 

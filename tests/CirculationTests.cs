@@ -8,6 +8,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Evdanix.Genie.Utilities;
 using Xunit;
+using static Genie.Tests.SiteClient;
 
 namespace Genie.Tests
 {
@@ -16,16 +17,6 @@ namespace Genie.Tests
     public class CirculationTests
     {
         private static readonly string Today = DateTime.Today.ToString("d MMM yyyy");
-
-        private static Dictionary<string, string> Values(params string[] pairs)
-        {
-            var values = new Dictionary<string, string>();
-            for (int i = 0; i < pairs.Length; i += 2)
-                values[pairs[i]] = pairs[i + 1];
-            return values;
-        }
-
-        private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         private static string Day(int days) => DateTime.Today.AddDays(days).ToString("d MMM yyyy");
 
@@ -62,14 +53,6 @@ namespace Genie.Tests
             site.Get(page);
             return site.Post(Values(boxes), Regex.Match(site.Html, "<input type=\"submit\" name=\"([^\"]*)\" value=\"[^\"]*\" onclick=\"return dbtw_q_submit").Groups[1].Value);
         }
-
-        private static string[] Targets(SiteClient site, string part) =>
-            Regex.Matches(site.Html, "__doPostBack\\(&#39;([^&]*" + Regex.Escape(part) + ")&#39;").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
-
-        private static string Wpp(SiteClient site, string textbase, string query) =>
-            site.Get("ics-wpd/exec/icswppro.dll?AC=QBE_QUERY&TN=" + textbase + "&QY=" + WebUtility.UrlEncode(query));
-
-        private static string Field(string xml, string field) => Regex.Match(xml, "<inm:" + field + ">([^<]*)<").Groups[1].Value;
 
         // The name of the check box of the result row that holds the text (the last one before it).
         private static string RowBox(SiteClient site, string text, string box) =>
@@ -114,12 +97,12 @@ namespace Genie.Tests
                 Assert.Matches("name=\"" + Regex.Escape(held) + "\" disabled", site.Html);
                 site.Post(Values(held, "on", free, "on"), null, "ReportControl1$TopActionBar$BatchDelete");
                 Assert.Contains("1 record(s) deleted.", site.Html);
-                Assert.Contains(word + " Held", Wpp(site, "Borrower", "find BorrName ct " + word));
+                Assert.Contains(word + " Held", site.Wpp("Borrower", "find BorrName ct " + word));
                 Assert.DoesNotContain(word + " Free", site.Html);
 
                 string gone = AddBorrower(site, word + " Gone");
                 site.Post(Values(), "EditScreenControl1$delete");
-                Assert.DoesNotContain("<inm:BorrID>", Wpp(site, "Borrower", "find BorrID = " + gone));
+                Assert.DoesNotContain("<inm:BorrID>", site.Wpp("Borrower", "find BorrID = " + gone));
             }
         }
 
@@ -140,7 +123,7 @@ namespace Genie.Tests
                 Assert.Contains(word + " Reader", site.Html);
                 site.Post(Values("txtLoanItemBC", first + "\r\n" + second), "EditScreenControl1$checkout");
                 Assert.Contains("2 Loans record(s) added.", site.Html);
-                string loans = Wpp(site, "Loans", "find LoanItemBC = " + first + " / " + second);
+                string loans = site.Wpp("Loans", "find LoanItemBC = " + first + " / " + second);
                 Assert.Equal(2, Regex.Matches(loans, "<inm:LoanDateDue>" + Day(7) + "<").Count);
                 Assert.DoesNotMatch("<inm:LoanDateReturned>[^<]", loans);
 
@@ -176,7 +159,7 @@ namespace Genie.Tests
                 Assert.Contains("No open loans were found for: NOPE" + word, site.Html);
                 Assert.Contains("1 loan(s) checked in.", site.Html);
                 var link = WebUtility.HtmlDecode(Regex.Match(site.Html, "<a href=\"([^\"]*)\"[^>]*>Check for reserves").Groups[1].Value);
-                Assert.Equal(Today, Field(Wpp(site, "Loans", "find LoanItemBC = " + item), "LoanDateReturned"));
+                Assert.Equal(Today, Field(site.Wpp("Loans", "find LoanItemBC = " + item), "LoanDateReturned"));
                 Assert.Contains(word + " Waiting", site.Get(link));
             }
         }
@@ -193,13 +176,13 @@ namespace Genie.Tests
                 Search(site, "loans_search.aspx", "QI2", item);
                 Assert.Contains("1 record(s) found", site.Html);
                 Assert.Contains(word + " Reader", site.Html);
-                site.Post(Values(), null, Targets(site, "DetailButton")[0]);
+                site.Post(Values(), null, site.Targets("DetailButton")[0]);
                 Assert.Contains("Loan term: ", site.Html);
 
                 Search(site, "loans_search.aspx?Type=renew", "QI1", item);
                 site.Post(Values(RowBox(site, item, "chkSelection"), "on", "SelectList", "28"), null, "ReportControl1$TopActionBar$RenewItems");
                 Assert.Contains("The selected loans were renewed.", site.Html);
-                string loan = Wpp(site, "Loans", "find LoanItemBC = " + item);
+                string loan = site.Wpp("Loans", "find LoanItemBC = " + item);
                 Assert.Equal(Day(28), Field(loan, "LoanDateDue"));
                 Assert.Equal(Today, Field(loan, "LoanDateRenewed"));
 
@@ -208,7 +191,7 @@ namespace Genie.Tests
                 site.Get("loans_edit.aspx?RecordID=" + Field(loan, "LoanID"));
                 site.Post(Values("txtLoanTerm", "7", "txtLoanNotes", "Rang " + word), "EditScreenControl1$save");
                 Assert.Contains("The record was updated.", site.Html);
-                loan = Wpp(site, "Loans", "find LoanItemBC = " + item);
+                loan = site.Wpp("Loans", "find LoanItemBC = " + item);
                 Assert.Equal(Day(7), Field(loan, "LoanDateDue"));
                 Assert.Equal("Rang " + word, Field(loan, "LoanNotes"));
             }
@@ -242,7 +225,7 @@ namespace Genie.Tests
                 Assert.Equal("batch_print.aspx", site.Page);
                 Assert.Contains(word + " Late", site.Html);
 
-                string id = Field(Wpp(site, "Loans", "find LoanItemBC = " + item), "LoanID");
+                string id = Field(site.Wpp("Loans", "find LoanItemBC = " + item), "LoanID");
                 site.Get("overdue_email.aspx?LoanID=" + id);
                 Assert.Contains(mail, site.Html);
                 site.Post(Values("ToLine", "not-an-address"), "SendEmailButton");
@@ -277,7 +260,7 @@ namespace Genie.Tests
                 string after = site.Html.Substring(site.Html.IndexOf(word));
                 site.Post(Values(), null, Regex.Match(after, "__doPostBack\\(&#39;([^&]*)&#39;").Groups[1].Value);
                 Assert.DoesNotContain(word + " Reader", site.Html);
-                Assert.Equal("canceled", Field(Wpp(site, "Reserves", "find ResBorrID = " + id), "ResStatus"));
+                Assert.Equal("canceled", Field(site.Wpp("Reserves", "find ResBorrID = " + id), "ResStatus"));
             }
         }
 

@@ -9,6 +9,7 @@ using System.Text.RegularExpressions;
 using Evdanix.Genie.Components;
 using Evdanix.Genie.Utilities;
 using Xunit;
+using static Genie.Tests.SiteClient;
 
 namespace Genie.Tests
 {
@@ -17,16 +18,6 @@ namespace Genie.Tests
     // enters itself; then the rules they rest on, run in this process.
     public class ILLTests
     {
-        private static Dictionary<string, string> Values(params string[] pairs)
-        {
-            var values = new Dictionary<string, string>();
-            for (int i = 0; i < pairs.Length; i += 2)
-                values[pairs[i]] = pairs[i + 1];
-            return values;
-        }
-
-        private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-
         // Adds a record on an edit page and returns its ID ("" when it was refused).
         private static string Add(SiteClient site, string page, params string[] fields)
         {
@@ -40,9 +31,6 @@ namespace Genie.Tests
             site.Get(page);
             site.Post(Values(boxes), Regex.Match(site.Html, "<input type=\"submit\" name=\"([^\"]*)\" value=\"Search\"").Groups[1].Value);
         }
-
-        private static string Wpp(SiteClient site, string textbase, string query) =>
-            site.Get("/ics-wpd/exec/icswppro.dll?AC=QBE_QUERY&TN=" + textbase + "&QY=" + WebUtility.UrlEncode(query));
 
         private static void Delete(string page, string id)
         {
@@ -74,7 +62,7 @@ namespace Genie.Tests
                 Assert.Contains("Lender ID: " + id + "</td>", site.Html);
 
                 Delete("illender_edit.aspx", id);
-                Assert.Contains("setCount=\"0\"", Wpp(site, "ILLender", "find ILnID = " + id));
+                Assert.Contains("setCount=\"0\"", site.Wpp("ILLender", "find ILnID = " + id));
             }
         }
 
@@ -95,7 +83,7 @@ namespace Genie.Tests
                 Assert.Contains("value=\"Tom Brown\"", site.Html);
                 site.Post(Values("txtILLStatus", "Shipped", "txtILLILnID", "State University Library"), "EditScreenControl1$save");
                 Assert.Contains("The record was updated.", site.Html);
-                string stored = Wpp(site, "ILL", "find ILLID = " + id);
+                string stored = site.Wpp("ILL", "find ILLID = " + id);
                 Assert.Contains("<inm:ILLBorrID>2</inm:ILLBorrID>", stored);
                 Assert.Contains("<inm:ILLILnID>1</inm:ILLILnID>", stored);
                 Assert.Contains("<inm:ILLStatus>Shipped</inm:ILLStatus>", stored);
@@ -108,7 +96,7 @@ namespace Genie.Tests
                 Assert.Contains("Requested by: Tom Brown</td>", site.Html);
 
                 Delete("ill_edit.aspx", id);
-                Assert.Contains("setCount=\"0\"", Wpp(site, "ILL", "find ILLID = " + id));
+                Assert.Contains("setCount=\"0\"", site.Wpp("ILL", "find ILLID = " + id));
             }
         }
 

@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using System.Web;
 using Evdanix.Genie.Utilities;
 using Xunit;
+using static Genie.Tests.SiteClient;
 
 namespace Genie.Tests
 {
@@ -16,16 +17,6 @@ namespace Genie.Tests
     // the rules they rest on, run in this process.
     public class OpacTests
     {
-        private static Dictionary<string, string> Values(params string[] pairs)
-        {
-            var values = new Dictionary<string, string>();
-            for (int i = 0; i < pairs.Length; i += 2)
-                values[pairs[i]] = pairs[i + 1];
-            return values;
-        }
-
-        private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-
         // A cataloguer adds a record (with one copy when a barcode is given) and returns its ID.
         private static string AddRecord(string title, string barcode = null)
         {
@@ -49,12 +40,6 @@ namespace Genie.Tests
             site.Post(Values(boxes), Regex.Match(site.Html, "<input type=\"submit\" name=\"([^\"]*)\"").Groups[1].Value);
         }
 
-        private static string[] Targets(SiteClient site, string part) =>
-            Regex.Matches(site.Html, "__doPostBack\\(&#39;([^&]*" + Regex.Escape(part) + ")&#39;").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
-
-        private static string Wpp(SiteClient site, string textbase, string query) =>
-            site.Get("ics-wpd/exec/icswppro.dll?AC=QBE_QUERY&TN=" + textbase + "&QY=" + WebUtility.UrlEncode(query));
-
         private static bool Mailed(string subject) =>
             Directory.GetFiles("/tmp/genie-mail", "*.eml").Any(f => File.ReadAllText(f).Contains("Subject: " + subject));
 
@@ -75,7 +60,7 @@ namespace Genie.Tests
                 Search(site, "opac.aspx", "QI0", word);
                 Assert.Equal("opac_report.aspx", site.Page);
                 Assert.Contains("2 record(s) found", site.Html);
-                site.Post(Values(), null, Targets(site, "DetailButton")[0]);
+                site.Post(Values(), null, site.Targets("DetailButton")[0]);
                 Assert.Contains("Record 1 of 2", site.Html);
                 Assert.Contains("Title: " + word, site.Html);
 
@@ -101,7 +86,7 @@ namespace Genie.Tests
                 Search(site, "opac_items_search.aspx", "QI1", word);
                 Assert.Equal("opac_items_report.aspx", site.Page);
                 Assert.Contains("1 record(s) found", site.Html);
-                site.Post(Values(), null, Targets(site, "DetailButton")[0]);
+                site.Post(Values(), null, site.Targets("DetailButton")[0]);
                 Assert.Contains("Barcode: " + word, site.Html);
                 Assert.Contains(word + " Field Notes", site.Html);
             }
@@ -116,13 +101,13 @@ namespace Genie.Tests
             using (var site = new SiteClient())
             {
                 Search(site, "opac.aspx", "QI0", word);
-                site.Post(Values(), null, Targets(site, "AddToCartButton")[0]);
-                site.Post(Values(), null, Targets(site, "AddToCartButton")[0]);
+                site.Post(Values(), null, site.Targets("AddToCartButton")[0]);
+                site.Post(Values(), null, site.Targets("AddToCartButton")[0]);
                 Assert.Contains("2 items in cart", site.Html);
 
                 site.Get("opac_cart.aspx?AC=QBE_QUERY");
                 Assert.Contains(word + " One", site.Html);
-                site.Post(Values(), null, Targets(site, "RemoveFromCartButton")[0]);
+                site.Post(Values(), null, site.Targets("RemoveFromCartButton")[0]);
                 Assert.Contains("1 record(s) found", site.Html);
                 Assert.DoesNotContain(word + " One", site.Html);
 
@@ -161,7 +146,7 @@ namespace Genie.Tests
                 var ticked = Regex.Matches(site.Html, "name=\"([^\"]*chkSelection)\"").Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => "on");
                 site.Post(ticked, null, "ReportControl1$TopActionBar$RenewItems");
                 Assert.Contains("The selected loans were renewed.", site.Html);
-                Assert.Matches("<inm:LoanDateRenewed>\\d", Wpp(site, "Loans", "find LoanItemBC = " + word));
+                Assert.Matches("<inm:LoanDateRenewed>\\d", site.Wpp("Loans", "find LoanItemBC = " + word));
             }
         }
 
@@ -174,14 +159,14 @@ namespace Genie.Tests
             {
                 CheckOut(site, "P1003", word);
                 Assert.Contains("1 Loans record(s) added.", site.Html);
-                string loan = Wpp(site, "Loans", "find LoanItemBC = " + word);
+                string loan = site.Wpp("Loans", "find LoanItemBC = " + word);
                 Assert.Contains("<inm:LoanBorrID>3</inm:LoanBorrID>", loan);
                 Assert.Contains("<inm:LoanTerm>14</inm:LoanTerm>", loan);
 
                 CheckOut(site, "P1003", word + "X");
                 Assert.Contains(word + "X was not found.", site.Html);
                 Assert.Contains("0 Loans record(s) added.", site.Html);
-                Assert.Contains("setCount=\"0\"", Wpp(site, "Loans", "find LoanItemBC = " + word + "X"));
+                Assert.Contains("setCount=\"0\"", site.Wpp("Loans", "find LoanItemBC = " + word + "X"));
             }
         }
 

@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using System.Xml;
 using Evdanix.Genie.Utilities;
 using Xunit;
+using static Genie.Tests.SiteClient;
 
 namespace Genie.Tests
 {
@@ -15,22 +16,6 @@ namespace Genie.Tests
     // each test enters itself; then the rules they rest on, run in this process.
     public class OrdersTests
     {
-        private static Dictionary<string, string> Values(params string[] pairs)
-        {
-            var values = new Dictionary<string, string>();
-            for (int i = 0; i < pairs.Length; i += 2)
-                values[pairs[i]] = pairs[i + 1];
-            return values;
-        }
-
-        private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-
-        private static string Wpp(SiteClient site, string textbase, string query) =>
-            site.Get("ics-wpd/exec/icswppro.dll?AC=QBE_QUERY&TN=" + textbase + "&QY=" + WebUtility.UrlEncode(query));
-
-        private static string Field(string xml, string field) =>
-            Regex.Match(xml, "<inm:" + field + ">([^<]*)<").Groups[1].Value;
-
         private static string AddSupplier(SiteClient site, string name, string email = "")
         {
             site.Get("supplier_edit.aspx");
@@ -53,7 +38,7 @@ namespace Genie.Tests
                 values = new Dictionary<string, string>();
             }
             site.Post(values, "EditScreenControl1$add");
-            return Field(Wpp(site, "Orders", "find OrdOrderNumber = " + number), "OrdID");
+            return Field(site.Wpp("Orders", "find OrdOrderNumber = " + number), "OrdID");
         }
 
         // Opens an order for receiving and selects its first line item in the grid.
@@ -83,10 +68,10 @@ namespace Genie.Tests
                 site.Get("supplier_edit.aspx?RecordID=" + named);
                 site.Post(Values("txtSuppCity", "Leeds"), "EditScreenControl1$save");
                 Assert.Contains("The record was updated.", site.Html);
-                Assert.Equal("Leeds", Field(Wpp(site, "Supplier", "find SuppID = " + named), "SuppCity"));
+                Assert.Equal("Leeds", Field(site.Wpp("Supplier", "find SuppID = " + named), "SuppCity"));
                 string gone = AddSupplier(site, word + " Gone");
                 site.Post(Values(), "EditScreenControl1$delete");
-                Assert.Contains("setCount=\"0\"", Wpp(site, "Supplier", "find SuppID = " + gone));
+                Assert.Contains("setCount=\"0\"", site.Wpp("Supplier", "find SuppID = " + gone));
 
                 AddOrder(site, word, "orders_edit.aspx", new[] { "txtOrdSuppID", named }, new[] { "txtOrdCatTitle", word + " Book" });
                 Search(site, "supplier_search.aspx", "Search", "QI0", word);
@@ -94,8 +79,8 @@ namespace Genie.Tests
                 Assert.Single(Regex.Matches(site.Html, "<input[^>]*chkSelection[^>]*disabled=\"disabled\"").Cast<Match>());
                 site.Post(TickAll(site), null, "ReportControl1$TopActionBar$BatchDelete");
                 Assert.Contains("1 record(s) deleted.", site.Html);
-                Assert.Contains(word + " Named", Wpp(site, "Supplier", "find SuppName ct " + word));
-                Assert.DoesNotContain(word + " Free", Wpp(site, "Supplier", "find SuppName ct " + word));
+                Assert.Contains(word + " Named", site.Wpp("Supplier", "find SuppName ct " + word));
+                Assert.DoesNotContain(word + " Free", site.Wpp("Supplier", "find SuppName ct " + word));
             }
         }
 
@@ -113,7 +98,7 @@ namespace Genie.Tests
                 Assert.Contains("Grand total: 35.00", site.Html);
                 site.Post(Values(), "EditScreenControl1$add");
                 Assert.Contains("The record was added.", site.Html);
-                string saved = Wpp(site, "Orders", "find OrdOrderNumber = " + word);
+                string saved = site.Wpp("Orders", "find OrdOrderNumber = " + word);
                 Assert.Contains("setCount=\"2\"", saved);
                 Assert.Equal("EUR", Field(saved, "OrdCurrency"));
                 Assert.Equal("1", Field(saved, "OrdSuppID"));
@@ -123,7 +108,7 @@ namespace Genie.Tests
                 site.Post(Values("txtOrdCatTitle", word + " Three", "txtOrdListPrice", "5"), "EditScreenControl1$additem");
                 site.Post(Values(), "EditScreenControl1$add");
                 Assert.Contains("Order number is required.", site.Html);
-                Assert.Contains("setCount=\"0\"", Wpp(site, "Orders", "find OrdCatTitle ct " + word + " Three"));
+                Assert.Contains("setCount=\"0\"", site.Wpp("Orders", "find OrdCatTitle ct " + word + " Three"));
             }
         }
 
@@ -143,13 +128,13 @@ namespace Genie.Tests
                 site.Post(Values(), "EditScreenControl1$createitem");
                 Assert.Contains("The item record was created.", site.Html);
 
-                string order = Wpp(site, "Orders", "find OrdID = " + ordID);
+                string order = site.Wpp("Orders", "find OrdID = " + ordID);
                 Assert.Equal("Received", Field(order, "OrdStatus"));
-                string catalog = Wpp(site, "Catalog", "find CatID = " + Field(order, "OrdCatID"));
+                string catalog = site.Wpp("Catalog", "find CatID = " + Field(order, "OrdCatID"));
                 Assert.Equal(word + " One", Field(catalog, "CatTitle"));
                 Assert.Equal("Una Reed", Field(catalog, "CatAuthor"));
                 Assert.Equal("Slate Press", Field(catalog, "CatPublisher"));
-                string items = Wpp(site, "Items", "find ItemOrdID = " + ordID);
+                string items = site.Wpp("Items", "find ItemOrdID = " + ordID);
                 Assert.Contains("setCount=\"2\"", items);
                 Assert.Equal(Field(order, "OrdCatID"), Field(items, "ItemCatID"));
                 Search(site, "catalog_search.aspx", "Search", "QI0", word);
@@ -161,7 +146,7 @@ namespace Genie.Tests
                 site.Get("check_catalog.aspx");
                 Assert.Contains("1 catalog record(s) found", site.Html);
                 site.Post(Values(), null, Regex.Match(site.Html, "__doPostBack\\(&#39;(ItemListGrid[^&]*)&#39;").Groups[1].Value);
-                Assert.Equal(Field(order, "OrdCatID"), Field(Wpp(site, "Orders", "find OrdID = " + again), "OrdCatID"));
+                Assert.Equal(Field(order, "OrdCatID"), Field(site.Wpp("Orders", "find OrdID = " + again), "OrdCatID"));
             }
         }
 
@@ -174,19 +159,19 @@ namespace Genie.Tests
                 string ordID = AddOrder(site, word, "orders_edit.aspx?Serial=1", new[] { "txtOrdSuppID", "2", "txtOrdOrderType", "Subscription" },
                     new[] { "txtOrdCatTitle", word + " Quarterly", "txtOrdCatPublisher", "Gale House", "txtOrdSerFrequency", "Quarterly",
                         "txtOrdSerDateStart", "1 Jan 2027", "txtOrdSerDateExpire", "31 Dec 2027", "txtOrdSerDateRenew", "1 Dec 2027" });
-                Assert.Equal("Quarterly", Field(Wpp(site, "Orders", "find OrdID = " + ordID), "OrdSerFrequency"));
+                Assert.Equal("Quarterly", Field(site.Wpp("Orders", "find OrdID = " + ordID), "OrdSerFrequency"));
                 OpenForReceiving(site, ordID);
                 Assert.Contains("Edit subscription", site.Html);
                 site.Post(Values(), "EditScreenControl1$createcatalog");
-                string catID = Field(Wpp(site, "Orders", "find OrdID = " + ordID), "OrdCatID");
-                string catalog = Wpp(site, "Catalog", "find CatID = " + catID);
+                string catID = Field(site.Wpp("Orders", "find OrdID = " + ordID), "OrdCatID");
+                string catalog = site.Wpp("Catalog", "find CatID = " + catID);
                 Assert.Equal("Serial", Field(catalog, "CatRecordType"));
                 Assert.Equal("Quarterly", Field(catalog, "CatSerFrequency"));
                 Assert.Equal("Gale House", Field(catalog, "CatPublisher"));
 
                 site.Get("catalog_edit.aspx?RecordID=" + catID);
                 site.Post(Values(), null, "EditScreenControl1$createserial");
-                string serial = Wpp(site, "Serials", "find SerCatID = " + catID);
+                string serial = site.Wpp("Serials", "find SerCatID = " + catID);
                 Assert.Equal(word + " Quarterly", Field(serial, "SerTitle"));
                 Assert.Equal("2", Field(serial, "SerSuppID"));
                 Assert.Equal("31 Dec 2027", Field(serial, "SerDateExpire"));
@@ -210,14 +195,14 @@ namespace Genie.Tests
                 Assert.Matches("Serial=(%22|&quot;)true", site.Html);
                 site.Post(TickAll(site), null, "ReportControl1$TopActionBar$EmailClaim");
                 Assert.Contains("1 e-mail(s) sent.", site.Html);
-                Assert.Equal("claimed", Field(Wpp(site, "Orders", "find OrdID = " + ordID), "OrdStatus"));
+                Assert.Equal("claimed", Field(site.Wpp("Orders", "find OrdID = " + ordID), "OrdStatus"));
                 Assert.Contains(Directory.GetFiles("/tmp/genie-mail", "*.eml").Select(File.ReadAllText),
                     mail => mail.Contains("claims@" + word.ToLower() + ".example.com") && mail.Contains("Subject: Claim for ordered items"));
 
                 Search(site, "orders_search.aspx?Type=renew", "Find orders", "QI0", word);
                 site.Post(TickAll(site), null, "ReportControl1$TopActionBar$RenewOrders");
                 Assert.Contains("The selected orders were renewed.", site.Html);
-                string renewed = Wpp(site, "Orders", "find OrdOrderNumber = " + word + ".1");
+                string renewed = site.Wpp("Orders", "find OrdOrderNumber = " + word + ".1");
                 Assert.Equal("31 Dec 2028", Field(renewed, "OrdSerDateExpire"));
                 Assert.Equal("1 Dec 2028", Field(renewed, "OrdSerDateRenew"));
                 Assert.Equal("new", Field(renewed, "OrdStatus"));

@@ -7,6 +7,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
 using Xunit;
+using static Genie.Tests.SiteClient;
 
 namespace Genie.Tests
 {
@@ -15,16 +16,6 @@ namespace Genie.Tests
     // for each frequency, issue numbering and the choice of serials to claim.
     public class SerialsTests
     {
-        private static Dictionary<string, string> Values(params string[] pairs)
-        {
-            var values = new Dictionary<string, string>();
-            for (int i = 0; i < pairs.Length; i += 2)
-                values[pairs[i]] = pairs[i + 1];
-            return values;
-        }
-
-        private static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
-
         // The serial's record as the textbase server holds it: field name -> entries (read on the
         // side, so the page in 'site' stays the one the user is on).
         private static Dictionary<string, List<string>> Serial(SiteClient site, string id)

@@ -31,6 +31,29 @@ namespace Genie.Tests
             return site;
         }
 
+        // Form values from name, value pairs.
+        public static Dictionary<string, string> Values(params string[] pairs)
+        {
+            var values = new Dictionary<string, string>();
+            for (int i = 0; i < pairs.Length; i += 2)
+                values[pairs[i]] = pairs[i + 1];
+            return values;
+        }
+
+        // A word no other record holds, so a search finds only what the test entered.
+        public static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        // The first entry of a field in a reply of the textbase server.
+        public static string Field(string xml, string field) => Regex.Match(xml, "<inm:" + field + ">([^<]*)<").Groups[1].Value;
+
+        // The __doPostBack targets of the page whose names hold 'part'.
+        public string[] Targets(string part) =>
+            Regex.Matches(Html, "__doPostBack\\(&#39;([^&]*" + Regex.Escape(part) + ")&#39;").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+
+        // The textbase server's reply to a query, asked past the site.
+        public string Wpp(string textbase, string query) =>
+            Get("ics-wpd/exec/icswppro.dll?AC=QBE_QUERY&TN=" + textbase + "&QY=" + WebUtility.UrlEncode(query));
+
         public string Page => Url.AbsolutePath.Substring(Url.AbsolutePath.LastIndexOf('/') + 1);
 
         public string Get(string path) => Send(new HttpRequestMessage(HttpMethod.Get, path));
