@@ -285,7 +285,8 @@ namespace Genie.Tests
                 string import = Unique("marc") + ".xml", config = Unique("MyCheck") + ".config";
                 site.Post(Values(), "EditScreenControl1$save", null, "inImportFileUpload", import, Encoding.UTF8.GetBytes("<collection />"));
                 Assert.Contains("Uploaded " + import, site.Html);
-                Assert.True(File.Exists(Path.Combine(SiteContext.Root, "Import", import)));
+                // the textbase server moves an import file aside once it has imported it
+                Assert.True(File.Exists(Path.Combine(SiteContext.Root, "Import", import)) || File.Exists(Path.Combine(SiteContext.Root, "Import", "imported", import)));
 
                 site.Get("bookwhere_upload.aspx?Type=configfile");
                 site.Post(Values(), "EditScreenControl1$save", null, "inConfigFileUpload", "Other.config", Encoding.UTF8.GetBytes("<x />"));
@@ -298,6 +299,41 @@ namespace Genie.Tests
 
                 File.Delete(Path.Combine(SiteContext.Root, "Import", import));
                 File.Delete(Path.Combine(SiteContext.Root, "MyConfigFiles", config));
+            }
+        }
+
+        [Fact]
+        public void MarcXmlImportFileAddsItsRecordsThroughTheTransformWrittenOnReset()
+        {
+            using (var site = SiteClient.SignedIn("admin", "admin", "GenieAbout.aspx"))
+            {
+                site.Post(Values(), "btnReset");
+                Assert.Contains("The configuration files were reloaded.", site.Html);
+                Assert.Contains("<inmr0:CatTitle>", File.ReadAllText(Path.Combine(SiteContext.Root, "MarcImport", "MarcToGenieImport.xsl")));
+            }
+            string word = Unique("Marcimport"), import = word + ".xml";
+            string Field(string tag, string subfields) => "<datafield tag=\"" + tag + "\" ind1=\" \" ind2=\" \">" + subfields + "</datafield>";
+            string Sub(string code, string text) => "<subfield code=\"" + code + "\">" + text + "</subfield>";
+            string marc = "<collection xmlns=\"http://www.loc.gov/MARC21/slim\"><record>"
+                + Field("020", Sub("a", "9780000000017")) + Field("050", Sub("a", "QL737") + Sub("b", ".Z1")) + Field("100", Sub("a", "Quill, Ada"))
+                + Field("245", Sub("a", word + " owls") + Sub("c", "Ada Quill")) + Field("260", Sub("a", "Oslo") + Sub("b", "Fjord Press") + Sub("c", "2020"))
+                + Field("650", Sub("a", "Owls")) + Field("650", Sub("a", "Birds of prey"))
+                + "</record><record>" + Field("090", Sub("a", "QH81") + Sub("b", ".B2")) + Field("245", Sub("a", word + " woods")) + "</record></collection>";
+            using (var site = SiteClient.SignedIn("cataloger", "cataloger", "bookwhere_upload.aspx?Type=ImportFile&Name=CatalogImport"))
+            {
+                site.Post(Values(), "EditScreenControl1$save", null, "inImportFileUpload", import, Encoding.UTF8.GetBytes(marc));
+                Assert.Contains("Uploaded " + import, site.Html);
+
+                Search(site, "catalog_search.aspx", "QI0", word);
+                Assert.Contains("2 record(s) found", site.Html);
+                Assert.Contains(word + " owls", site.Html);
+                Assert.Contains(word + " woods", site.Html);
+                string owls = Wpp(site, "Catalog", "find CatTitle ct " + word + " owls");
+                foreach (string field in new[] { "<inm:CatAuthor>Quill, Ada<", "<inm:CatPublisher>Fjord Press<", "<inm:CatDatePublished>2020<", "<inm:CatISBN>9780000000017<",
+                    "<inm:CatSubjects>Owls<", "<inm:CatSubjects>Birds of prey<", "<inm:CatCallNumber>QL737 .Z1<" })
+                    Assert.Contains(field, owls);
+                Assert.Contains("<inm:CatCallNumber>QH81 .B2<", Wpp(site, "Catalog", "find CatTitle ct " + word + " woods"));
+                File.Delete(Path.Combine(SiteContext.Root, "Import", "imported", import));
             }
         }
 

@@ -17,9 +17,9 @@ namespace Genie.Tests
             return tb.RecordNodes(result).Cast<XmlElement>().Select(r => tb.GetEntriesStringX(tb.IDField, r)).ToArray();
         }
 
-        // Only the seeded records (IDs up to 5), as other tests add records of their own.
+        // Only the seeded records (IDs up to 4), as other tests add records of their own.
         private static string[] Seeded(GenieTextbase tb, string query, string[] sort = null) =>
-            Ids(tb, query, sort).Where(id => int.Parse(id) <= 5).ToArray();
+            Ids(tb, query, sort).Where(id => int.Parse(id) <= 4).ToArray();
 
         [Fact]
         public void QuerySelectsByEachConstructTheCodeWrites()

@@ -118,9 +118,9 @@ namespace Evdanix.Genie.Utilities
                 // a current HTTP request. For example, "MarcImport\x.xsl" under "D:\Site" becomes
                 // "D:\Site\MarcImport\x.xsl".
                 string fileFullPath = HttpContext.Current.Request.PhysicalApplicationPath;
-                if (!fileFullPath.EndsWith("\\"))
+                if (!fileFullPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
                 {
-                    fileFullPath = fileFullPath + "\\";
+                    fileFullPath = fileFullPath + Path.DirectorySeparatorChar;
                 }
                 return fileFullPath + fileName; 
             }

@@ -7,7 +7,9 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
+using System.Web.Configuration;
 using System.Xml;
+using System.Xml.Xsl;
 
 namespace TextbaseServer
 {
@@ -46,12 +48,47 @@ namespace TextbaseServer
             string path = context.Request.Path.ToLowerInvariant();
             lock (Store.Lock)
             {
+                Import();
                 if (path.EndsWith("/textbase_input.icx"))
                     Soap(context, false);
                 else if (path.EndsWith("/geniekey_input.icx"))
                     Soap(context, true);
                 else
                     Wpp(context);
+            }
+        }
+
+        /// <summary>
+        /// Imports each new *.xml file of the site's upload folder (web.config ImportFolder) into
+        /// ImportTextbase through the site's generated ImportTransform, then moves it to imported/
+        /// </summary>
+        private static void Import()
+        {
+            string root = HttpRuntime.AppDomainAppPath;
+            string folder = Path.Combine(root, WebConfigurationManager.AppSettings["ImportFolder"] ?? "");
+            string xsl = Path.Combine(root, WebConfigurationManager.AppSettings["ImportTransform"] ?? "");
+            if (folder == root || !Directory.Exists(folder) || !File.Exists(xsl))
+                return;
+            foreach (string file in Directory.GetFiles(folder, "*.xml"))
+            {
+                XmlDocument records = new XmlDocument();
+                try
+                {
+                    XslCompiledTransform t = new XslCompiledTransform();
+                    t.Load(xsl);
+                    using (XmlWriter w = records.CreateNavigator().AppendChild())
+                        t.Transform(file, w);
+                }
+                catch (Exception)
+                {
+                    continue;   // still being written; tried again on the next request
+                }
+                Textbase tb = Store.Get(WebConfigurationManager.AppSettings["ImportTextbase"]);
+                foreach (XmlElement rec in records.GetElementsByTagName("record", RecordsetNs))
+                    Store.Insert(tb, ReadFields(rec));
+                tb.Save();
+                Directory.CreateDirectory(Path.Combine(folder, "imported"));
+                File.Move(file, Path.Combine(folder, "imported", Path.GetFileName(file)));
             }
         }
 
