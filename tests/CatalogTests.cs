@@ -311,11 +311,11 @@ namespace Genie.Tests
                 Assert.Contains("2 record(s) found", site.Html);
                 Assert.Contains(word + " owls", site.Html);
                 Assert.Contains(word + " woods", site.Html);
-                string owls = Wpp(site, "Catalog", "find CatTitle ct " + word + " owls");
+                string owls = site.Wpp("Catalog", "find CatTitle ct " + word + " owls");
                 foreach (string field in new[] { "<inm:CatAuthor>Quill, Ada<", "<inm:CatPublisher>Fjord Press<", "<inm:CatDatePublished>2020<", "<inm:CatISBN>9780000000017<",
                     "<inm:CatSubjects>Owls<", "<inm:CatSubjects>Birds of prey<", "<inm:CatCallNumber>QL737 .Z1<" })
                     Assert.Contains(field, owls);
-                Assert.Contains("<inm:CatCallNumber>QH81 .B2<", Wpp(site, "Catalog", "find CatTitle ct " + word + " woods"));
+                Assert.Contains("<inm:CatCallNumber>QH81 .B2<", site.Wpp("Catalog", "find CatTitle ct " + word + " woods"));
                 File.Delete(Path.Combine(SiteContext.Root, "Import", "imported", import));
             }
         }
