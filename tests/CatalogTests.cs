@@ -27,12 +27,6 @@ namespace Genie.Tests
             return Regex.Match(site.Url.Query, "RecordID=(\\d+)").Groups[1].Value;
         }
 
-        private static void Search(SiteClient site, string page, params string[] boxes)
-        {
-            site.Get(page);
-            site.Post(Values(boxes), Regex.Match(site.Html, "<input type=\"submit\" name=\"([^\"]*)\" value=\"Search\"").Groups[1].Value);
-        }
-
         [Fact]
         public void CatalogSearchFindsOnOneAndOnSeveralFieldsSaysWhenNothingMatchesAndSwitchesTheLanguage()
         {
@@ -42,12 +36,12 @@ namespace Genie.Tests
                 AddRecord(site, word + " Atlas", "txtCatAuthor", "Mira Holt");
                 AddRecord(site, word + " Guide", "txtCatAuthor", "Ivo Brandt");
 
-                Search(site, "catalog_search.aspx", "QI0", word);
+                site.Search("catalog_search.aspx", "QI0", word);
                 Assert.Contains("2 record(s) found", site.Html);
-                Search(site, "catalog_search.aspx", "QI0", word, "QI1", "Brandt");
+                site.Search("catalog_search.aspx", "QI0", word, "QI1", "Brandt");
                 Assert.Contains("1 record(s) found", site.Html);
                 Assert.Contains(word + " Guide", site.Html);
-                Search(site, "catalog_search.aspx", "QI0", Unique("Nothing"));
+                site.Search("catalog_search.aspx", "QI0", Unique("Nothing"));
                 Assert.Contains("0 record(s) found", site.Html);
 
                 site.Get("catalog_search.aspx");
@@ -69,7 +63,7 @@ namespace Genie.Tests
                 site.Get("items_generate.aspx?CatalogID=" + id);
                 site.Post(Values("txtnumberofitems", "1", "txtItemBarCode", word), "EditScreenControl1$createitems");
 
-                Search(site, "catalog_search.aspx", "QI0", word);
+                site.Search("catalog_search.aspx", "QI0", word);
                 Assert.Contains("4 record(s) found", site.Html);
                 Assert.DoesNotContain(word + " Four", site.Html);
                 site.Post(Values(), null, "ReportControl1$TopActionBar$NextRecords");
@@ -118,7 +112,7 @@ namespace Genie.Tests
                 string copy = Regex.Match(site.Url.Query, "RecordID=(\\d+)").Groups[1].Value;
                 Assert.NotEqual(id, copy);
 
-                Search(site, "catalog_search.aspx", "QI0", word);
+                site.Search("catalog_search.aspx", "QI0", word);
                 site.Get("catalog_edit.aspx?StartPage=search&RecordID=" + id);
                 site.Post(Values(), "EditScreenControl1$nextrecord");
                 Assert.Contains("RecordID=" + copy, site.Url.Query);
@@ -233,7 +227,7 @@ namespace Genie.Tests
                 Assert.Contains("The record was added.", site.Html);
                 Assert.Contains(">" + barcode + "9<", site.Html);
 
-                Search(site, "items_search.aspx", "QI4", id);
+                site.Search("items_search.aspx", "QI4", id);
                 Assert.Equal("items_report.aspx", site.Page);
                 Assert.Contains("3 record(s) found", site.Html);
                 Assert.Contains("items_edit.aspx?CatalogID=" + id, site.Html);
@@ -307,7 +301,7 @@ namespace Genie.Tests
                 site.Post(Values(), "EditScreenControl1$save", null, "inImportFileUpload", import, Encoding.UTF8.GetBytes(marc));
                 Assert.Contains("Uploaded " + import, site.Html);
 
-                Search(site, "catalog_search.aspx", "QI0", word);
+                site.Search("catalog_search.aspx", "QI0", word);
                 Assert.Contains("2 record(s) found", site.Html);
                 Assert.Contains(word + " owls", site.Html);
                 Assert.Contains(word + " woods", site.Html);
@@ -328,9 +322,9 @@ namespace Genie.Tests
             {
                 string first = AddRecord(site, word + " A");
                 AddRecord(site, word + " B");
-                Search(site, "catalog_search.aspx", "QI0", word);
+                site.Search("catalog_search.aspx", "QI0", word);
                 Assert.DoesNotContain("BatchDelete", site.Html);
-                var ticked = Regex.Matches(site.Html, "name=\"([^\"]*chkSelection)\"").Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => "on");
+                var ticked = site.TickAll();
                 site.Post(ticked, null, "ReportControl1$TopActionBar$BatchModify");
                 site.Post(Values("ddlFields", "CatStatus", "btnListActions", "insertEntry", "tbNewEntry", "Withdrawn"), "GoButton");
                 Assert.Contains("was updated in 2 of 2 records", site.Html);
@@ -338,8 +332,8 @@ namespace Genie.Tests
             }
             using (var site = SiteClient.SignedIn("admin", "admin"))
             {
-                Search(site, "catalog_search.aspx", "QI0", word);
-                var ticked = Regex.Matches(site.Html, "name=\"([^\"]*chkSelection)\"").Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => "on");
+                site.Search("catalog_search.aspx", "QI0", word);
+                var ticked = site.TickAll();
                 site.Post(ticked, null, "ReportControl1$TopActionBar$BatchDelete");
                 Assert.Contains("2 record(s) deleted.", site.Html);
                 Assert.Contains("setCount=\"0\"", site.Wpp("Catalog", "find CatTitle ct " + word));

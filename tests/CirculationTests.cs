@@ -48,12 +48,6 @@ namespace Genie.Tests
             site.Post(values, "EditScreenControl1$checkout");
         }
 
-        private static string Search(SiteClient site, string page, params string[] boxes)
-        {
-            site.Get(page);
-            return site.Post(Values(boxes), Regex.Match(site.Html, "<input type=\"submit\" name=\"([^\"]*)\" value=\"[^\"]*\" onclick=\"return dbtw_q_submit").Groups[1].Value);
-        }
-
         // The name of the check box of the result row that holds the text (the last one before it).
         private static string RowBox(SiteClient site, string text, string box) =>
             Regex.Matches(site.Html.Substring(0, site.Html.IndexOf(text)), "name=\"([^\"]*" + box + ")\"").Cast<Match>().Last().Groups[1].Value;
@@ -85,14 +79,14 @@ namespace Genie.Tests
                 AddBorrower(staff, word + " Free");
                 staff.Get("reserves_edit.aspx?CatalogID=5");
                 staff.Post(Values("txtResBorrID", word + " Held"), "EditScreenControl1$add");
-                Search(staff, "borrower_search.aspx", "QI0", word + "*");
+                staff.Search("borrower_search.aspx", "QI0", word + "*");
                 Assert.Contains("2 record(s) found", staff.Html);
                 Assert.Contains("Physics", staff.Html);
                 Assert.DoesNotContain("Delete Selected", staff.Html);   // staff may not delete borrowers
             }
             using (var site = SiteClient.SignedIn("cataloger", "cataloger"))
             {
-                Search(site, "borrower_search.aspx", "QI0", word + "*");
+                site.Search("borrower_search.aspx", "QI0", word + "*");
                 string held = RowBox(site, word + " Held", "chkSelection"), free = RowBox(site, word + " Free", "chkSelection");
                 Assert.Matches("name=\"" + Regex.Escape(held) + "\" disabled", site.Html);
                 site.Post(Values(held, "on", free, "on"), null, "ReportControl1$TopActionBar$BatchDelete");
@@ -173,13 +167,13 @@ namespace Genie.Tests
             {
                 AddBorrower(site, word + " Reader");
                 CheckOut(site, word + " Reader", item);
-                Search(site, "loans_search.aspx", "QI2", item);
+                site.Search("loans_search.aspx", "QI2", item);
                 Assert.Contains("1 record(s) found", site.Html);
                 Assert.Contains(word + " Reader", site.Html);
                 site.Post(Values(), null, site.Targets("DetailButton")[0]);
                 Assert.Contains("Loan term: ", site.Html);
 
-                Search(site, "loans_search.aspx?Type=renew", "QI1", item);
+                site.Search("loans_search.aspx?Type=renew", "QI1", item);
                 site.Post(Values(RowBox(site, item, "chkSelection"), "on", "SelectList", "28"), null, "ReportControl1$TopActionBar$RenewItems");
                 Assert.Contains("The selected loans were renewed.", site.Html);
                 string loan = site.Wpp("Loans", "find LoanItemBC = " + item);
@@ -208,9 +202,9 @@ namespace Genie.Tests
                 AddBorrower(site, word + " Late", mail);
                 CheckOut(site, word + " Late", item, "14", "txtLoanDateLoaned", Day(-20), "txtLoanDateDue", Day(-6));
                 // the boxes as the Overdue check box's script fills them
-                Search(site, "loans_search.aspx", "QI2", item, "QI3", "<\"" + Today + "\"", "QB4", "NOT", "QI4", "=*");
+                site.Search("loans_search.aspx", "QI2", item, "QI3", "<\"" + Today + "\"", "QB4", "NOT", "QI4", "=*");
                 Assert.Contains("1 record(s) found", site.Html);
-                Search(site, "loans_search.aspx", "QI2", "B0003", "QI3", "<\"" + Day(-30) + "\"", "QB4", "NOT", "QI4", "=*");
+                site.Search("loans_search.aspx", "QI2", "B0003", "QI3", "<\"" + Day(-30) + "\"", "QB4", "NOT", "QI4", "=*");
                 Assert.DoesNotContain("B0003", site.Html);
 
                 site.Get("statistics_report.aspx");

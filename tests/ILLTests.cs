@@ -26,12 +26,6 @@ namespace Genie.Tests
             return Regex.Match(site.Url.Query, "RecordID=(\\d+)").Groups[1].Value;
         }
 
-        private static void Search(SiteClient site, string page, params string[] boxes)
-        {
-            site.Get(page);
-            site.Post(Values(boxes), Regex.Match(site.Html, "<input type=\"submit\" name=\"([^\"]*)\" value=\"Search\"").Groups[1].Value);
-        }
-
         private static void Delete(string page, string id)
         {
             using (var site = SiteClient.SignedIn("cataloger", "cataloger", page + "?RecordID=" + id))
@@ -53,7 +47,7 @@ namespace Genie.Tests
                 site.Post(Values("txtILnName", name + " West"), "EditScreenControl1$save");
                 Assert.Contains("The record was updated.", site.Html);
 
-                Search(site, "illender_search.aspx", "QI0", name);
+                site.Search("illender_search.aspx", "QI0", name);
                 Assert.Equal("illender_report.aspx", site.Page);
                 Assert.Contains("1 record(s) found", site.Html);
                 Assert.Contains("illender_edit.aspx?StartPage=search&amp;RecordID=" + id, site.Html);
@@ -88,7 +82,7 @@ namespace Genie.Tests
                 Assert.Contains("<inm:ILLILnID>1</inm:ILLILnID>", stored);
                 Assert.Contains("<inm:ILLStatus>Shipped</inm:ILLStatus>", stored);
 
-                Search(site, "ill_search.aspx", "QI0", title, "QI3", "State University");
+                site.Search("ill_search.aspx", "QI0", title, "QI3", "State University");
                 Assert.Equal("ill_report.aspx", site.Page);
                 Assert.Contains("1 record(s) found", site.Html);
                 Assert.Contains("Lender: </span><span class=\"SearchResultsText\">State University Library", site.Html);
@@ -113,13 +107,13 @@ namespace Genie.Tests
                 foreach (var borrower in new[] { "Pat Quinn", "Pat Quinn", "Tom Brown" })
                     Add(site, "ill_edit.aspx", "txtILLArticleTitle", word + " " + borrower, "txtILLBorrID", borrower,
                         "txtILLILnID", "City Public Library", "txtILLDueDate", DateTime.Now.AddDays(-5).ToString("d MMM yyyy", date));
-                Search(site, "ill_search.aspx", "QI0", word);
+                site.Search("ill_search.aspx", "QI0", word);
                 Assert.Contains("3 record(s) found", site.Html);
                 site.Post(Values(), null, "ReportControl1$TopActionBar$EmailClaim");
                 Assert.Contains("No records are selected.", site.Html);
 
                 var before = Directory.GetFiles("/tmp/genie-mail", "*.eml");
-                var ticked = Regex.Matches(site.Html, "name=\"([^\"]*chkSelection)\"").Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => "on");
+                var ticked = site.TickAll();
                 site.Post(ticked, null, "ReportControl1$TopActionBar$EmailClaim");
                 Assert.Contains("2 e-mail(s) sent.", site.Html);
                 var mails = Directory.GetFiles("/tmp/genie-mail", "*.eml").Except(before).Select(File.ReadAllText).ToArray();

@@ -34,11 +34,6 @@ namespace Genie.Tests
         }
 
         // Posts the search page's query boxes with its submit button.
-        private static void Search(SiteClient site, string page, params string[] boxes)
-        {
-            site.Get(page);
-            site.Post(Values(boxes), Regex.Match(site.Html, "<input type=\"submit\" name=\"([^\"]*)\"").Groups[1].Value);
-        }
 
         private static bool Mailed(string subject) =>
             Directory.GetFiles("/tmp/genie-mail", "*.eml").Any(f => File.ReadAllText(f).Contains("Subject: " + subject));
@@ -57,14 +52,14 @@ namespace Genie.Tests
             AddRecord(word + " Digest");
             using (var site = new SiteClient())
             {
-                Search(site, "opac.aspx", "QI0", word);
+                site.Search("opac.aspx", "QI0", word);
                 Assert.Equal("opac_report.aspx", site.Page);
                 Assert.Contains("2 record(s) found", site.Html);
                 site.Post(Values(), null, site.Targets("DetailButton")[0]);
                 Assert.Contains("Record 1 of 2", site.Html);
                 Assert.Contains("Title: " + word, site.Html);
 
-                Search(site, "opac.aspx", "QI0", Unique("Nothing"));
+                site.Search("opac.aspx", "QI0", Unique("Nothing"));
                 Assert.Contains("0 record(s) found", site.Html);
 
                 site.Get("opac.aspx");
@@ -83,7 +78,7 @@ namespace Genie.Tests
             AddRecord(word + " Field Notes", word);
             using (var site = new SiteClient())
             {
-                Search(site, "opac_items_search.aspx", "QI1", word);
+                site.Search("opac_items_search.aspx", "QI1", word);
                 Assert.Equal("opac_items_report.aspx", site.Page);
                 Assert.Contains("1 record(s) found", site.Html);
                 site.Post(Values(), null, site.Targets("DetailButton")[0]);
@@ -100,7 +95,7 @@ namespace Genie.Tests
             AddRecord(word + " Two");
             using (var site = new SiteClient())
             {
-                Search(site, "opac.aspx", "QI0", word);
+                site.Search("opac.aspx", "QI0", word);
                 site.Post(Values(), null, site.Targets("AddToCartButton")[0]);
                 site.Post(Values(), null, site.Targets("AddToCartButton")[0]);
                 Assert.Contains("2 items in cart", site.Html);
@@ -138,12 +133,12 @@ namespace Genie.Tests
             using (var site = SiteClient.SignedIn("pat", "pat"))
             {
                 CheckOut(site, "P1003", word);
-                Search(site, "opac_loans_search.aspx", "QI0", "Pat Quinn");
+                site.Search("opac_loans_search.aspx", "QI0", "Pat Quinn");
                 Assert.Equal("opac_loans_report.aspx", site.Page);
                 Assert.Contains(word + " Primer", site.Html);
                 Assert.DoesNotContain("Gardens of the North", site.Html);   // borrower 1's loan
 
-                var ticked = Regex.Matches(site.Html, "name=\"([^\"]*chkSelection)\"").Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => "on");
+                var ticked = site.TickAll();
                 site.Post(ticked, null, "ReportControl1$TopActionBar$RenewItems");
                 Assert.Contains("The selected loans were renewed.", site.Html);
                 Assert.Matches("<inm:LoanDateRenewed>\\d", site.Wpp("Loans", "find LoanItemBC = " + word));

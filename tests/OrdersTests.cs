@@ -48,15 +48,6 @@ namespace Genie.Tests
             site.Post(Values(), null, Regex.Match(site.Html, "__doPostBack\\(&#39;(EditScreenControl1\\$ctl[^&]*)&#39;").Groups[1].Value);
         }
 
-        private static void Search(SiteClient site, string page, string button, params string[] boxes)
-        {
-            site.Get(page);
-            site.Post(Values(boxes), Regex.Match(site.Html, "<input type=\"submit\" name=\"([^\"]*)\" value=\"" + button + "\"").Groups[1].Value);
-        }
-
-        private static Dictionary<string, string> TickAll(SiteClient site) =>
-            Regex.Matches(site.Html, "name=\"([^\"]*chkSelection)\"").Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => "on");
-
         [Fact]
         public void SuppliersAreAddedEditedDeletedAndResultsDeleteOnlyThoseNoOrderNames()
         {
@@ -74,10 +65,10 @@ namespace Genie.Tests
                 Assert.Contains("setCount=\"0\"", site.Wpp("Supplier", "find SuppID = " + gone));
 
                 AddOrder(site, word, "orders_edit.aspx", new[] { "txtOrdSuppID", named }, new[] { "txtOrdCatTitle", word + " Book" });
-                Search(site, "supplier_search.aspx", "Search", "QI0", word);
+                site.Search("supplier_search.aspx", "QI0", word);
                 Assert.Contains("2 record(s) found", site.Html);
                 Assert.Single(Regex.Matches(site.Html, "<input[^>]*chkSelection[^>]*disabled=\"disabled\"").Cast<Match>());
-                site.Post(TickAll(site), null, "ReportControl1$TopActionBar$BatchDelete");
+                site.Post(site.TickAll(), null, "ReportControl1$TopActionBar$BatchDelete");
                 Assert.Contains("1 record(s) deleted.", site.Html);
                 Assert.Contains(word + " Named", site.Wpp("Supplier", "find SuppName ct " + word));
                 Assert.DoesNotContain(word + " Free", site.Wpp("Supplier", "find SuppName ct " + word));
@@ -137,7 +128,7 @@ namespace Genie.Tests
                 string items = site.Wpp("Items", "find ItemOrdID = " + ordID);
                 Assert.Contains("setCount=\"2\"", items);
                 Assert.Equal(Field(order, "OrdCatID"), Field(items, "ItemCatID"));
-                Search(site, "catalog_search.aspx", "Search", "QI0", word);
+                site.Search("catalog_search.aspx", "QI0", word);
                 Assert.Contains("1 record(s) found", site.Html);
 
                 // a second order for the same title is linked to that record from the check popup
@@ -189,18 +180,18 @@ namespace Genie.Tests
                     new[] { "txtOrdCatTitle", word + " Journal", "txtOrdSerFrequency", "Monthly",
                         "txtOrdSerDateStart", "1 Jan 2027", "txtOrdSerDateExpire", "31 Dec 2027", "txtOrdSerDateRenew", "1 Dec 2027" });
 
-                Search(site, "orders_search.aspx", "Search", "QI1", word);
+                site.Search("orders_search.aspx", "QI1", word);
                 Assert.Contains("1 record(s) found", site.Html);
                 Assert.Contains(word + " Supply", site.Html);
                 Assert.Matches("Serial=(%22|&quot;)true", site.Html);
-                site.Post(TickAll(site), null, "ReportControl1$TopActionBar$EmailClaim");
+                site.Post(site.TickAll(), null, "ReportControl1$TopActionBar$EmailClaim");
                 Assert.Contains("1 e-mail(s) sent.", site.Html);
                 Assert.Equal("claimed", Field(site.Wpp("Orders", "find OrdID = " + ordID), "OrdStatus"));
                 Assert.Contains(Directory.GetFiles("/tmp/genie-mail", "*.eml").Select(File.ReadAllText),
                     mail => mail.Contains("claims@" + word.ToLower() + ".example.com") && mail.Contains("Subject: Claim for ordered items"));
 
-                Search(site, "orders_search.aspx?Type=renew", "Find orders", "QI0", word);
-                site.Post(TickAll(site), null, "ReportControl1$TopActionBar$RenewOrders");
+                site.Search("orders_search.aspx?Type=renew", "QI0", word);
+                site.Post(site.TickAll(), null, "ReportControl1$TopActionBar$RenewOrders");
                 Assert.Contains("The selected orders were renewed.", site.Html);
                 string renewed = site.Wpp("Orders", "find OrdOrderNumber = " + word + ".1");
                 Assert.Equal("31 Dec 2028", Field(renewed, "OrdSerDateExpire"));

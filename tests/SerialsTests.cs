@@ -60,12 +60,6 @@ namespace Genie.Tests
             return id;
         }
 
-        private static void Search(SiteClient site, string page, params string[] boxes)
-        {
-            site.Get(page);
-            site.Post(Values(boxes), Regex.Match(site.Html, "<input type=\"submit\" name=\"([^\"]*)\" value=\"Search\"").Groups[1].Value);
-        }
-
         private static IEnumerable<string> MailsSince(DateTime before) =>
             Directory.GetFiles("/tmp/genie-mail", "*.eml").Where(f => File.GetLastWriteTime(f) >= before).Select(File.ReadAllText);
 
@@ -102,7 +96,7 @@ namespace Genie.Tests
             {
                 string title = Unique("Courier");
                 string id = SetUpSerial(site, title, 2);
-                Search(site, "serials_search.aspx", "QI0", title);
+                site.Search("serials_search.aspx", "QI0", title);
                 Assert.Equal("serials_report.aspx", site.Page);
                 Assert.Contains("1 record(s) found", site.Html);
                 Assert.Contains("Periodicals Direct", site.Html);
@@ -110,20 +104,20 @@ namespace Genie.Tests
                 Assert.Contains("Issues expected: 1 Jan 2027; v.3 no.1; 1 Feb 2027; v.3 no.2", site.Html);
                 Assert.Contains("serials_setup.aspx?FullDisplay=true&amp;RecordID=" + id, site.Html);
 
-                Search(site, "serials_search.aspx?Type=route", "QI0", title);
+                site.Search("serials_search.aspx?Type=route", "QI0", title);
                 Assert.Contains("0 record(s) found", site.Html);
                 site.Get("serials_edit.aspx?RecordID=" + id);
                 site.Post(Values("txtSerRouteList", "Priya Patel"), "EditScreenControl1$save");
                 site.Post(Values(), null, "EditScreenControl1$checkinserial");
                 site.Post(Values(), "EditScreenControl1$save");
-                Search(site, "serials_search.aspx?Type=route", "QI0", title);
+                site.Search("serials_search.aspx?Type=route", "QI0", title);
                 Assert.Contains("ReportName=SerialsBrief", site.Url.Query);
                 Assert.Contains("1 record(s) found", site.Html);
                 Assert.Contains("To route:", site.Html);
 
                 site.Get("serials_search.aspx?Type=routemanage&BorrID=1");
                 Assert.Contains("value=\"=&#39;Priya Patel&#39;\"", site.Html);
-                Search(site, "serials_search.aspx?Type=routemanage&BorrID=1", "QI0", title);
+                site.Search("serials_search.aspx?Type=routemanage&BorrID=1", "QI0", title);
                 Assert.Contains("ReportName=SerialsRouteMaint", site.Url.Query);
                 Assert.Contains("1 record(s) found", site.Html);
                 Assert.Contains("Add to route", site.Html);
@@ -137,12 +131,12 @@ namespace Genie.Tests
             {
                 string title = Unique("Bulletin");
                 string id = SetUpSerial(site, title, 3);
-                Search(site, "serials_search.aspx?Type=checkin", "QI0", title);
+                site.Search("serials_search.aspx?Type=checkin", "QI0", title);
                 Assert.Contains("ReportName=SerialsCheckInOrSkip", site.Url.Query);
                 Assert.Contains("Next issue:", site.Html);
                 site.Post(Values("ReportControl1$SearchResultGrid$ctl02$chkSelection", "on"), null, "ReportControl1$TopActionBar$CheckInSerials");
                 Assert.Contains("The selected issues were checked in", site.Html);
-                Search(site, "serials_search.aspx?Type=checkin", "QI0", title);
+                site.Search("serials_search.aspx?Type=checkin", "QI0", title);
                 site.Post(Values("ReportControl1$SearchResultGrid$ctl02$chkSelection", "on"), null, "ReportControl1$TopActionBar$SkipMissingIssues");
                 Assert.Contains("The selected issues were skipped", site.Html);
                 var record = Serial(site, id);
@@ -151,7 +145,7 @@ namespace Genie.Tests
                 Assert.Equal(new[] { "1 Mar 2027; v.3 no.3" }, Entries(record, "SerDatesDue"));
 
                 DateTime before = DateTime.Now.AddSeconds(-1);
-                Search(site, "serials_search.aspx?Type=claim", "QI0", title);
+                site.Search("serials_search.aspx?Type=claim", "QI0", title);
                 Assert.Contains("ReportName=SerialsClaimBrief", site.Url.Query);
                 site.Post(Values("ReportControl1$SearchResultGrid$ctl02$chkSelection", "on"), null, "ReportControl1$TopActionBar$EmailClaim");
                 Assert.Contains("1 e-mail(s) sent", site.Html);
@@ -206,11 +200,11 @@ namespace Genie.Tests
             {
                 string title = Unique("Digest");
                 string id = SetUpSerial(site, title, 1);
-                Search(site, "serials_search.aspx?Type=routemanage&BorrID=3", "QI0", title, "QI2", "");
+                site.Search("serials_search.aspx?Type=routemanage&BorrID=3", "QI0", title, "QI2", "");
                 site.Post(Values("ReportControl1$SearchResultGrid$ctl02$chkSelection", "on"), null, "ReportControl1$TopActionBar$AddButton");
                 Assert.Contains("Route list was updated in 1 of 1 records", site.Html);
                 Assert.Equal(new[] { "Pat Quinn" }, Entries(Serial(site, id), "SerRouteList"));
-                Search(site, "serials_search.aspx?Type=routemanage&BorrID=3", "QI0", title, "QI2", "");
+                site.Search("serials_search.aspx?Type=routemanage&BorrID=3", "QI0", title, "QI2", "");
                 site.Post(Values("ReportControl1$SearchResultGrid$ctl02$chkSelection", "on"), null, "ReportControl1$TopActionBar$RemoveButton");
                 Assert.Empty(Entries(Serial(site, id), "SerRouteList"));
 
@@ -235,7 +229,7 @@ namespace Genie.Tests
                 Assert.Contains("ToCImages/lrm-v11-no11.pdf", Body(mail));
                 Assert.Contains("Please pass it on.", Body(mail));
 
-                Search(site, "serials_search.aspx?Type=route", "QI0", title);
+                site.Search("serials_search.aspx?Type=route", "QI0", title);
                 site.Post(Values("ReportSelection1$ReportOptions", "2"), null, "ReportControl1$ReportSelection1$ReportOptions");
                 Assert.Equal("batch_print.aspx", site.Page);
                 Assert.Contains("Issue:", site.Html);
@@ -253,7 +247,7 @@ namespace Genie.Tests
             {
                 string title = Unique("Quarterly");
                 string id = SetUpSerial(site, title, 1);
-                Search(site, "catalog_search.aspx", "QI0", title);
+                site.Search("catalog_search.aspx", "QI0", title);
                 site.Post(Values(), null, "ReportControl1$SearchResultGrid$ctl02$DetailButton");
                 Assert.Contains("serials_detail.aspx?SerID=" + id + "&AC=VIEW_DETAIL", site.Html);
                 site.Get("serials_detail.aspx?SerID=" + id + "&AC=VIEW_DETAIL");
@@ -311,12 +305,12 @@ namespace Genie.Tests
             {
                 string title = Unique("Claimable");
                 string id = SetUpSerial(site, title, 2);
-                Search(site, "serials_search.aspx?Type=claim", "QI0", title);
+                site.Search("serials_search.aspx?Type=claim", "QI0", title);
                 Assert.Contains("0 record(s) found", site.Html);
                 site.Get("serials_edit.aspx?RecordID=" + id);
                 site.Post(Values(), null, "EditScreenControl1$skipmissingserial");
                 site.Post(Values(), "EditScreenControl1$save");
-                Search(site, "serials_search.aspx?Type=claim", "QI0", title);
+                site.Search("serials_search.aspx?Type=claim", "QI0", title);
                 Assert.Contains("1 record(s) found", site.Html);
                 Assert.Contains("Missing:", site.Html);
                 Assert.Contains("1 Jan 2027; v.3 no.1", site.Html);

@@ -50,6 +50,17 @@ namespace Genie.Tests
         public string[] Targets(string part) =>
             Regex.Matches(Html, "__doPostBack\\(&#39;([^&]*" + Regex.Escape(part) + ")&#39;").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
 
+        // Opens a search page and posts the search screen's boxes with its submit button.
+        public string Search(string page, params string[] boxes)
+        {
+            Get(page);
+            return Post(Values(boxes), Regex.Match(Html, "<input type=\"submit\" name=\"([^\"]*)\" value=\"[^\"]*\" onclick=\"return dbtw_q_submit").Groups[1].Value);
+        }
+
+        // Every result row's check box, ticked.
+        public Dictionary<string, string> TickAll() =>
+            Regex.Matches(Html, "name=\"([^\"]*chkSelection)\"").Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => "on");
+
         // The textbase server's reply to a query, asked past the site.
         public string Wpp(string textbase, string query) =>
             Get("ics-wpd/exec/icswppro.dll?AC=QBE_QUERY&TN=" + textbase + "&QY=" + WebUtility.UrlEncode(query));
