@@ -199,7 +199,7 @@ namespace Genie.Tests
                 site.Get("catalog_cart.aspx?AC=QBE_QUERY");
                 site.Post(Values("ActionList", "Print"), "GoButton");
                 Assert.Contains("RF=WebPrint", site.Url.Query);
-                Assert.Contains(word + " First", site.Html);
+                Assert.Contains("<tr><th>CatTitle</th><td>" + word + " First</td></tr>", site.Html);
 
                 site.Get("/CartMethods.aspx?action=remove&id=" + first + "&Return=catalog_cart.aspx");
                 site.Get("catalog_cart.aspx?AC=QBE_QUERY");

@@ -121,7 +121,7 @@ namespace Genie.Tests
 
                 site.Post(Values("ActionList", "Print"), "GoButton");
                 Assert.Contains("RF=WebPrint", site.Url.Query);
-                Assert.Contains(word + " Two", site.Html);
+                Assert.Contains("<tr><th>CatTitle</th><td>" + word + " Two</td></tr>", site.Html);
             }
         }
 

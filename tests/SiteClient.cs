@@ -61,9 +61,9 @@ namespace Genie.Tests
         public Dictionary<string, string> TickAll() =>
             Regex.Matches(Html, "name=\"([^\"]*chkSelection)\"").Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => "on");
 
-        // The textbase server's reply to a query, asked past the site.
+        // The textbase server's XML reply to a query, asked past the site.
         public string Wpp(string textbase, string query) =>
-            Get("ics-wpd/exec/icswppro.dll?AC=QBE_QUERY&TN=" + textbase + "&QY=" + WebUtility.UrlEncode(query));
+            Get("ics-wpd/exec/icswppro.dll?AC=QBE_QUERY&XM=1&TN=" + textbase + "&QY=" + WebUtility.UrlEncode(query));
 
         public string Page => Url.AbsolutePath.Substring(Url.AbsolutePath.LastIndexOf('/') + 1);
 

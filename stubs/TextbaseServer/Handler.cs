@@ -430,7 +430,10 @@ namespace TextbaseServer
                 w.WriteEndDocument();
                 w.Close();
             }
-            Send(context, 200, ms);
+            if (post == null && Arg(r, "XM") == null && ac.Trim().ToUpperInvariant() == "QBE_QUERY")
+                SendHtml(context, ms);
+            else
+                Send(context, 200, ms);
         }
 
         /// <summary>
@@ -805,6 +808,35 @@ namespace TextbaseServer
                 entries.Add("");
             foreach (string e in entries)
                 w.WriteElementString(prefix, field, ns, e);
+        }
+
+        /// <summary>
+        /// A query reply for a link the site sends the browser to (no XM): a plain HTML page of the
+        /// records, each entry of the format's fields labelled with its field name
+        /// </summary>
+        private static void SendHtml(HttpContext context, MemoryStream ms)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.Load(new MemoryStream(ms.ToArray()));
+            StringBuilder sb = new StringBuilder("<!DOCTYPE html>\n<html><head><meta charset=\"utf-8\"><title>"
+                + HttpUtility.HtmlEncode(Arg(context.Request, "TN")) + "</title><style>th { text-align: left; }</style></head><body>\n");
+            foreach (XmlElement e in doc.GetElementsByTagName("Error", QueryNs))
+                sb.Append("<p>" + HttpUtility.HtmlEncode(e.InnerText) + "</p>\n");
+            foreach (XmlElement e in doc.GetElementsByTagName("Recordset", QueryNs))
+                sb.Append("<p>" + e.GetAttribute("queryCount") + " record(s)</p>\n");
+            foreach (XmlElement rec in doc.GetElementsByTagName("Record", QueryNs))
+            {
+                sb.Append("<hr>\n<table>\n");
+                foreach (XmlElement f in rec.SelectNodes("*"))
+                {
+                    if (f.InnerText.Trim() != "")
+                        sb.Append("<tr><th>" + HttpUtility.HtmlEncode(f.LocalName) + "</th><td>"
+                            + HttpUtility.HtmlEncode(f.InnerText) + "</td></tr>\n");
+                }
+                sb.Append("</table>\n");
+            }
+            context.Response.ContentType = "text/html; charset=utf-8";
+            context.Response.Write(sb + "</body></html>\n");
         }
 
         private static void Send(HttpContext context, int status, MemoryStream ms)
