@@ -133,7 +133,7 @@ namespace Genie.Tests
             using (var site = SiteClient.SignedIn("pat", "pat"))
             {
                 CheckOut(site, "P1003", word);
-                site.Search("opac_loans_search.aspx", "QI0", "Pat Quinn");
+                site.Search("opac_loans_search.aspx", "QI0", "P1003");
                 Assert.Equal("opac_loans_report.aspx", site.Page);
                 Assert.Contains(word + " Primer", site.Html);
                 Assert.DoesNotContain("Gardens of the North", site.Html);   // borrower 1's loan

@@ -395,16 +395,18 @@ namespace TextbaseServer
 
         /// <summary>
         /// Word search for ct: words and "phrases" must all occur (space or &amp; between them),
-        /// words after ! must not; * truncates a word; proximity operators (p3, w2) and : count as and
+        /// words after ! must not; * truncates a word; proximity operators (p3, w2) count as and, but only
+        /// between two terms (P1003 alone is a word); a from:to value is a range (ParseConditions)
         /// </summary>
         private static bool Contains(string text, string search)
         {
             List<string> words = Words(text);
             bool negate = false;
-            foreach (Match m in Regex.Matches(search, "\"[^\"]*\"|!|&|[^\\s&!\"]+"))
+            MatchCollection terms = Regex.Matches(search, "\"[^\"]*\"|!|&|[^\\s&!\"]+");
+            for (int i = 0; i < terms.Count; i++)
             {
-                string term = m.Value;
-                if (term == "&" || term == ":" || Regex.IsMatch(term, "^[pPwW][0-9]+$"))
+                string term = terms[i].Value;
+                if (term == "&" || term == ":" || (Regex.IsMatch(term, "^[pPwW][0-9]+$") && i > 0 && i < terms.Count - 1))
                     continue;
                 if (term == "!" || term == "-")
                 {
