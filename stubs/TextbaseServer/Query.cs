@@ -76,7 +76,7 @@ namespace TextbaseServer
 
                 foreach (Condition c in Conditions)
                 {
-                    if (c.Relation == "ct")
+                    if (c.Relation == "ct" && c.ValueTo == null)
                     {
                         if (Contains(string.Join(" ", entries.ToArray()), c.Value))
                             return true;
@@ -309,6 +309,13 @@ namespace TextbaseServer
                 {
                     pos++;
                     c.ValueTo = ParseValue(false);
+                }
+                // a from:to value is a range whatever the relation, as the calendar's Range writes it
+                Match range = Regex.Match(c.Value, "^(\"[^\"]*\"|[^\":]+)\\s*:\\s*(\"[^\"]*\"|[^\":]+)$");
+                if (relation == "ct" && range.Success)
+                {
+                    c.Value = range.Groups[1].Value.Trim().Trim('"');
+                    c.ValueTo = range.Groups[2].Value.Trim().Trim('"');
                 }
                 term.Conditions.Add(c);
                 if (!IsSymbol("/"))
