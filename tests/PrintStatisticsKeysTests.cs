@@ -188,6 +188,9 @@ namespace Genie.Tests
                 Assert.Equal("access_denied.aspx", staff.Page);
             using (var site = SiteClient.SignedIn("alice", "alice", "key_search.aspx"))
             {
+                string browse = Regex.Match(WebUtility.HtmlDecode(site.Html), "NewWindow\\('(/EvdanixBrowse/[^']*QF=KeyGroupName[^']*)'").Groups[1].Value;
+                Assert.Contains("pick(&quot;Circulation&quot;)", site.Get(browse + "/&Opener=Form1"));
+                site.Get("key_search.aspx");
                 site.Post(new Dictionary<string, string> { { "QI1", "user" } }, "SubmitButton");
                 Assert.Equal("key_report.aspx", site.Page);
                 Assert.Contains("newbie", site.Html);

@@ -2,9 +2,9 @@
 <%--
   Stand-in for the outside index browser (/EvdanixBrowse/Index_browse.aspx), written for this
   project from the site's links to it: it lists the entries of field QF of textbase TN, read from
-  the textbase server at XC (AC=VALIDATION_LISTS), and puts the chosen one into the opener's box
-  QI (with the prefix QIP and "QI" when QI is a box number): Target=edit replaces the box's value,
-  a search adds it to what the box holds, joined by " / ".
+  the textbase server at XC (AC=VALIDATION_LISTS, with the textbase password ID), and puts the
+  chosen one into the opener's box QI (with the prefix QIP and "QI" when QI is a box number):
+  Target=edit replaces the box's value, a search adds it to what the box holds, joined by " / ".
 --%>
 <%@ Import Namespace="System.Xml" %>
 <script runat="server">
@@ -20,7 +20,7 @@
         Edit = string.Equals(Request["Target"], "edit", StringComparison.OrdinalIgnoreCase);
         Label = Request["QDS"] ?? Request["QF"];
         string url = Request.Url.GetLeftPart(UriPartial.Authority) + Request["XC"] + "?AC=VALIDATION_LISTS&XM=1&TN="
-            + Server.UrlEncode(Request["TN"]) + "&FN=" + Server.UrlEncode(Request["QF"]);
+            + Server.UrlEncode(Request["TN"]) + "&FN=" + Server.UrlEncode(Request["QF"]) + "&ID=" + Server.UrlEncode(Request["ID"] ?? "");
         var list = new XmlDocument();
         list.Load(url);
         foreach (XmlNode entry in list.GetElementsByTagName("Entry", "http://www.evdanix.com/webpublisher/query"))

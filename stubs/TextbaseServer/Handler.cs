@@ -399,7 +399,7 @@ namespace TextbaseServer
                             GetQuery(w, r);
                         break;
                     case "VALIDATION_LISTS":
-                        ValidationList(w, Open(Arg(r, "TN")), Arg(r, "FN") ?? "");
+                        ValidationList(w, Open(Arg(r, "TN"), Arg(r, "ID")), Arg(r, "FN") ?? "");
                         break;
                     case "TB_FIELD_INFO":
                         FieldInfo(w, Open(Arg(r, "TN")));
@@ -744,12 +744,12 @@ namespace TextbaseServer
         }
 
         /// <summary>
-        /// A textbase for the HTTP requests, which carry no textbase password
+        /// A textbase for the HTTP requests, which carry no textbase password but the index browser's ID
         /// </summary>
-        private static Textbase Open(string name)
+        private static Textbase Open(string name, string password = null)
         {
             Textbase tb = Store.Get(name);
-            CheckPassword(tb, "");
+            CheckPassword(tb, password ?? "");
             return tb;
         }
 
