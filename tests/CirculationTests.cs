@@ -194,13 +194,18 @@ namespace Genie.Tests
         [Fact]
         public void OverdueNoticesAreMailedPerBorrowerPrintedAndSentForOneLoan()
         {
-            string word = Unique("Od"), item = Unique("OD"), mail = word.ToLower() + "@example.org";
+            string word = Unique("Od"), item = Unique("OD"), other = Unique("OD"), third = Unique("OD"), mail = word.ToLower() + "@example.org";
             AddItem(item);
+            AddItem(other);
+            AddItem(third);
             var start = DateTime.UtcNow.AddSeconds(-1);
             using (var site = SiteClient.SignedIn("staff", "staff"))
             {
                 AddBorrower(site, word + " Late", mail);
+                AddBorrower(site, word + " Early", "early" + mail);
                 CheckOut(site, word + " Late", item, "14", "txtLoanDateLoaned", Day(-20), "txtLoanDateDue", Day(-6));
+                CheckOut(site, word + " Early", other);   // between two loans of Late's
+                CheckOut(site, word + " Late", third);
                 // the boxes as the Overdue check box's script fills them
                 site.Search("loans_search.aspx", "QI2", item, "QI3", "<\"" + Today + "\"", "QB4", "NOT", "QI4", "=*");
                 Assert.Contains("1 record(s) found", site.Html);
@@ -212,9 +217,9 @@ namespace Genie.Tests
                 site.Post(Values("__EVENTARGUMENT", "ViewStats$" + rows.IndexOf("Loans out")), null, "StatsGrid");
                 Assert.Equal("loansoverdue_report.aspx", site.Page);
                 string box = RowBox(site, word + " Late", "CheckBox2");
-                site.Post(Values(box, "on"), "GoButton");
-                Assert.Contains("Overdue notices for 1 item(s) were sent to 1 borrower(s).", site.Html);
-                Assert.Contains(Mails(start), m => m.Contains("To: " + mail) && m.Contains("Garden Journal"));
+                site.Post(Regex.Matches(site.Html, "name=\"([^\"]*CheckBox2)\".*" + word).Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => "on"), "GoButton");
+                Assert.Contains("Overdue notices for 3 item(s) were sent to 2 borrower(s).", site.Html);
+                Assert.Single(Mails(start), m => m.Contains("To: " + mail) && m.Contains("Garden Journal"));
                 site.Post(Values(box, "on"), "PrintButton");
                 Assert.Equal("batch_print.aspx", site.Page);
                 Assert.Contains(word + " Late", site.Html);

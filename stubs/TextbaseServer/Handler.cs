@@ -437,7 +437,8 @@ namespace TextbaseServer
         }
 
         /// <summary>
-        /// GET AC=QBE_QUERY: TN, QY (or QBE fields QI/QF/QB), RF (format from the textbase file), MR, SP
+        /// GET AC=QBE_QUERY: TN, QY (or QBE fields QI/QF/QB), RF (format from the textbase file, with
+        /// its sort order), MR, SP
         /// </summary>
         private void GetQuery(XmlWriter w, HttpRequest r)
         {
@@ -450,9 +451,12 @@ namespace TextbaseServer
             string rf = Arg(r, "RF");
             if (string.IsNullOrEmpty(rf))
                 rf = Arg(r, "DF");
+            List<XmlElement> found = Store.Find(tb, query);
             if (!string.IsNullOrEmpty(rf) && tb.Formats.TryGetValue(rf, out format))
                 fields = new List<string>(format.Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
-            WriteResults(w, tb, Store.Find(tb, query), fields, Number(Arg(r, "MR")), Number(Arg(r, "SP")));
+            if (!string.IsNullOrEmpty(rf) && tb.FormatSorts.TryGetValue(rf, out format))
+                Store.Sort(tb, found, new List<string>(format.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)), null);
+            WriteResults(w, tb, found, fields, Number(Arg(r, "MR")), Number(Arg(r, "SP")));
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ namespace TextbaseServer
     /// <summary>
     /// One textbase: its file, declared fields, record formats, links and records.
     /// <para>File layout: &lt;Textbase name= id= [password=] [nextId=]&gt; with &lt;Field name= [type=]/&gt;,
-    /// &lt;Format name= fields="F1 F2 X.L *"/&gt;, &lt;Link field= textbase= key=/&gt; and &lt;record&gt;
+    /// &lt;Format name= fields="F1 F2 X.L *" [sort="F X.L"]/&gt;, &lt;Link field= textbase= key=/&gt; and &lt;record&gt;
     /// elements holding one child element per field entry. A field declared with presenceOf="F" is
     /// computed: 1 when field F has an entry, else 0.</para>
     /// </summary>
@@ -27,6 +27,7 @@ namespace TextbaseServer
         public List<string> Fields = new List<string>();
         public Dictionary<string, string> FieldTypes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public Dictionary<string, string> Formats = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        public Dictionary<string, string> FormatSorts = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public Dictionary<string, string[]> Links = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
         public Dictionary<string, string> Computed = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public int NextId;
@@ -48,7 +49,10 @@ namespace TextbaseServer
                     Computed[f.GetAttribute("name")] = f.GetAttribute("presenceOf");
             }
             foreach (XmlElement f in top.SelectNodes("Format"))
+            {
                 Formats[f.GetAttribute("name")] = f.GetAttribute("fields");
+                FormatSorts[f.GetAttribute("name")] = f.GetAttribute("sort");
+            }
             foreach (XmlElement l in top.SelectNodes("Link"))
                 Links[l.GetAttribute("field")] = new[] { l.GetAttribute("textbase"), l.GetAttribute("key") };
 
