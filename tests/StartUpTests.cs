@@ -127,6 +127,7 @@ namespace Genie.Tests
                 {
                     site.Post(new Dictionary<string, string> { { "TelephoneBox", "555-0199" } }, "SaveButton");
                     Assert.Contains("555-0199", File.ReadAllText(config));
+                    Assert.Contains("key_search.aspx", site.Html);   // the menu is kept
                     site.Get("ConfigurePage.aspx");
                     Assert.Contains("value=\"555-0199\"", site.Html);
                 }

@@ -15,7 +15,7 @@ namespace ComponentArt.Web.UI
 	///	Menu built by DataBind from the element children of the DataSource document's root.
 	///	Each element is an item whose attributes set the NavBarItem properties of the same name
 	///	(case ignored, so Id sets ID); its child elements are its sub-items. The items are kept
-	///	in view state.
+	///	in view state, and a DataBind without a data source (a page's DataBind on postback) keeps them.
 	/// </summary>
 	public class NavBar : WebControl
 	{
@@ -29,10 +29,10 @@ namespace ComponentArt.Web.UI
 		public override void DataBind()
 		{
 			base.DataBind();
-			Items.Clear();
 			XmlDocument document = DataSource as XmlDocument;
 			if (document != null && document.DocumentElement != null)
 			{
+				Items.Clear();
 				Fill(Items, document.DocumentElement);
 			}
 		}
