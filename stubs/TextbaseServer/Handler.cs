@@ -399,7 +399,7 @@ namespace TextbaseServer
                             GetQuery(w, r);
                         break;
                     case "VALIDATION_LISTS":
-                        ValidationList(w, Open(Arg(r, "TN")), Arg(r, "FN") ?? "");
+                        ValidationList(w, Open(Arg(r, "TN"), Arg(r, "ID")), Arg(r, "FN") ?? "");
                         break;
                     case "TB_FIELD_INFO":
                         FieldInfo(w, Open(Arg(r, "TN")));
@@ -430,11 +430,15 @@ namespace TextbaseServer
                 w.WriteEndDocument();
                 w.Close();
             }
-            Send(context, 200, ms);
+            if (post == null && Arg(r, "XM") == null && ac.Trim().ToUpperInvariant() == "QBE_QUERY")
+                SendHtml(context, ms);
+            else
+                Send(context, 200, ms);
         }
 
         /// <summary>
-        /// GET AC=QBE_QUERY: TN, QY (or QBE fields QI/QF/QB), RF (format from the textbase file), MR, SP
+        /// GET AC=QBE_QUERY: TN, QY (or QBE fields QI/QF/QB), RF (format from the textbase file, with
+        /// its sort order), MR, SP
         /// </summary>
         private void GetQuery(XmlWriter w, HttpRequest r)
         {
@@ -447,9 +451,12 @@ namespace TextbaseServer
             string rf = Arg(r, "RF");
             if (string.IsNullOrEmpty(rf))
                 rf = Arg(r, "DF");
+            List<XmlElement> found = Store.Find(tb, query);
             if (!string.IsNullOrEmpty(rf) && tb.Formats.TryGetValue(rf, out format))
                 fields = new List<string>(format.Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
-            WriteResults(w, tb, Store.Find(tb, query), fields, Number(Arg(r, "MR")), Number(Arg(r, "SP")));
+            if (!string.IsNullOrEmpty(rf) && tb.FormatSorts.TryGetValue(rf, out format))
+                Store.Sort(tb, found, new List<string>(format.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)), null);
+            WriteResults(w, tb, found, fields, Number(Arg(r, "MR")), Number(Arg(r, "SP")));
         }
 
         /// <summary>
@@ -741,12 +748,12 @@ namespace TextbaseServer
         }
 
         /// <summary>
-        /// A textbase for the HTTP requests, which carry no textbase password
+        /// A textbase for the HTTP requests, which carry no textbase password but the index browser's ID
         /// </summary>
-        private static Textbase Open(string name)
+        private static Textbase Open(string name, string password = null)
         {
             Textbase tb = Store.Get(name);
-            CheckPassword(tb, "");
+            CheckPassword(tb, password ?? "");
             return tb;
         }
 
@@ -805,6 +812,35 @@ namespace TextbaseServer
                 entries.Add("");
             foreach (string e in entries)
                 w.WriteElementString(prefix, field, ns, e);
+        }
+
+        /// <summary>
+        /// A query reply for a link the site sends the browser to (no XM): a plain HTML page of the
+        /// records, each entry of the format's fields labelled with its field name
+        /// </summary>
+        private static void SendHtml(HttpContext context, MemoryStream ms)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.Load(new MemoryStream(ms.ToArray()));
+            StringBuilder sb = new StringBuilder("<!DOCTYPE html>\n<html><head><meta charset=\"utf-8\"><title>"
+                + HttpUtility.HtmlEncode(Arg(context.Request, "TN")) + "</title><style>th { text-align: left; }</style></head><body>\n");
+            foreach (XmlElement e in doc.GetElementsByTagName("Error", QueryNs))
+                sb.Append("<p>" + HttpUtility.HtmlEncode(e.InnerText) + "</p>\n");
+            foreach (XmlElement e in doc.GetElementsByTagName("Recordset", QueryNs))
+                sb.Append("<p>" + e.GetAttribute("queryCount") + " record(s)</p>\n");
+            foreach (XmlElement rec in doc.GetElementsByTagName("Record", QueryNs))
+            {
+                sb.Append("<hr>\n<table>\n");
+                foreach (XmlElement f in rec.SelectNodes("*"))
+                {
+                    if (f.InnerText.Trim() != "")
+                        sb.Append("<tr><th>" + HttpUtility.HtmlEncode(f.LocalName) + "</th><td>"
+                            + HttpUtility.HtmlEncode(f.InnerText) + "</td></tr>\n");
+                }
+                sb.Append("</table>\n");
+            }
+            context.Response.ContentType = "text/html; charset=utf-8";
+            context.Response.Write(sb + "</body></html>\n");
         }
 
         private static void Send(HttpContext context, int status, MemoryStream ms)
