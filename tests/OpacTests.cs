@@ -190,10 +190,16 @@ namespace Genie.Tests
                 Assert.Contains("The e-mail was sent.", site.Html);
                 Assert.True(Mailed(subject));
             }
+            // From the catalogue (signed in as Public) My account offers the sign-in form, then the patron's own account.
             using (var site = new SiteClient())
             {
+                site.Get("opac.aspx");
                 site.Get("UserData.aspx?AC=QBE_QUERY&Type=UserData");
                 Assert.Contains("No borrower is linked to your login.", site.Html);
+                site.Get("login.aspx");
+                site.Post(Values("UserName", "pat", "UserPass", "pat"), "LoginBtn");
+                Assert.Equal("UserData.aspx", site.Page);
+                Assert.Contains("Pat Quinn", site.Html);
             }
         }
 
@@ -203,7 +209,7 @@ namespace Genie.Tests
             var context = SiteContext.Request("opac.aspx", "", "Public");
             Assert.True(Keys.IsPublic("opac_cart.aspx?AC=QBE_QUERY"));
             Assert.True(Keys.IsPublic("opac_checkout.aspx?Use=public"));
-            Assert.True(Keys.IsPublic("UserData.aspx?AC=QBE_QUERY&Type=UserData"));
+            Assert.False(Keys.IsPublic("UserData.aspx?AC=QBE_QUERY&Type=UserData"));
             Assert.False(Keys.IsPublic("catalog_search.aspx"));
             Assert.False(Keys.IsPublic("loans_search.aspx"));
 
