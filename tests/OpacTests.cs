@@ -122,6 +122,11 @@ namespace Genie.Tests
                 site.Post(Values("ActionList", "Print"), "GoButton");
                 Assert.Contains("RF=WebPrint", site.Url.Query);
                 Assert.Contains(word + " Two", site.Html);
+
+                site.Get("opac_cart.aspx?AC=QBE_QUERY");
+                site.Post(Values("ActionList", "CartPrint"), "GoButton");
+                Assert.Equal("batch_print.aspx", site.Page);
+                Assert.Contains(word + " Two", site.Html);
             }
         }
 
