@@ -1155,13 +1155,11 @@ namespace Evdanix.Genie
 			ddlFrequency = EditScreenControl1.GetDropDownList(CatalogTextbase.UserCatSerFrequency);
 			if (ddlFrequency != null)
 			{
+				// A record starts with no frequency; the default is for the serial's arrival pattern
+				ddlFrequency.Items.Add("");
 				for (int thisRow = 0; thisRow < tmpFreq.Rows.Count; thisRow++)
 				{
 					ddlFrequency.Items.Add(tmpFreq.Rows[thisRow]["Value"].ToString());
-					if (tmpFreq.Rows[thisRow]["IsDefault"].ToString().ToLower() == "true")
-					{
-						ddlFrequency.SelectedIndex = ddlFrequency.Items.Count - 1;
-					}
 				}
 			}
 		}

@@ -915,6 +915,10 @@ namespace Evdanix.Genie
 				ddlFrequency.DataValueField = serialFrequency.Columns[0].ToString();
 				ddlFrequency.DataTextField = serialFrequency.Columns[1].ToString();
 				ddlFrequency.DataBind();
+				// the configured default, until the catalogue record's own frequency replaces it
+				foreach (DataRow row in GenieAppConfig.Instance.GetSerialFrequency().Rows)
+					if (row["IsDefault"].ToString() == "true")
+						SelectDropDownListItem(row["Value"].ToString());
 			}
         }
 

@@ -127,6 +127,7 @@ namespace Genie.Tests
                 site.Get("catalog_edit.aspx?RecordID=" + copy);
                 site.Post(Values(), "EditScreenControl1$delete");
                 Assert.Contains("setCount=\"0\"", site.Wpp("Catalog", "find CatID = " + copy));
+                Assert.Equal("", Field(site.Wpp("Catalog", "find CatID = " + id), "CatSerFrequency"));
             }
         }
 

@@ -35,7 +35,7 @@ namespace Genie.Tests
         {
             using (var cataloger = SiteClient.SignedIn("cataloger", "cataloger", "catalog_edit.aspx"))
             {
-                cataloger.Post(Values("txtCatTitle", title, "txtCatSerFrequency", "Monthly"), "EditScreenControl1$add");
+                cataloger.Post(Values("txtCatTitle", title), "EditScreenControl1$add");
                 cataloger.Post(Values(), null, "EditScreenControl1$createserial");
                 return Regex.Match(cataloger.Html, "serials_setup.aspx\\?NewWindow=true&amp;RecordID=(\\d+)").Groups[1].Value;
             }
