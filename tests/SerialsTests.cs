@@ -216,18 +216,24 @@ namespace Genie.Tests
                 Assert.Contains("Priya Patel<br />Tom Brown", site.Html);
                 Assert.Contains("<b>" + title + "</b>", site.Html);
 
-                // The seeded serial 1 has a table of contents (ToC record 1); the e-mail leaves it unchanged.
+                // A table of contents uploaded on the issue screen is the one the routing e-mail sends.
+                string toc = Unique("ToC") + ".gif";
+                site.Get("serials_edit.aspx?RecordID=" + id);
+                site.Get(WebUtility.HtmlDecode(Regex.Match(site.Html, "NewWindow\\(&#39;(fileupload\\.aspx[^#]*UploadType=tocimage[^#]*)&#39;").Groups[1].Value));
+                site.Post(Values(), "btnUpload", null, "fileSource", toc, Encoding.ASCII.GetBytes("GIF89a"));
+                Assert.Contains("window.close()", site.Html);
 
                 DateTime before = DateTime.Now.AddSeconds(-1);
                 string subject = Unique("Routing ");
-                site.Get("route_email.aspx?RecordID=1");
+                site.Get("route_email.aspx?RecordID=" + id);
                 Assert.Contains("priya.patel@example.org; tom.brown@example.org", site.Html);
                 site.Post(Values("SubjectLine", subject, "Comments", "Please pass it on.", "chkIncludeToC", "on", "chkIncludeImageLink", "on"), "SendEmailButton");
                 Assert.Contains("The e-mail was sent", site.Html);
                 string mail = MailsSince(before).Single(m => m.Contains("Subject: " + subject));
-                Assert.Contains("filename=lrm-v11-no11.pdf", mail.Replace("\"", ""));
-                Assert.Contains("ToCImages/lrm-v11-no11.pdf", Body(mail));
+                Assert.Contains("filename=" + toc, mail.Replace("\"", ""));
+                Assert.Contains("ToCImages/" + toc, Body(mail));
                 Assert.Contains("Please pass it on.", Body(mail));
+                File.Delete(Path.Combine(SiteContext.Root, "ToCImages", toc));
 
                 site.Search("serials_search.aspx?Type=route", "QI0", title);
                 site.Post(Values("ReportSelection1$ReportOptions", "2"), null, "ReportControl1$ReportSelection1$ReportOptions");
