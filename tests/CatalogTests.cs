@@ -150,8 +150,8 @@ namespace Genie.Tests
         {
             using (var site = SiteClient.SignedIn("cataloger", "cataloger"))
             {
-                string id = AddRecord(site, Unique("Quarry"));
-                string image = Unique("cover") + ".gif", document = Unique("contents") + ".txt";
+                string title = Unique("Quarry"), id = AddRecord(site, title);
+                string image = Unique("Cover") + ".gif", document = Unique("Contents") + ".txt";
                 foreach (var file in new[] { new[] { "image", image, "RecordImages" }, new[] { "document", document, "Documents" } })
                 {
                     site.Get("catalog_edit.aspx?RecordID=" + id);
@@ -161,6 +161,10 @@ namespace Genie.Tests
                     Assert.Contains("window.close()", site.Html);
                     Assert.True(File.Exists(Path.Combine(SiteContext.Root, file[2], file[1])));
                 }
+                site.Search("catalog_search.aspx", "QI0", title);
+                site.Post(Values(), null, site.Targets("DetailButton")[0]);
+                Assert.Matches("<img src=\"[^\"]*/RecordImages/" + image + "\"", site.Html);
+                Assert.Matches("<a id='FileLink' href=\"[^\"]*/Documents/" + document + "\"", site.Html);
                 site.Get("catalog_edit.aspx?RecordID=" + id);
                 Assert.Contains("href=\"RecordImages/" + image + "\"", site.Html);
                 Assert.Contains("href=\"Documents/" + document + "\"", site.Html);

@@ -591,7 +591,7 @@ namespace Evdanix.Genie.Utilities {
 						+ HttpContext.Current.Request.ApplicationPath
 						+ "/" + docFolder + "/";
 				}
-				clickableValue += HttpUtility.HtmlAttributeEncode(s.ToLower().Trim());
+				clickableValue += HttpUtility.HtmlAttributeEncode(s.Trim());
 				clickableValue += "\" target=\"blank\">" + HttpUtility.HtmlEncode(s.Trim());
 				clickableValue += "</a>";
 				if (j!=0) {
@@ -628,7 +628,7 @@ namespace Evdanix.Genie.Utilities {
 				clickableValue += GenieAppConfig.Instance.GetWebApplicationHostUrl() 
 					+ HttpContext.Current.Request.ApplicationPath
 					+ "/" + fileDirectory + "/";
-				clickableValue += HttpUtility.HtmlAttributeEncode(s.ToLower().Trim());
+				clickableValue += HttpUtility.HtmlAttributeEncode(s.Trim());
 				clickableValue += "\" target=\"blank\">" + HttpUtility.HtmlEncode(s.Trim());
 				clickableValue += "</a>";
 				if (j!=0) {
@@ -685,7 +685,7 @@ namespace Evdanix.Genie.Utilities {
 				clickableValue += GenieAppConfig.Instance.GetWebApplicationHostUrl() 
 					+ HttpContext.Current.Request.ApplicationPath 
 					+ "/" + fileDirectory + "/";
-				clickableValue += HttpUtility.HtmlAttributeEncode(s.ToLower().Trim());
+				clickableValue += HttpUtility.HtmlAttributeEncode(s.Trim());
 				clickableValue += "\"";
 				string strSize = "";
 				if (imageWidth != "") {
