@@ -124,8 +124,13 @@ namespace Evdanix.Genie
 			reservesGrid.Columns.Add(boundCol);
 
 			// CommandName "Cancel" makes each link raise the grid's CancelCommand, which the page
-			// handles.
+			// handles. It cancels a listed reserve, so the boxes for a new one are not validated; the
+			// column does not pass CausesValidation on to its links under Mono, so each link is set.
 			ButtonColumn bcol = new ButtonColumn();
+			reservesGrid.ItemCreated += delegate(object sender, DataGridItemEventArgs e) {
+				foreach (Control link in e.Item.Cells[e.Item.Cells.Count - 1].Controls)
+					if (link is LinkButton) ((LinkButton)link).CausesValidation = false;
+			};
 			reservesGrid.Columns.Add(bcol);
 			bcol.ButtonType = ButtonColumnType.LinkButton;
 			bcol.Text = ResUtil.GetString("LabelText_Cancel");

@@ -252,7 +252,9 @@ namespace Genie.Tests
 
                 site.Get("reserves_edit.aspx?CatalogID=5");
                 string after = site.Html.Substring(site.Html.IndexOf(word));
-                site.Post(Values(), null, Regex.Match(after, "__doPostBack\\(&#39;([^&]*)&#39;").Groups[1].Value);
+                string cancel = Regex.Match(after, "__doPostBack\\(&#39;([^&]*)&#39;").Groups[1].Value;
+                Assert.Contains("<a href=\"javascript:__doPostBack(&#39;" + cancel + "&#39;,&#39;&#39;)\">Cancel</a>", after);   // the empty boxes are not validated
+                site.Post(Values(), null, cancel);
                 Assert.DoesNotContain(word + " Reader", site.Html);
                 Assert.Equal("canceled", Field(site.Wpp("Reserves", "find ResBorrID = " + id), "ResStatus"));
             }
