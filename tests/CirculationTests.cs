@@ -209,7 +209,7 @@ namespace Genie.Tests
 
                 site.Get("statistics_report.aspx");
                 var rows = Regex.Matches(site.Html, "<tr>\\s*<td>[^<]*</td><td>([^<]*)</td>").Cast<Match>().Select(m => m.Groups[1].Value).ToList();
-                site.Post(Values("__EVENTARGUMENT", "ViewStats$" + rows.IndexOf("Loans out")), null, "StatsGrid");
+                site.Post(Values("__EVENTARGUMENT", "ViewStats$" + rows.IndexOf("Overdue loans")), null, "StatsGrid");
                 Assert.Equal("loansoverdue_report.aspx", site.Page);
                 string box = RowBox(site, word + " Late", "CheckBox2");
                 site.Post(Values(box, "on"), "GoButton");

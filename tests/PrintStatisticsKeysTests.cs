@@ -70,10 +70,10 @@ namespace Genie.Tests
             {
                 using (var site = SiteClient.SignedIn("staff", "staff", Stats))
                 {
-                    // overdue notices: one page per borrower with loans out (Priya Patel, Pat Quinn, Tom Brown, ...)
-                    XmlElement open = loans.QueryX("find LoanID = * not LoanDateReturned = *", new[] { "LoanBorrID" });
+                    // overdue notices: one page per borrower with overdue loans (Priya Patel, Tom Brown, ...), none for loans not yet due
+                    XmlElement open = loans.QueryX("find LoanDateDue < \"" + DateTime.Today.ToString("d MMM yyyy", System.Globalization.CultureInfo.InvariantCulture) + "\" not LoanDateReturned = *", new[] { "LoanBorrID" });
                     int borrowers = loans.RecordNodes(open).Cast<XmlElement>().Select(r => loans.GetEntriesStringX("LoanBorrID", r)).Distinct().Count();
-                    Statistic(site, "Loans out", "PrintStats");
+                    Statistic(site, "Overdue loans", "PrintStats");
                     Assert.Equal("batch_print.aspx", site.Page);
                     Assert.Equal(borrowers - 1, Count(site.Html, "PAGE-BREAK-AFTER"));
                     Assert.Contains("Tom Brown", site.Html);
@@ -167,7 +167,7 @@ namespace Genie.Tests
                     Assert.Contains("001 STA", site.Html);
 
                     DateTime before = DateTime.Now.AddSeconds(-1);
-                    Statistic(site, "Loans out", "EmailStats");
+                    Statistic(site, "Overdue loans", "EmailStats");
                     Assert.Matches("[1-9][0-9]* e-mail\\(s\\) sent.", site.Html);
                     var mails = Directory.GetFiles("/tmp/genie-mail").Where(f => File.GetLastWriteTime(f) >= before).Select(File.ReadAllText).ToList();
                     Assert.Contains(mails, m => m.Contains("To: priya.patel@example.org") && m.Contains("Subject: Overdue library items"));

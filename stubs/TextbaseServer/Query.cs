@@ -1,6 +1,6 @@
 // Stand-in for the outside textbase server, written for this project from the site's callers:
 // parses and evaluates the query language the site writes (find, and/or/not, field lists,
-// =, <, >, <=, >=, ct, value lists with /, wildcards *, ranges a:b, linked fields X@Y).
+// =, <, >, <=, >=, ct, value lists with /, wildcards *, ranges a:b, linked fields X@Y, today).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -382,6 +382,8 @@ namespace TextbaseServer
         {
             a = (a ?? "").Trim();
             b = (b ?? "").Trim();
+            if (string.Equals(b, "today", StringComparison.OrdinalIgnoreCase))
+                b = Store.Today(); // the date keyword of a search, as in "LoanDateDue < today"
             double da, db;
             if (double.TryParse(a, NumberStyles.Float, CultureInfo.InvariantCulture, out da)
                 && double.TryParse(b, NumberStyles.Float, CultureInfo.InvariantCulture, out db))
