@@ -214,7 +214,7 @@ namespace Genie.Tests
 
                 site.Get("statistics_report.aspx");
                 var rows = Regex.Matches(site.Html, "<tr>\\s*<td>[^<]*</td><td>([^<]*)</td>").Cast<Match>().Select(m => m.Groups[1].Value).ToList();
-                site.Post(Values("__EVENTARGUMENT", "ViewStats$" + rows.IndexOf("Loans out")), null, "StatsGrid");
+                site.Post(Values("__EVENTARGUMENT", "ViewStats$" + rows.IndexOf("Overdue loans")), null, "StatsGrid");
                 Assert.Equal("loansoverdue_report.aspx", site.Page);
                 string box = RowBox(site, word + " Late", "CheckBox2");
                 site.Post(Regex.Matches(site.Html, "name=\"([^\"]*CheckBox2)\".*" + word).Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => "on"), "GoButton");
@@ -257,7 +257,9 @@ namespace Genie.Tests
 
                 site.Get("reserves_edit.aspx?CatalogID=5");
                 string after = site.Html.Substring(site.Html.IndexOf(word));
-                site.Post(Values(), null, Regex.Match(after, "__doPostBack\\(&#39;([^&]*)&#39;").Groups[1].Value);
+                string cancel = Regex.Match(after, "__doPostBack\\(&#39;([^&]*)&#39;").Groups[1].Value;
+                Assert.Contains("<a href=\"javascript:__doPostBack(&#39;" + cancel + "&#39;,&#39;&#39;)\">Cancel</a>", after);   // the empty boxes are not validated
+                site.Post(Values(), null, cancel);
                 Assert.DoesNotContain(word + " Reader", site.Html);
                 Assert.Equal("canceled", Field(site.Wpp("Reserves", "find ResBorrID = " + id), "ResStatus"));
             }
