@@ -204,8 +204,8 @@ namespace Genie.Tests
                 AddBorrower(site, word + " Late", mail);
                 AddBorrower(site, word + " Early", "early" + mail);
                 CheckOut(site, word + " Late", item, "14", "txtLoanDateLoaned", Day(-20), "txtLoanDateDue", Day(-6));
-                CheckOut(site, word + " Early", other);   // between two loans of Late's
-                CheckOut(site, word + " Late", third);
+                CheckOut(site, word + " Early", other, "14", "txtLoanDateLoaned", Day(-20), "txtLoanDateDue", Day(-6));   // between two loans of Late's
+                CheckOut(site, word + " Late", third, "14", "txtLoanDateLoaned", Day(-20), "txtLoanDateDue", Day(-6));
                 // the boxes as the Overdue check box's script fills them
                 site.Search("loans_search.aspx", "QI2", item, "QI3", "<\"" + Today + "\"", "QB4", "NOT", "QI4", "=*");
                 Assert.Contains("1 record(s) found", site.Html);
