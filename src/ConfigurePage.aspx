@@ -17,7 +17,7 @@
 <table>
   <tr><td><%= ResUtil.GetString("LabelText_CfgLibName") %></td><td><asp:TextBox ID="LibraryName" runat="server" />
     <asp:RequiredFieldValidator ID="NameValidator" runat="server" ControlToValidate="LibraryName" Text="<%$ Resources:GlobalResource, ErrorText_CfgLibNameReq %>" /></td></tr>
-  <tr><td><%= ResUtil.GetString("LabelText_CfgAddress") %></td><td><asp:TextBox ID="Address" runat="server" /></td></tr>
+  <tr><td><%= ResUtil.GetString("LabelText_CfgAddress") %></td><td><asp:TextBox ID="Address" runat="server" TextMode="MultiLine" Rows="3" /></td></tr>
   <tr><td><%= ResUtil.GetString("LabelText_CfgPhone") %></td><td><asp:TextBox ID="TelephoneBox" runat="server" /></td></tr>
   <tr><td><%= ResUtil.GetString("LabelText_CfgWebSite") %></td><td><asp:TextBox ID="WebSite" runat="server" /></td></tr>
   <tr><td><%= ResUtil.GetString("LabelText_CfgEmailAddr") %></td><td><asp:TextBox ID="EmailBox" runat="server" />

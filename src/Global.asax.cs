@@ -74,6 +74,9 @@ namespace Evdanix.Genie
 
         public void Application_BeginRequest(Object sender, EventArgs e)
         {
+            // Mono reads no control adapters from App_Browsers files, so the text box adapter is
+            // set on each request's browser here, keyed by type as Mono's Control looks it up.
+            Request.Browser.Adapters[typeof(System.Web.UI.WebControls.TextBox)] = typeof(TextBoxAdapter);
             try
             {
                 // A cookie with a culture name that .NET does not know makes CultureInfo throw.

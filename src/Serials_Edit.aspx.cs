@@ -1064,9 +1064,6 @@ namespace Evdanix.Genie
 		/// <returns></returns>
 		private static string InsertEntry(string NewString, string OldString)
 		{
-			// Mono renders a line break and indentation before a text area's text, which the
-			// browser posts back in front of the first entry.
-			OldString = OldString.TrimStart();
 			if (OldString == "")
 			{
 				return NewString;

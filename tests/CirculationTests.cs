@@ -111,6 +111,7 @@ namespace Genie.Tests
                 AddBorrower(site, word + " Reader");
                 AddBorrower(site, word + " Twin");
                 site.Get("loans_checkout.aspx");
+                Assert.DoesNotMatch("<textarea[^>]*WebForm_TextBoxKeyHandler", site.Html);
                 site.Post(Values("txtLoanTerm", "7"), null, "EditScreenControl1$txtLoanTerm");
                 Assert.Contains("value=\"" + Day(7) + "\"", site.Html);
                 site.Post(Values("txtLoanBorrID", word + " Reader"), null, "EditScreenControl1$viewborrower");
@@ -149,6 +150,8 @@ namespace Genie.Tests
                 site.Post(Values("txtResBorrID", word + " Waiting"), "EditScreenControl1$add");
 
                 site.Get("loans_checkin.aspx");
+                site.Post(Values(), "EditScreenControl1$checkin");
+                Assert.Contains("Please enter at least one item to check in.", site.Html);
                 site.Post(Values("txtLoanItemBC", item + "\r\nNOPE" + word), "EditScreenControl1$checkin");
                 Assert.Contains("No open loans were found for: NOPE" + word, site.Html);
                 Assert.Contains("1 loan(s) checked in.", site.Html);
