@@ -77,6 +77,8 @@ namespace Evdanix.Genie
             // Mono reads no control adapters from App_Browsers files, so the text box adapter is
             // set on each request's browser here, keyed by type as Mono's Control looks it up.
             Request.Browser.Adapters[typeof(System.Web.UI.WebControls.TextBox)] = typeof(TextBoxAdapter);
+            // Mono names the charset (UTF-8) of an HTML reply only once Response.Charset has been read.
+            string charset = Response.Charset;
             try
             {
                 // A cookie with a culture name that .NET does not know makes CultureInfo throw.

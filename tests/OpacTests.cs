@@ -67,6 +67,7 @@ namespace Genie.Tests
                 site.Post(Values("ddlCulture", "de-DE"), null, "QueryScreenControl1$ddlCulture");
                 Assert.Equal("de-DE", site.Cookies.GetCookies(site.Url)["UserLocale"].Value);
                 Assert.Contains("Suchtipps", site.Html);
+                Assert.Equal("text/html; charset=utf-8", site.ContentType);
                 Assert.Contains("selected=\"selected\" value=\"de-DE\"", site.Html);
             }
         }

@@ -16,6 +16,7 @@ namespace Genie.Tests
         private readonly HttpClient http;
         public Uri Url;
         public string Html;
+        public string ContentType;
 
         public SiteClient()
         {
@@ -137,6 +138,7 @@ namespace Genie.Tests
         {
             var response = http.SendAsync(request).Result;
             Url = response.RequestMessage.RequestUri;
+            ContentType = response.Content.Headers.ContentType?.ToString();
             Html = response.Content.ReadAsStringAsync().Result;
             return Html;
         }
