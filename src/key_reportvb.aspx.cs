@@ -1119,8 +1119,8 @@ namespace Evdanix.Genie
 				// in cases where user is updated to a new borrower,
 				// the saved old borrower ID must be replaced,
 				// so have to get page weird way because not
-				// in state
-				string idName = container.ClientID + "_txtBorrID";
+				// in state; the box's own ClientID, as the host renders it
+				string idName = container.FindControl("txtBorrID").ClientID;
 				string url
 					= Global.AppConfig.BrowseURL("Borrower", "BorrName", idName, 1);				
 				return ("&nbsp;<a id=\"" + container.ClientID + "_BrowseLink\" href="

@@ -339,6 +339,7 @@ namespace Genie.Tests
 
                 site.Get("key_report.aspx?AC=QBE_QUERY&QY=find+KeyUserName+CT+lee&Type=user");
                 site.Post(new Dictionary<string, string>(), eventTarget: Link(site, "<td>lee</td>", "Edit"));
+                Assert.Contains("QI=" + Regex.Match(site.Html, "id=\"(\\w*txtBorrID\\w*)\"").Groups[1].Value + "&", site.Html);
                 site.Post(new Dictionary<string, string>(), "ResetPasswordButton");
                 site.Post(new Dictionary<string, string>(), eventTarget: Link(site, "txtUserName", "Update"));
                 Assert.Equal("", KeyRecord("find KeyUserName = 'lee'").KeyUserPassword);
