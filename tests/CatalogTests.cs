@@ -201,7 +201,7 @@ namespace Genie.Tests
                 Assert.Contains("RF=WebPrint", site.Url.Query);
                 Assert.Contains(word + " First", site.Html);
 
-                site.Get("/CartMethods.aspx?action=remove&id=" + first + "&Return=catalog_cart.aspx");
+                site.Get("CartMethods.aspx?action=remove&id=" + first + "&Return=catalog_cart.aspx");
                 site.Get("catalog_cart.aspx?AC=QBE_QUERY");
                 Assert.Contains("The cart is empty.", site.Html);
             }

@@ -68,6 +68,7 @@ namespace Genie.Tests
                 Assert.Equal("de-DE", site.Cookies.GetCookies(site.Url)["UserLocale"].Value);
                 Assert.Contains("Suchtipps", site.Html);
                 Assert.Contains("selected=\"selected\" value=\"de-DE\"", site.Html);
+                Assert.StartsWith("GIF", site.Get(Regex.Match(site.Html, "imgOpac\" src=\"([^\"]*)\"").Groups[1].Value));
             }
         }
 

@@ -159,7 +159,7 @@ namespace Genie.Tests
                     Assert.Matches("<td>" + records + "</td><td>Catalog records</td>", site.Html);
 
                     Statistic(site, "Catalog records", "ViewStats");
-                    Assert.Equal("/catalog_report.aspx?AC=QBE_QUERY&ReportName=CatalogBrief&Type=Statistics&TextbaseName=Catalog", site.Url.PathAndQuery);
+                    Assert.Equal(SiteClient.BaseUrl + "catalog_report.aspx?AC=QBE_QUERY&ReportName=CatalogBrief&Type=Statistics&TextbaseName=Catalog", site.Url.AbsoluteUri);
 
                     Statistic(site, "Catalog records", "PrintStats");
                     Assert.Equal("BookLabel.aspx", site.Page);

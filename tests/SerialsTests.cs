@@ -22,7 +22,7 @@ namespace Genie.Tests
         {
             var doc = new XmlDocument();
             using (var server = new SiteClient())
-                doc.LoadXml(server.Get("ics-wpd/exec/icswppro.dll?AC=QBE_QUERY&TN=Serials&QY=" + WebUtility.UrlEncode("find SerID=" + id)));
+                doc.LoadXml(server.Get("/ics-wpd/exec/icswppro.dll?AC=QBE_QUERY&TN=Serials&QY=" + WebUtility.UrlEncode("find SerID=" + id)));
             return doc.GetElementsByTagName("Record", "*")[0].ChildNodes.Cast<XmlNode>().Where(n => n.InnerText != "")
                 .GroupBy(n => n.LocalName).ToDictionary(g => g.Key, g => g.Select(n => n.InnerText).ToList());
         }
@@ -186,7 +186,7 @@ namespace Genie.Tests
                     Assert.Contains("Items was updated", cataloger.Html);
                     string catId = record["SerCatID"][0];
                     var items = new XmlDocument();
-                    items.LoadXml(cataloger.Get("ics-wpd/exec/icswppro.dll?AC=QBE_QUERY&TN=Items&QY=" + WebUtility.UrlEncode("find ItemCatID=" + catId)));
+                    items.LoadXml(cataloger.Get("/ics-wpd/exec/icswppro.dll?AC=QBE_QUERY&TN=Items&QY=" + WebUtility.UrlEncode("find ItemCatID=" + catId)));
                     Assert.Equal("3", items.GetElementsByTagName("ItemVolume", "*")[0].InnerText);
                     Assert.Equal("1", items.GetElementsByTagName("ItemIssue", "*")[0].InnerText);
                 }

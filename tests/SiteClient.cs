@@ -7,11 +7,11 @@ using System.Text.RegularExpressions;
 
 namespace Genie.Tests
 {
-    // Drives the running site (./start; GENIE_URL, default http://127.0.0.1:8080/) as a browser
+    // Drives the running site (./start; GENIE_URL, default http://127.0.0.1:8080/genie/) as a browser
     // would: cookies, redirects, and postbacks of the page's own form.
     public class SiteClient : IDisposable
     {
-        public static readonly string BaseUrl = Environment.GetEnvironmentVariable("GENIE_URL") ?? "http://127.0.0.1:8080/";
+        public static readonly string BaseUrl = Environment.GetEnvironmentVariable("GENIE_URL") ?? "http://127.0.0.1:8080/genie/";
         public readonly CookieContainer Cookies = new CookieContainer();
         private readonly HttpClient http;
         public Uri Url;
@@ -63,7 +63,7 @@ namespace Genie.Tests
 
         // The textbase server's reply to a query, asked past the site.
         public string Wpp(string textbase, string query) =>
-            Get("ics-wpd/exec/icswppro.dll?AC=QBE_QUERY&TN=" + textbase + "&QY=" + WebUtility.UrlEncode(query));
+            Get("/ics-wpd/exec/icswppro.dll?AC=QBE_QUERY&TN=" + textbase + "&QY=" + WebUtility.UrlEncode(query));
 
         public string Page => Url.AbsolutePath.Substring(Url.AbsolutePath.LastIndexOf('/') + 1);
 

@@ -27,8 +27,8 @@ namespace Genie.Tests
             // The SOAP URLs are application settings, which Mono reads from the host's own config.
             var settings = (SettingsBase)typeof(Evdanix.Genie.Global).Assembly.GetType("Evdanix.Genie.Properties.Settings")
                 .GetProperty("Default").GetValue(null);
-            settings["Genie_GenieKeySOAP_GenieKey_SOAP"] = SiteClient.BaseUrl + "ics-wpd/soap/GenieKey_input.icx";
-            settings["Genie_TextbaseSOAP_Textbase_SOAP"] = SiteClient.BaseUrl + "ics-wpd/soap/Textbase_input.icx";
+            settings["Genie_GenieKeySOAP_GenieKey_SOAP"] = new Uri(Site, "/ics-wpd/soap/GenieKey_input.icx").ToString();
+            settings["Genie_TextbaseSOAP_Textbase_SOAP"] = new Uri(Site, "/ics-wpd/soap/Textbase_input.icx").ToString();
         }
 
         // A fresh request of 'page' signed in with 'role'.

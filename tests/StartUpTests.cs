@@ -143,7 +143,7 @@ namespace Genie.Tests
         {
             using (var site = SiteClient.SignedIn("staff", "staff", "PopHelp.aspx?hid=20000&htp=CSHW"))
             {
-                Assert.Contains("src=\"/en-US/GenieWebHelp.htm#20000\"", site.Html);
+                Assert.Contains("src=\"" + new System.Uri(SiteClient.BaseUrl).AbsolutePath + "en-US/GenieWebHelp.htm#20000\"", site.Html);
                 Assert.Contains("id=\"20000\"", site.Get("en-US/GenieWebHelp.htm"));
             }
             using (var site = SiteClient.SignedIn("staff", "staff", "calendar_popup.aspx?QI=QI1"))
