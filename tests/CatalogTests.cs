@@ -123,6 +123,7 @@ namespace Genie.Tests
                 Assert.Contains("id=\"EditScreenControl1_serial\" class=\"PageContent\" style=\"display:none;\"", site.Html);
                 site.Post(Values("__EVENTARGUMENT", "1"), null, "EditScreenControl1$MultiPage1");
                 Assert.Contains("id=\"EditScreenControl1_record\" class=\"PageContent\" style=\"display:none;\"", site.Html);
+                Assert.StartsWith("GIF", site.Get(Regex.Match(site.Html, "<img src=\"([^\"]*tab_left_icon.gif)\"").Groups[1].Value));
 
                 site.Get("catalog_edit.aspx?RecordID=" + copy);
                 site.Post(Values(), "EditScreenControl1$delete");

@@ -120,9 +120,11 @@ namespace ComponentArt.Web.UI
 				+ (width.IsEmpty ? "" : "width:" + Css(width) + ";") + (height.IsEmpty ? "" : "height:" + Css(height)) + "\" />";
 		}
 
+		// A relative URL is taken from the page's folder (the application's), not from the
+		// user control that holds the strip.
 		private string Url(string url)
 		{
-			return ResolveClientUrl((ImagesBaseUrl ?? "") + url);
+			return Page.ResolveUrl((ImagesBaseUrl ?? "") + url);
 		}
 
 		internal static string Css(Unit unit)
