@@ -99,6 +99,9 @@ namespace Genie.Tests
                 site.Post(Values("txtOrdCatTitle", word + " Three", "txtOrdListPrice", "5"), "EditScreenControl1$additem");
                 site.Post(Values(), "EditScreenControl1$add");
                 Assert.Contains("Order number is required.", site.Html);
+                // the calendar button is an image big enough to see and click (GIF width at byte 6)
+                string calendar = site.Get(Regex.Match(site.Html, "src=\"([^\"]*btn_calendar.gif)\"").Groups[1].Value);
+                Assert.True(calendar.StartsWith("GIF") && calendar[6] >= 16);
                 Assert.Contains("setCount=\"0\"", site.Wpp("Orders", "find OrdCatTitle ct " + word + " Three"));
             }
         }
