@@ -69,6 +69,7 @@ namespace Genie.Tests
                 Assert.Contains("Suchtipps", site.Html);
                 Assert.Equal("text/html; charset=utf-8", site.ContentType);
                 Assert.Contains("selected=\"selected\" value=\"de-DE\"", site.Html);
+                Assert.StartsWith("GIF", site.Get(Regex.Match(site.Html, "imgOpac\" src=\"([^\"]*)\"").Groups[1].Value));
             }
         }
 
