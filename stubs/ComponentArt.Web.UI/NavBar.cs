@@ -29,10 +29,12 @@ namespace ComponentArt.Web.UI
 		public override void DataBind()
 		{
 			base.DataBind();
-			Items.Clear();
+			// Without a document (a page's DataBind reaching the menu on a postback) the items
+			// from view state are kept.
 			XmlDocument document = DataSource as XmlDocument;
 			if (document != null && document.DocumentElement != null)
 			{
+				Items.Clear();
 				Fill(Items, document.DocumentElement);
 			}
 		}
