@@ -1,10 +1,15 @@
 <%@ Page Language="C#" AutoEventWireup="false" Inherits="Evdanix.Genie.GenieAbout" %>
 <%@ Import Namespace="Evdanix.Genie.Utilities" %>
+<%@ Register TagPrefix="genie" TagName="Navbar" Src="UserControls/NavbarUserControl.ascx" %>
 <!DOCTYPE html>
 <html>
 <head><title><%# PageTitle %></title></head>
 <body>
 <form id="Form1" runat="server">
+<table>
+<tr>
+<td valign="top"><genie:Navbar ID="NavbarUserControl1" runat="server" /></td>
+<td valign="top">
 <asp:Image ID="LogoImage" runat="server" AlternateText="Logo" />
 <h1><%# PageTitle %></h1>
 <asp:Label ID="Platform" runat="server" />
@@ -16,6 +21,9 @@
 <p><asp:Label ID="ErrLabel" runat="server" Visible="false" /></p>
 <asp:Button ID="btnReset" runat="server" Visible="false" Text="<%$ Resources:GlobalResource, ButtonText_Reset %>" />
 <asp:Button ID="btnClose" runat="server" Text="<%$ Resources:GlobalResource, ButtonText_Close %>" />
+</td>
+</tr>
+</table>
 </form>
 </body>
 </html>

@@ -1,4 +1,5 @@
 <%@ Page Language="C#" AutoEventWireup="false" Inherits="Evdanix.Genie.Loans_Edit" %>
+<%@ Register TagPrefix="genie" TagName="Navbar" Src="UserControls/NavbarUserControl.ascx" %>
 <%@ Register TagPrefix="genie" TagName="EditScreen" Src="UserControls/EditScreenControl.ascx" %>
 <!DOCTYPE html>
 <html>
@@ -11,9 +12,16 @@ function NewWindow(url, name, w, h) {
 </head>
 <body>
 <form id="EditForm" runat="server">
+<table>
+<tr>
+<td valign="top"><genie:Navbar ID="NavbarUserControl1" runat="server" /></td>
+<td valign="top">
 <genie:EditScreen ID="EditScreenControl1" runat="server" />
 <h2><asp:Label ID="EditTipsHead" runat="server" /></h2>
 <p><asp:Label ID="EditTipsBody" runat="server" /></p>
+</td>
+</tr>
+</table>
 </form>
 </body>
 </html>

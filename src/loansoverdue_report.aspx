@@ -1,10 +1,15 @@
 <%@ Page Language="C#" AutoEventWireup="false" Inherits="Evdanix.Genie.loansoverdue_report" %>
 <%@ Import Namespace="System.Data" %>
+<%@ Register TagPrefix="genie" TagName="Navbar" Src="UserControls/NavbarUserControl.ascx" %>
 <!DOCTYPE html>
 <html>
 <head><title><%# PageTitle %></title></head>
 <body>
 <form id="form1" runat="server">
+<table>
+<tr>
+<td valign="top"><genie:Navbar ID="NavbarUserControl1" runat="server" /></td>
+<td valign="top">
 <input id="QueryStringCtrl" type="hidden" runat="server" />
 <p><asp:Image ID="Image1" runat="server" ImageUrl="images/arrow.gif" AlternateText="" />
 <asp:HyperLink ID="HyperLink1" runat="server" NavigateUrl="loans_search.aspx" /></p>
@@ -27,6 +32,9 @@
 </Columns>
 </asp:DataGrid>
 </asp:Panel>
+</td>
+</tr>
+</table>
 </form>
 </body>
 </html>

@@ -1,4 +1,5 @@
 <%@ Page Language="C#" AutoEventWireup="false" Inherits="Evdanix.Genie.Serials_Setup" %>
+<%@ Register TagPrefix="genie" TagName="Navbar" Src="UserControls/NavbarUserControl.ascx" %>
 <%@ Register TagPrefix="genie" TagName="EditScreen" Src="UserControls/EditScreenControl.ascx" %>
 <!DOCTYPE html>
 <html>
@@ -8,6 +9,7 @@
 <table>
 <tr>
 <td id="LeftNavArea" runat="server" valign="top">
+<genie:Navbar ID="NavbarUserControl1" runat="server" />
 <h2><asp:Label ID="EditTipsHead" runat="server" /></h2>
 <p><asp:Label ID="EditTipsBody" runat="server" /></p>
 </td>

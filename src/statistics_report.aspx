@@ -1,9 +1,14 @@
 <%@ Page Language="C#" AutoEventWireup="false" Inherits="Evdanix.Genie.statistics_report" %>
+<%@ Register TagPrefix="genie" TagName="Navbar" Src="UserControls/NavbarUserControl.ascx" %>
 <!DOCTYPE html>
 <html>
 <head><title><%# PageTitle %></title></head>
 <body>
 <form id="Form1" runat="server">
+<table>
+<tr>
+<td valign="top"><genie:Navbar ID="NavbarUserControl1" runat="server" /></td>
+<td valign="top">
 <h1><asp:Label ID="lblPageHeader" runat="server" /></h1>
 <p><asp:Label ID="ErrLabel" runat="server" /></p>
 <asp:Panel ID="UpdatePanel" runat="server">
@@ -19,6 +24,9 @@
   </Columns>
 </asp:GridView>
 </asp:Panel>
+</td>
+</tr>
+</table>
 </form>
 </body>
 </html>

@@ -166,6 +166,13 @@ namespace Genie.Tests
             }
             using (var site = SiteClient.SignedIn("cataloger", "cataloger", "ConfigurePage.aspx"))
                 Assert.DoesNotContain("key_search.aspx", site.Html);
+            // Each staff page has the menu, opened at its own group (ExpandPageList), also after a postback.
+            using (var site = SiteClient.SignedIn("staff", "staff", "loans_checkout.aspx"))
+            {
+                Assert.Contains(">Circulation</a><div class=\"NavGroupItems\">", site.Html);
+                site.Post(new Dictionary<string, string>());
+                Assert.Contains(">Circulation</a><div class=\"NavGroupItems\">", site.Html);
+            }
         }
     }
 }
