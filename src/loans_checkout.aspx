@@ -3,7 +3,16 @@
 <%@ Register TagPrefix="genie" TagName="EditScreen" Src="UserControls/EditScreenControl.ascx" %>
 <!DOCTYPE html>
 <html>
-<head><title><%# PageTitle %></title></head>
+<head><title><%# PageTitle %></title>
+<script type="text/javascript">
+function NewWindow(url, name, w, h) {
+  return window.open(url, name, 'width=' + w + ',height=' + h + ',resizable=yes,scrollbars=yes');
+}
+function checkStatus() {
+  return true;
+}
+</script>
+</head>
 <body>
 <form id="Form1" runat="server">
 <table>
