@@ -4,6 +4,8 @@
 <%@ Register TagPrefix="genie" TagName="ActionBar" Src="ActionBar.ascx" %>
 <style type="text/css">.display_none { display: none; }</style>
 <script type="text/javascript">
+// read by the index browser links
+var myRootDirectory = location.pathname.substring(0, location.pathname.lastIndexOf('/')), OpenerName = window.name;
 function NewWindow(url, name, w, h) {
   return window.open(url, name, 'width=' + w + ',height=' + h + ',resizable=yes,scrollbars=yes');
 }
