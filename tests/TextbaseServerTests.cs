@@ -33,7 +33,7 @@ namespace Genie.Tests
             Assert.Equal(new[] { "1", "2", "3" }, Seeded(loans, "find LoanItemBC = B000*"));
             Assert.Equal(new[] { "1", "3" }, Seeded(loans, "find LoanDateDue < '14 Dec 2026'"));
             Assert.Equal(new[] { "2", "3" }, Seeded(loans, "find LoanID = 2:3"));
-            Assert.Equal(new[] { "2", "4" }, Seeded(loans, "find ((LoanDateDue) ct \"17 Dec 2026\":\"21 Dec 2026\")"));
+            Assert.Equal(new[] { "2", "4" }, Seeded(loans, "find ((LoanDateCreated) ct \"5 Dec 2026\":\"10 Dec 2026\")"));
             Assert.Equal(new[] { "3", "1", "2" }, Seeded(new SupplierTextbase(), "find SuppID = 1:3", new[] { "SuppName" }));
             Assert.Empty(Seeded(loans, "find LoanItemBC = NOSUCH"));
         }
