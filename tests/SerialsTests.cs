@@ -41,14 +41,15 @@ namespace Genie.Tests
             }
         }
 
-        // Generates expected issues on the arrival pattern screen; returns the Issues expected box.
-        private static string Generate(SiteClient site, string id, string pattern, string start, string months,
+        // Generates expected issues on the arrival pattern screen; returns the entries of the Issues expected box.
+        private static string[] Generate(SiteClient site, string id, string pattern, string start, string months,
             string volume = "", string issue = "", string perVolume = "")
         {
             site.Get("serials_setup.aspx?RecordID=" + id);
             site.Post(Values("txtCatSerFrequency.SerCatID", pattern, "txtSerDateStart", start, "txtserialduration", months,
                 "txtstartvolume", volume, "txtstartissue", issue, "txtissuespervolume", perVolume), "generatedates");
-            return WebUtility.HtmlDecode(Regex.Match(site.Html, "<textarea[^>]*txtSerDatesDue\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline).Groups[1].Value);
+            return WebUtility.HtmlDecode(Regex.Match(site.Html, "<textarea[^>]*txtSerDatesDue\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline).Groups[1].Value)
+                .Split('\n').Select(d => d.Trim().TrimStart('*')).Where(d => d != "").ToArray();
         }
 
         // A new serial from supplier Periodicals Direct with the given issues expected, monthly from 1 Jan 2027.
@@ -77,10 +78,10 @@ namespace Genie.Tests
                 Assert.Contains("selected=\"selected\" value=\"M1\">Monthly", site.Html);
                 Assert.Contains("value=\"Close\"", site.Html);
 
-                string due = Generate(site, id, "D7", "6 Jan 2027", "1", "", "1");
+                string[] due = Generate(site, id, "D7", "6 Jan 2027", "1", "", "1");
                 Assert.Contains("The issue dates were generated", site.Html);
                 Assert.Equal(new[] { "6 Jan 2027; no.1", "13 Jan 2027; no.2", "20 Jan 2027; no.3", "27 Jan 2027; no.4", "3 Feb 2027; no.5" },
-                    due.Split('\n').Select(d => d.Trim().TrimStart('*')).Where(d => d != ""));
+                    due);
                 site.Post(Values(), "EditScreenControl1$save");
                 Assert.Contains("The record was updated", site.Html);
                 var record = Serial(site, id);
@@ -273,8 +274,7 @@ namespace Genie.Tests
             using (var site = SiteClient.SignedIn("staff", "staff", "serials_search.aspx"))
             {
                 string id = NewSerial(Unique("Frequencies"));
-                Func<string, string[]> dates = pattern => Generate(site, id, pattern, "15 Jan 2027", "12")
-                    .Split('\n').Select(d => d.Trim().TrimStart('*')).Where(d => d != "").ToArray();
+                Func<string, string[]> dates = pattern => Generate(site, id, pattern, "15 Jan 2027", "12");
                 var weekly = dates("D7");
                 Assert.Equal(53, weekly.Length);
                 Assert.Equal(new[] { "15 Jan 2027", "22 Jan 2027" }, weekly.Take(2));
@@ -296,11 +296,11 @@ namespace Genie.Tests
             {
                 string id = NewSerial(Unique("Numbering"));
                 Assert.Equal(new[] { "1 Nov 2027; v.9 no.11", "1 Dec 2027; v.9 no.12", "1 Jan 2028; v.10 no.1" },
-                    Generate(site, id, "M1", "1 Nov 2027", "3", "9", "11", "12").Split('\n').Select(d => d.Trim().TrimStart('*')).Where(d => d != ""));
+                    Generate(site, id, "M1", "1 Nov 2027", "3", "9", "11", "12"));
                 Assert.Equal(new[] { "1 Nov 2027; no.7", "1 Dec 2027; no.8" },
-                    Generate(site, id, "M1", "1 Nov 2027", "2", "", "7").Split('\n').Select(d => d.Trim().TrimStart('*')).Where(d => d != ""));
+                    Generate(site, id, "M1", "1 Nov 2027", "2", "", "7"));
                 Assert.Equal(new[] { "1 Nov 2027" },
-                    Generate(site, id, "Y1", "1 Nov 2027", "12").Split('\n').Select(d => d.Trim().TrimStart('*')).Where(d => d != ""));
+                    Generate(site, id, "Y1", "1 Nov 2027", "12"));
             }
         }
 
