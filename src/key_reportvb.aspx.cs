@@ -249,6 +249,10 @@ namespace Evdanix.Genie
 
 		private void DoQuery()
 		{
+			//load in schema 
+			key_report.SetSchema(this.GroupData);
+			key_report.SetSchema(this.KeyData);
+
 			// only read the session if HTML has been reset
 			if(this.QueryStringCtrl.Value == "")
 			{
@@ -266,10 +270,6 @@ namespace Evdanix.Genie
 			{
 				this.QueryString = this.QueryStringCtrl.Value;
 			}
-		
-			//load in schema 
-			key_report.SetSchema(this.GroupData);
-			key_report.SetSchema(this.KeyData);
 
 			try
 			{

@@ -30,6 +30,7 @@ namespace Evdanix.Genie {
 
             Functions.DecrementNumberOfUsers();
             Keys.SetCurrentRole("");
+            Keys.SetCurrentBorrID("");
 			// The catalogue cart is cleared so the next user on this session starts empty.
 			Session["CatalogCart"] = null;
 			// Redirects to the application root on the configured host.

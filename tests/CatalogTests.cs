@@ -196,6 +196,9 @@ namespace Genie.Tests
 
                 string subject = Unique("Reading list ");
                 site.Post(Values("ActionList", "EmailText"), "GoButton");
+                // the focus script reaches the box through the form's name
+                Assert.Contains("document.form1['EmailSender'].focus()", site.Html);
+                Assert.Contains("<form name=\"form1\"", site.Html);
                 site.Post(Values("EmailSender", "cataloger@library.test", "EmailTo", "reader@library.test", "EmailSubject", subject), "EmailSendButton");
                 Assert.Contains("The cart was sent to reader@library.test.", site.Html);
                 Assert.Contains(Directory.GetFiles("/tmp/genie-mail", "*.eml"), f => File.ReadAllText(f).Contains("Subject: " + subject));

@@ -212,8 +212,8 @@ namespace Genie.Tests
                 // the boxes as the Overdue check box's script fills them
                 site.Search("loans_search.aspx", "QI2", item, "QI3", "<\"" + Today + "\"", "QB4", "NOT", "QI4", "=*");
                 Assert.Contains("1 record(s) found", site.Html);
-                site.Search("loans_search.aspx", "QI2", "B0003", "QI3", "<\"" + Day(-30) + "\"", "QB4", "NOT", "QI4", "=*");
-                Assert.DoesNotContain("B0003", site.Html);
+                site.Search("loans_search.aspx", "QI2", item, "QI3", "<\"" + Day(-6) + "\"", "QB4", "NOT", "QI4", "=*");
+                Assert.Contains("0 record(s) found", site.Html);
 
                 site.Get("statistics_report.aspx");
                 var rows = Regex.Matches(site.Html, "<tr>\\s*<td>[^<]*</td><td>([^<]*)</td>").Cast<Match>().Select(m => m.Groups[1].Value).ToList();

@@ -109,6 +109,8 @@ namespace Genie.Tests
                 Assert.DoesNotContain(word + " One", site.Html);
 
                 site.Post(Values("ActionList", "Request"), "GoButton");
+                Assert.Contains("document.form1['RequestSender'].focus()", site.Html);
+                Assert.Contains("<form name=\"form1\"", site.Html);
                 site.Post(Values("RequestSender", "pat.quinn@example.org", "RequestMessage", "Please keep it"), "RequestSendButton");
                 Assert.Contains("The cart was sent to library@library.example.", site.Html);
 
@@ -207,6 +209,11 @@ namespace Genie.Tests
                 site.Post(Values("UserName", "pat", "UserPass", "pat"), "LoginBtn");
                 Assert.Equal("UserData.aspx", site.Page);
                 Assert.Contains("Pat Quinn", site.Html);
+                // after sign-out the next visitor is asked to sign in again
+                site.Get("logout.aspx");
+                site.Get("opac.aspx");
+                site.Get("UserData.aspx?AC=QBE_QUERY&Type=UserData");
+                Assert.Contains("No borrower is linked to your login.", site.Html);
             }
         }
 

@@ -55,17 +55,23 @@ namespace Genie.Tests
             return found.FirstOrDefault();
         }
 
+        // A loan of the borrower, due two weeks before today and not returned; returns its ID.
+        private static string OverdueLoan(LoanTextbase loans, string borrower, string catalogue, string item)
+        {
+            loans.CreateRecord("");
+            loans.PutEntriesX("LoanBorrID", borrower);
+            loans.PutEntriesX("LoanCatID", catalogue);
+            loans.PutEntriesX("LoanItemBC", item);
+            loans.PutEntriesX("LoanDateDue", DateTime.Today.AddDays(-13).ToString("d MMM yyyy", System.Globalization.CultureInfo.InvariantCulture));
+            return loans.AddSingle();
+        }
+
         [Fact]
         public void BatchPrintLaysOutAStatisticAndAResultSetIntoPagesAndSwitchesReports()
         {
             SiteContext.Request();
             var loans = new LoanTextbase();
-            loans.CreateRecord("");
-            loans.PutEntriesX("LoanBorrID", "2");
-            loans.PutEntriesX("LoanCatID", "3");
-            loans.PutEntriesX("LoanItemBC", "B0004");
-            loans.PutEntriesX("LoanDateDue", "1 Dec 2026");
-            string id = loans.AddSingle();
+            string id = OverdueLoan(loans, "2", "3", "B0004");
             try
             {
                 using (var site = SiteClient.SignedIn("staff", "staff", Stats))
@@ -151,6 +157,8 @@ namespace Genie.Tests
             catalog.PutEntriesX("CatTitle", "Statistics Test Title");
             catalog.PutEntriesX("CatCallNumber", "001 STA");
             string id = catalog.AddSingle();
+            var loans = new LoanTextbase();
+            string loan = OverdueLoan(loans, "1", "1", "B0001");
             try
             {
                 using (var site = SiteClient.SignedIn("cataloger", "cataloger", Stats))
@@ -176,6 +184,7 @@ namespace Genie.Tests
             finally
             {
                 catalog.DeleteX("find CatID = " + id, new[] { "CatID" });
+                loans.DeleteX("find LoanID = " + loan, new[] { "LoanID" });
             }
         }
 
@@ -190,6 +199,9 @@ namespace Genie.Tests
             {
                 string browse = Regex.Match(WebUtility.HtmlDecode(site.Html), "NewWindow\\('(/EvdanixBrowse/[^']*QF=KeyGroupName[^']*)'").Groups[1].Value;
                 Assert.Contains("pick(&quot;Circulation&quot;)", site.Get(browse + "/&Opener=Form1"));
+                site.Get("key_search.aspx");
+                site.Post(new Dictionary<string, string>(), "SubmitButton");    // login type Any, all blank: no rows
+                Assert.Contains("Security and Logins", site.Html);
                 site.Get("key_search.aspx");
                 site.Post(new Dictionary<string, string> { { "QI1", "user" } }, "SubmitButton");
                 Assert.Equal("key_report.aspx", site.Page);

@@ -200,7 +200,7 @@ namespace Genie.Tests
             using (var site = SiteClient.SignedIn("staff", "staff", "serials_search.aspx"))
             {
                 string title = Unique("Digest");
-                string id = SetUpSerial(site, title, 1);
+                string id = SetUpSerial(site, title, 2);
                 site.Search("serials_search.aspx?Type=routemanage&BorrID=3", "QI0", title, "QI2", "");
                 site.Post(Values("ReportControl1$SearchResultGrid$ctl02$chkSelection", "on"), null, "ReportControl1$TopActionBar$AddButton");
                 Assert.Contains("Route list was updated in 1 of 1 records", site.Html);
@@ -212,7 +212,9 @@ namespace Genie.Tests
                 site.Get("serials_edit.aspx?RecordID=" + id);
                 site.Post(Values("txtSerRouteList", "Priya Patel\r\nTom Brown"), "EditScreenControl1$save");
                 site.Post(Values(), null, "EditScreenControl1$checkinserial");
+                site.Post(Values(), null, "EditScreenControl1$checkinserial");
                 site.Post(Values(), "EditScreenControl1$save");
+                Assert.Equal(new[] { "1 Feb 2027; v.3 no.2", "1 Jan 2027; v.3 no.1" }, Entries(Serial(site, id), "SerDateToRoute"));
                 site.Get("route_print.aspx?RecordID=" + id);
                 Assert.Contains("Priya Patel<br />Tom Brown", site.Html);
                 Assert.Contains("<b>" + title + "</b>", site.Html);
@@ -241,6 +243,7 @@ namespace Genie.Tests
                 Assert.Equal("batch_print.aspx", site.Page);
                 Assert.Contains("Issue:", site.Html);
                 Assert.Contains("1 Jan 2027; v.3 no.1", site.Html);
+                Assert.Contains("1 Feb 2027; v.3 no.2", site.Html);
                 site.Post(Values(), "MarkAsRouted");
                 Assert.Contains("The routing dates were cleared", site.Html);
                 Assert.Empty(Entries(Serial(site, id), "SerDateToRoute"));
