@@ -123,8 +123,8 @@ namespace Genie.Tests
                 if (name == null || type == "submit" || type == "button" || type == "image"
                     || ((type == "checkbox" || type == "radio") && !m.Value.Contains("checked")))
                     continue;
-                // a browser drops the line breaks of a one-line box
-                form[name] = type == "text" ? Regex.Replace(Attr(m.Value, "value") ?? "", "[\r\n]", "") : Attr(m.Value, "value") ?? "";
+                string value = Attr(m.Value, "value") ?? "";
+                form[name] = type == "text" ? Regex.Replace(value, "[\r\n]", "") : value;    // a browser drops the line breaks of a one-line box
             }
             return form;
         }
