@@ -41,6 +41,7 @@ namespace Evdanix.Genie
 
                 //after logging off set the user keys to empty
                 Keys.SetCurrentRole(string.Empty);
+                Keys.SetCurrentBorrID(string.Empty);
 
                 // Setting a past expiry makes the browser delete the saved return-address cookie,
                 // so a later sign-in does not send the user back to the page that was denied.

@@ -179,12 +179,20 @@ namespace Genie.Tests
         {
             string word = Unique("Lovage");
             AddRecord(word + " Treasury", word);
-            using (var site = SiteClient.SignedIn("pat", "pat"))
+            // From the catalogue (signed in as Public) My account offers the sign-in form, then the patron's own account.
+            using (var site = new SiteClient())
             {
+                site.Get("opac.aspx");
+                site.Get("UserData.aspx?AC=QBE_QUERY&Type=UserData");
+                Assert.Contains("No borrower is linked to your login.", site.Html);
+                site.Get("login.aspx");
+                site.Post(Values("UserName", "pat", "UserPass", "pat"), "LoginBtn");
+                Assert.Equal("UserData.aspx", site.Page);
+                Assert.Contains("Pat Quinn", site.Html);
+
                 CheckOut(site, "P1003", word);
                 site.Get("UserData.aspx?AC=QBE_QUERY&Type=UserData");
                 Assert.Contains("My details", site.Html);
-                Assert.Contains("Pat Quinn", site.Html);
                 Assert.Contains("P1003", site.Html);
                 Assert.Contains("My loans", site.Html);
                 Assert.Contains(word + " Treasury", site.Html);
@@ -198,17 +206,7 @@ namespace Genie.Tests
                 site.Post(Values("SubjectLine", subject, "Message", "When do you open?"), "SendEmailButton");
                 Assert.Contains("The e-mail was sent.", site.Html);
                 Assert.True(Mailed(subject));
-            }
-            // From the catalogue (signed in as Public) My account offers the sign-in form, then the patron's own account.
-            using (var site = new SiteClient())
-            {
-                site.Get("opac.aspx");
-                site.Get("UserData.aspx?AC=QBE_QUERY&Type=UserData");
-                Assert.Contains("No borrower is linked to your login.", site.Html);
-                site.Get("login.aspx");
-                site.Post(Values("UserName", "pat", "UserPass", "pat"), "LoginBtn");
-                Assert.Equal("UserData.aspx", site.Page);
-                Assert.Contains("Pat Quinn", site.Html);
+
                 // after sign-out the next visitor is asked to sign in again
                 site.Get("logout.aspx");
                 site.Get("opac.aspx");

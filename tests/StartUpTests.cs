@@ -79,6 +79,14 @@ namespace Genie.Tests
         {
             using (var site = SiteClient.SignedIn("staff", "staff", "ConfigurePage.aspx"))
                 Assert.Equal("access_denied.aspx", site.Page);
+            // the page signs the user out, and a patron's borrower goes with her
+            using (var site = SiteClient.SignedIn("pat", "pat", "catalog_search.aspx"))
+            {
+                Assert.Equal("access_denied.aspx", site.Page);
+                site.Get("opac.aspx");
+                site.Get("UserData.aspx?AC=QBE_QUERY&Type=UserData");
+                Assert.Contains("No borrower is linked to your login.", site.Html);
+            }
         }
 
         [Fact]
