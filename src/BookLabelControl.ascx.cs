@@ -118,7 +118,7 @@ namespace Evdanix.Genie
             // Returns the largest Left + Width over all text areas, 0 when there are none; e.g.
             // areas at 0+2 and 1.5+1 give 2.5.
             decimal panelWidth = 0;
-            for (int j = 0; j < labelInfo.TextAreaList.Count; j++)
+            for (int j = 0; labelInfo.TextAreaList != null && j < labelInfo.TextAreaList.Count; j++)
             {
                 TextArea textArea = (TextArea)labelInfo.TextAreaList[j];
                 if (textArea != null)
@@ -175,7 +175,8 @@ namespace Evdanix.Genie
                 // its fixed Display text, and anything else yields an empty value.
                 if (labelField.Name != "")
                 {
-                    labelResult = GetEntriesX((XmlElement)node, labelField.Name);
+                    // Each entry is encoded, while the separator between entries stays a line break.
+                    labelResult = System.Web.HttpUtility.HtmlEncode(GetEntriesX((XmlElement)node, labelField.Name)).Replace(System.Web.HttpUtility.HtmlEncode(Utils.ReportSeparator), Utils.ReportSeparator);
                 }
                 else if (labelField.PreDefinedTag == "%%Label")
                 {
