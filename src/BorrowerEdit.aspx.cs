@@ -95,7 +95,7 @@ namespace Evdanix.Genie
             EditTipsHead.Text = ResUtil.GetString("ScreenTips_EditHeader");
             EditTipsBody.Text = ResUtil.GetString("ScreenTips_EditBody");
 
-            if (!String.IsNullOrEmpty(Request.Params["RecordID"]))
+            if (Utils.IsPlainID(Request.Params["RecordID"]))
             {
                 thisID = Request.Params["RecordID"];
                 nRecordOffset = GetOffset(thisID);
@@ -350,7 +350,7 @@ namespace Evdanix.Genie
                         sDisplayErr = "ErrorText_RecordIdNone";
                     else
                         sDisplayErr = "ErrorText_RecordIdMultiple";
-                    sErrMsg = sErrMsg + ResUtil.GetString(sDisplayErr, thisID);
+                    sErrMsg = sErrMsg + ResUtil.GetString(sDisplayErr, HttpUtility.HtmlEncode(thisID));
                     EditScreenControl1.UpdateMessage(sErrMsg, EditScreenControl.MessageType.error);
                 }
             }
@@ -674,6 +674,7 @@ namespace Evdanix.Genie
             {
                 EditScreenControl1.UpdateMessage(ResUtil.GetString("ErrorText_RecordLoad") + "<br />" + err.Message, EditScreenControl.MessageType.error);
                 Utils.LogErrors(err);
+                return true;
             }
             if (hasLoans)
             {

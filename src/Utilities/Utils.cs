@@ -446,6 +446,20 @@ namespace Evdanix.Genie.Utilities {
 			return false;
 		}
 
+		// A record ID taken from a request goes into a find command, so only letters and digits
+		// are let through.
+		public static bool IsPlainID(string ID) {
+			if (string.IsNullOrEmpty(ID)) {
+				return false;
+			}
+			foreach (char c in ID) {
+				if (!char.IsLetterOrDigit(c)) {
+					return false;
+				}
+			}
+			return true;
+		}
+
 		public static int GetCartCount() {
 			DataTable catCart = (DataTable) HttpContext.Current.Session["CatalogCart"];
 			if ((catCart != null) && (catCart.Rows.Count > 0)) {
