@@ -69,9 +69,8 @@ namespace Evdanix.Genie
 			}
 			else
 			{
-				// Otherwise the request's referrer is used; a request sent without one leaves
-				// UrlReferrer null.
-				referrer = Request.UrlReferrer.ToString();
+				// Otherwise the request's referrer is used, and without one the catalogue search.
+				referrer = Request.UrlReferrer != null ? Request.UrlReferrer.ToString() : "catalog_search.aspx";
 			}
 			Response.Redirect(referrer);
 
