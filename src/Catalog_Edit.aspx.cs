@@ -72,7 +72,7 @@ namespace Evdanix.Genie
 			EditTipsBody.Text = ResUtil.GetString("ScreenTips_EditBody");
 
 			// get RecordID from querystring
-			if (Request.Params["RecordID"] != null && Request.Params["RecordID"] != "")
+			if (Utils.IsPlainID(Request.Params["RecordID"]))
 			{
 				thisID = Request.Params["RecordID"];
 				nRecordOffset = GetOffset(thisID);
@@ -254,7 +254,7 @@ namespace Evdanix.Genie
 					
 					if (Request.Params["UploadMsg"] != null)
 					{
-						tmpString += Request.Params["UploadMsg"];
+						tmpString += Server.HtmlEncode(Request.Params["UploadMsg"]);
 					}
                     EditScreenControl1.UpdateMessage(tmpString, EditScreenControl.MessageType.success);
 				}
@@ -524,11 +524,11 @@ namespace Evdanix.Genie
 					string messageText = ResUtil.GetString("ErrorText_RecordLoad") + " ";
 					if (recordCount == 0)
 					{
-						messageText += ResUtil.GetString("ErrorText_RecordIdNone", thisID);
+						messageText += ResUtil.GetString("ErrorText_RecordIdNone", Server.HtmlEncode(thisID));
 					}
 					else
 					{
-						messageText += ResUtil.GetString("ErrorText_RecordIdMultiple", thisID);
+						messageText += ResUtil.GetString("ErrorText_RecordIdMultiple", Server.HtmlEncode(thisID));
 					}
 					EditScreenControl1.UpdateMessage(messageText, EditScreenControl.MessageType.error);
 				}
