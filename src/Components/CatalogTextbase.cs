@@ -112,6 +112,8 @@ namespace Evdanix.Genie.Components
 			
 			bool addedEntry = false;
 
+			string sPrimaryKey = null;
+
 			//-- Create hashtable of current locations
 
 			Hashtable htFullLocations = new Hashtable();
@@ -130,6 +132,11 @@ namespace Evdanix.Genie.Components
 						// The leading "*" marks the primary location; it is stripped so "*Main"
 						// and "Main" count as one entry.
 						sLoc = sLoc.Remove(0, "*".Length);
+
+						if (sPrimaryKey == null)
+						{
+							sPrimaryKey = sLoc.ToLower();
+						}
 					}
 				
 					//-- Add if it doesn't yet exist
@@ -165,29 +172,39 @@ namespace Evdanix.Genie.Components
 			{			
 				try
 				{
-					// The rewrite follows Hashtable order, so which location comes first, and so
-					// gets the primary flag, is not fixed.
+					// The existing primary location is written first with its flag; otherwise the
+					// rewrite follows Hashtable order, so which location gets the primary flag is not fixed.
 					CreateRecord(sCatID);
 				
 					int n = 0;
+
+					if (sPrimaryKey != null)
+					{
+						sLocationsPlus = "*" + htFullLocations[sPrimaryKey].ToString();
+						n++;
+					}
 					
 					//-- Update the actual DataField
 
 					foreach (string data in htFullLocations.Values)
 					{
-						// Every entry after the first gets "*" too; with entries A, B, C the field
-						// becomes "*A" + sep + "*B" + sep + "*C", while a single entry stays "A".
+						if (sPrimaryKey != null && data.ToLower() == sPrimaryKey)
+						{
+							continue;
+						}
+
+						// Entries are joined by the separator; with entries A, B, C the field
+						// becomes "*A" + sep + "B" + sep + "C", while a single entry stays "A".
 						if (n != 0) 
 						{
 							sLocationsPlus += EditViewSeparator;
-							sLocationsPlus += "*";
 						}
 
 						sLocationsPlus += data;
 						n++;
 					}
 
-					if (n > 1) //-- Add a Primary Location Flag
+					if (n > 1 && sPrimaryKey == null) //-- Add a Primary Location Flag
 					{
 						sLocationsPlus = "*" + sLocationsPlus;
 					}
