@@ -806,6 +806,8 @@ namespace Evdanix.Genie.Components
                         if(bClearOnDelete)
                             strOp = "update";
                         bool bDoneOnce = false;
+                        ClearDocument(); // start the delete set from an empty working doc
+                        xRecord = null;
                         foreach (string sId in aIDs)
                         {
                             if (bDoneOnce || xRecord == null)
@@ -813,6 +815,7 @@ namespace Evdanix.Genie.Components
                             bDoneOnce = true;
                             if (bClearOnDelete)
                             {
+                                AddElement(myKey, sId);
                                 foreach (DataRow dr in tbFieldList.Rows)
                                 {
                                     if (dr["ClearOnDelete"].ToString().ToLower() == "true")
