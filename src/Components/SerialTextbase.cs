@@ -543,9 +543,10 @@ namespace Evdanix.Genie.Components
 						}
 						serHash.Add(serID, dateHash);
 					}
-					else if (dateHash != null) 
+					else 
 					{
-						dateHash.Add(GetDatePart(dueDate), "");
+						dateHash = (Hashtable)serHash[serID];
+						dateHash[GetDatePart(dueDate)] = "";
 					}
 				}
 			}
