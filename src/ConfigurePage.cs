@@ -82,7 +82,7 @@ namespace Evdanix.Genie
                     Username.Text = Global.AppConfig.GetValue("MailUser");
                     string sPass = Global.AppConfig.GetValue("MailPassword");
                     Password.Text = GetObscured(sPass);
-                    PasswordShadow.Text = sPass;
+                    PasswordShadow.Text = GetObscured(sPass);
                 }
             }
             Username.Enabled = SecurityCheckBox.Checked;
@@ -161,7 +161,7 @@ namespace Evdanix.Genie
 	            return "";
 	        }
 	        string sChars = "********************************";
-	        return sChars.Substring(0, sPassword.Length);
+	        return sChars.Substring(0, Math.Min(sPassword.Length, sChars.Length));
 	    }
 
 	}
