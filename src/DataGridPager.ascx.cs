@@ -80,7 +80,7 @@ namespace Evdanix.Genie {
 				// and resets it.
 				int n = PageList.SelectedIndex;
 				InitDropDownList();
-				PageList.SelectedIndex = n;
+				PageList.SelectedIndex = Math.Min(n, PageList.Items.Count - 1);
 				EnableLinks();
 			}
 		}
