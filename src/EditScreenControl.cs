@@ -367,6 +367,24 @@ namespace Evdanix.Genie
 			// first. Without this a second call to SetScreenData would add a second copy of every
 			// title, toolbar and field, and the same IDs would appear twice.
 			this.Controls.Clear();
+			fieldCollection.Clear();
+			fieldList.Clear();
+			sectionTitleContainers.Clear();
+			sectionBodyContainers.Clear();
+			buttonCollection.Clear();
+			linkButtonCollection.Clear();
+			hyperLinkCollection.Clear();
+			labelCollection.Clear();
+			specialBoxCollection.Clear();
+			specialLabelCollection.Clear();
+			this.tabStrip1 = null;
+			this.multiPage1 = null;
+			this.currentTable = null;
+			this.currentRow = null;
+			this.currentCell = null;
+			this.subTable = null;
+			this.subRow = null;
+			this.subCell = null;
 			// screenInfo stays null when no screen matches the name and textbase. In that case the
 			// control renders nothing, and members that read screenInfo directly, such as
 			// SectionVisible, will fail.
@@ -2267,9 +2285,9 @@ namespace Evdanix.Genie
 
 		private LinkButton CreateLinkButton(EditField editField, TableCell tableCell, string name)
 		{
-			// A non-empty ImageURL needs a non-null tableCell. Calls from CreateFieldBox pass
-			// null, so a field with both an image and check-in or skip links would throw here.
-			if (editField.ImageURL != "")
+			// A non-empty ImageURL is drawn only when a tableCell is given. Calls from
+			// CreateFieldBox pass null, so no image is added for those links.
+			if (editField.ImageURL != "" && tableCell != null)
 			{
 				CreateImage(editField, tableCell);
 				Label spaceLine = new Label();
