@@ -152,7 +152,17 @@ namespace Evdanix.Genie
 					destDir += @"\" + fileFilename;
 				}
 
-				lblUploadMsg.Text = "Upload folder: " + destDir + ". ";
+				// The requested folder must be one that the upload links send, from the settings.
+				if (DestDirectory == finalDestDir && Array.IndexOf(new string[] { GenieAppConfig.Instance.GetValue("DocumentFolder"), GenieAppConfig.Instance.GetValue("ImageFolder"), GenieAppConfig.Instance.GetValue("ToCImageFolder") }, DestDirectory) == -1)
+				{
+					throw new InvalidOperationException("Upload folder not allowed.");
+				}
+				if (Utils.IsServerExecutable(fileFilename))
+				{
+					throw new InvalidOperationException("File type not permitted.");
+				}
+
+				lblUploadMsg.Text = "Upload folder: " + HttpUtility.HtmlEncode(destDir) + ". ";
 
 				File.SaveAs(destDir);
    
@@ -582,7 +592,7 @@ namespace Evdanix.Genie
                 }
                 else if (nmRecs > 0)
                 {
-                    query = "find ('" + Genie.Components.SerialTextbase.UserSerToCID + "' = " + tocIDs + ") not ('" + Genie.Components.SerialTextbase.UserSerCatID + "' = " + recordID + ")";
+                    query = "find ('" + Genie.Components.SerialTextbase.UserSerToCID + "' = " + tocIDs + ") not ('" + Genie.Components.SerialTextbase.UserSerCatID + "' = '" + (recordID ?? String.Empty).Replace("'", " ") + "')";
                     resultsX = sTextbase.QueryX(query);
                     nmRecs = sTextbase.NumRecs(resultsX);
                     if (nmRecs == 0)
@@ -605,11 +615,11 @@ namespace Evdanix.Genie
 				exceptTextbase = CatalogTextbase.TextbaseName;
 				if (recordID != String.Empty)
 				{
-					query = "find ('" + FieldName + "' = '" + Path.GetFileName(fName).Replace("'", " ") + "') not (CatID = " + recordID + ")";
+					query = "find ('" + (FieldName ?? String.Empty).Replace("'", " ") + "' = '" + Path.GetFileName(fName).Replace("'", " ") + "') not (CatID = '" + (recordID ?? String.Empty).Replace("'", " ") + "')";
 				}
 				else
 				{
-					query = "find ('" + FieldName + "' = '" + Path.GetFileName(fName.Replace("'", " ")) + "')";
+					query = "find ('" + (FieldName ?? String.Empty).Replace("'", " ") + "' = '" + Path.GetFileName(fName.Replace("'", " ")) + "')";
 				}
 				resultsX = textbase.QueryX(query);
 				nmRecs = textbase.NumRecs(resultsX);
