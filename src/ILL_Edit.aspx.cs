@@ -71,7 +71,7 @@ namespace Evdanix.Genie
 			EditTipsHead.Text = Utilities.ResUtil.GetString("ScreenTips_EditHeader");
 			EditTipsBody.Text = Utilities.ResUtil.GetString("ScreenTips_EditBody");
 
-			if (!String.IsNullOrEmpty(Request.Params["RecordID"]))
+			if (Utilities.Utils.IsPlainID(Request.Params["RecordID"]))
 			{
 				thisID = Request.Params["RecordID"];
 				nRecordOffset = GetOffset(thisID);
@@ -453,7 +453,7 @@ namespace Evdanix.Genie
 						sMsgType = "ErrorText_RecordIdMultiple";
 					}
 
-					ErrorText += Utilities.ResUtil.GetString(sMsgType, thisID);
+					ErrorText += Utilities.ResUtil.GetString(sMsgType, Server.HtmlEncode(thisID));
 					EditScreenControl1.UpdateMessage(ErrorText, Evdanix.Genie.EditScreenControl.MessageType.error);
 				}
 			}
