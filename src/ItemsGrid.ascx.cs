@@ -324,7 +324,7 @@ public class ItemsGrid : System.Web.UI.UserControl
 			// separators.
 			if ( lc.Text == ItemTextbase.UserItemLocation ) 
 			{
-				lc.Text = LocationDisplay( container );
+				lc.Text = System.Web.HttpUtility.HtmlEncode( LocationDisplay( container ) );
 			}
 			else
 			{
