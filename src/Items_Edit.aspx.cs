@@ -165,7 +165,7 @@ namespace Evdanix.Genie
                     if (Request.Params["Opener"] == "CatalogFull")
                     {
                         //catalog detail report - URL is catalog_report.aspx
-                        string actionPath = Request.Url.AbsoluteUri;
+                        string actionPath = Request.Url.GetLeftPart(UriPartial.Path);
                         int lastSlash = actionPath.LastIndexOf("/");
                         actionPath = actionPath.Substring(0, lastSlash + 1);
                         actionPath += "catalog_report.aspx?AC=DO_DETAIL";
@@ -613,6 +613,7 @@ namespace Evdanix.Genie
             }
             itemTable.Rows.Add(row);
             getItemFromUI(row);
+            row["ItemID"] = ItemID;
 
             if (ItemListGrid != null)
             {
