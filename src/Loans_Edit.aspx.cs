@@ -78,7 +78,7 @@ namespace Evdanix.Genie
                 Session["ImageName"] = null;
                 Session["DocumentName"] = null;
             }
-            if (!string.IsNullOrEmpty(Request.Params["RecordID"]))
+            if (Utils.IsPlainID(Request.Params["RecordID"]))
             {
                 thisID = Request.Params["RecordID"];
                 nRecordOffset = GetOffset(thisID);
@@ -641,7 +641,7 @@ namespace Evdanix.Genie
                 return;
             }
             // Validate loan date due
-            if (loanTerm.SelectedItem.Value == "0")
+            if (loanTerm != null && loanTerm.SelectedItem.Value == "0")
             {
                 EditScreenControl1.UpdateMessage(ResUtil.GetString("ErrorText_InfoRequired", GenieFieldMaps.Instance.AltLabel(LoanTextbase.TextbaseName, "LoanTerm", "Term of Loan")), EditScreenControl.MessageType.error);
                 return;
