@@ -345,7 +345,7 @@ namespace Evdanix.Genie
 											}                            
 											// remove the node if it cannot be displayed on this page
 											if ( !string.IsNullOrEmpty( sPages ) && 
-												sPages.ToLower().IndexOf( currentPage ) == -1  ) 
+												sPages.ToLower().IndexOf( currentPage.ToLower() ) == -1  ) 
 											{
 												oMenu.RemoveChild( oChildNode );
 												i--;
