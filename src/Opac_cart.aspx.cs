@@ -689,13 +689,13 @@ namespace Evdanix.Genie {
 				if ( content != "" ) {
 					xw.WriteStartElement("inm", nodeName, "http://www.evdanix.com/webpublisher/query" );
 					if ( content != "" ) {
-						xw.WriteString (content.Replace("<", "&lt;") );
+						xw.WriteString (content);
 					}
 					xw.WriteEndElement();
 				} else {
 					foreach ( DataRowView dr in childView ) {
 					xw.WriteStartElement("inm", nodeName, "http://www.evdanix.com/webpublisher/query" );
-					xw.WriteString ( ((string)dr[nodeName + "_Column"]).Replace("<", "&lt;") );
+					xw.WriteString ( (string)dr[nodeName + "_Column"] );
 					xw.WriteEndElement();
 					}
 				}
@@ -763,7 +763,6 @@ namespace Evdanix.Genie {
 				bool first = true;
 				sb.Append("\"");
 				if ( content != "" ) {
-					sb.Append("|");
 					sb.Append (content.Replace("\"", "\"\""));
 				} else {
 					foreach ( DataRowView item in childView ) {
