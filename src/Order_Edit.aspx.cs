@@ -95,7 +95,7 @@ namespace Evdanix.Genie
 
 			orderTextbase = new OrderTextbase();
 
-			if (!string.IsNullOrEmpty(Request.Params["RecordID"])) 
+			if (!string.IsNullOrEmpty(Request.Params["RecordID"]) && Utils.IsPlainID(Request.Params["RecordID"].Replace("\"", ""))) 
 			{
 				ordID = Request.Params["RecordID"];
 				nRecordOffset = GetOffset(ordID);
@@ -1837,7 +1837,7 @@ namespace Evdanix.Genie
 						bool currGroupStart = itemNum.IndexOf("%%GroupStart") == -1 ? false : true;
 						bool currGroupEnd = itemNum.IndexOf("%%GroupEnd") == -1 ? false : true;
 
-						TextbaseData.Tables["Record"].Rows[offset].Delete();
+						TextbaseData.Tables["Record"].Rows.RemoveAt(offset);
 						if (currGroupStart != currGroupEnd) 
 						{
 							if (currGroupStart) 
