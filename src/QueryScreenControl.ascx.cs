@@ -364,16 +364,13 @@ namespace Evdanix.Genie
 
 				String qbName = "QB" + boxNum;
 				// When the boolean is fixed by the settings, it is posted as a hidden QB value and
-				// no dropdown is shown. This branch and the next one set Visible on the ddlSelect
-				// made for an earlier row, or fail when no dropdown has been made yet. That error
-				// ends up in Page_Load's catch.
+				// no dropdown is made.
 				if (!qryField.ShowBoolean && qryField.BooleanValue != "" )
 				{
 					System.Web.UI.HtmlControls.HtmlInputHidden inputBooleanField = new System.Web.UI.HtmlControls.HtmlInputHidden();
 					inputBooleanField.ID = qbName;
 					inputBooleanField.Value = qryField.BooleanValue;
 					booleanCell.Controls.Add(inputBooleanField);
-					ddlSelect.Visible = false;
 				}
 				else if (qryField.FieldList.Trim() == "LoanDateDue" && !qryField.ShowBoolean)
 				{
@@ -381,7 +378,6 @@ namespace Evdanix.Genie
 					inputBooleanField.ID = qbName;
 					inputBooleanField.Value = "AND";
 					booleanCell.Controls.Add(inputBooleanField);
-					ddlSelect.Visible = false;
 				}
 				else
 				{					
@@ -998,9 +994,8 @@ namespace Evdanix.Genie
 
             DataTable dt;
 
-            // OPAC variants list the shared "Opac" screens, but
-            // ddlScreenOptions_SelectedIndexChanged looks up the current textbase instead, so both
-            // lists must have the same order for the index to match.
+            // OPAC variants list the shared "Opac" screens, and
+            // ddlScreenOptions_SelectedIndexChanged looks up the same list, so the index matches.
             if (IsOpacItems() || IsOpacLoans() || IsOpac())
             {
                 dt = QueryConfig.Instance.GetQueryScreens("Opac");
@@ -1627,7 +1622,7 @@ namespace Evdanix.Genie
 
         private void ddlScreenOptions_SelectedIndexChanged(object sender, EventArgs e)
         {
-            DataTable queryScreenTable = QueryConfig.Instance.GetQueryScreens(currentTextbaseName);
+            DataTable queryScreenTable = QueryConfig.Instance.GetQueryScreens((IsOpacItems() || IsOpacLoans() || IsOpac()) ? "Opac" : currentTextbaseName);
 
             if (queryScreenTable == null) { return; }
             // The selected index is used as a row index into this table, so it depends on the list
@@ -1660,12 +1655,11 @@ namespace Evdanix.Genie
                 }
             }
 
-            // When a default page is given, the QueryScreen parameter is added with "?", so a page
-            // name that already has a query string, like the loans one above, ends up with a
-            // second "?".
+            // When a default page is given, the QueryScreen parameter is added with "?", or with
+            // "&" when the page name already has a query string, like the loans one above.
             if (newPage != "")
             {
-                newPage = newPage  + "?QueryScreen="+currentRow["Name"];
+                newPage = newPage + (newPage.IndexOf('?') >= 0 ? "&" : "?") + "QueryScreen=" + currentRow["Name"];
             }
             else
             {
