@@ -3612,7 +3612,7 @@ namespace Evdanix.Genie
             if (numRecs > 0)
             {
                 string find = "find " +  Utils.GetTextbaseID(this.currentTextbaseName)
-                                + " = " + this.batchSelectedItems.Replace("|", " / ");
+                                + " = " + string.Join(" / ", Array.ConvertAll<string, string>(this.batchSelectedItems.Split('|'), QueryValue));
                 Components.GenieTextbase batchUpdate
                          = new Components.GenieTextbase(this.currentTextbaseName);
                 int numUpdatedR = batchUpdate.DoBatchModify(find, fieldName, newEntry, oldEntry, modAct, modEnt, strText);
