@@ -81,7 +81,7 @@ namespace Evdanix.Genie
             EditTipsBody.Text = ResUtil.GetString("ScreenTips_EditBody");
 
             // Initialize edit page
-            if (!string.IsNullOrEmpty(Request.Params["RecordID"]))
+            if (Utils.IsPlainID(Request.Params["RecordID"]))
             {
                 thisID = Request.Params["RecordID"];
                 nRecordOffset = GetOffset(thisID);
@@ -313,7 +313,7 @@ namespace Evdanix.Genie
                      
             if (Utils.GetQueryScreenName(textbaseName) != null && !isStatistics)
             {
-                searchUrl += "?QueryScreen=" +
+                searchUrl += "&QueryScreen=" +
                     Utils.GetQueryScreenName(textbaseName) +
                     "&RestoreQuery=1";
             }
