@@ -275,7 +275,7 @@ using Evdanix.Genie.Utilities;
                         else
                             sRes = "ErrorText_RecordIdMultiple";
 
-                        sMsg += ResUtil.GetString(sRes, thisID);
+                        sMsg += ResUtil.GetString(sRes, HttpUtility.HtmlEncode(thisID));
 
                         EditScreenControl1.UpdateMessage(sMsg, EditScreenControl.MessageType.error);
                     }
@@ -586,7 +586,7 @@ using Evdanix.Genie.Utilities;
                 EditTipsHead.Text = ResUtil.GetString("ScreenTips_EditHeader");
                 EditTipsBody.Text = ResUtil.GetString("ScreenTips_EditBody");
 
-                if (!string.IsNullOrEmpty(Request.Params["RecordID"]))
+                if (Utils.IsPlainID(Request.Params["RecordID"]))
                 {
                     thisID = Request.Params["RecordID"];
                     nRecordOffset = GetOffset(thisID);
