@@ -87,7 +87,7 @@ namespace Evdanix.Genie
             }
             if(uploadDirectory.StartsWith("\\"))
             {
-                uploadDirectoryUrl = "file://" + uploadDirectory.Replace("\\","/").Replace("//","/");
+                uploadDirectoryUrl = "file://" + (uploadDirectory.StartsWith("\\\\") ? uploadDirectory.Substring(2) : uploadDirectory).Replace("\\","/").Replace("//","/");
             }
             else if (uploadDirectory.Substring(1,1)== ":")
             {
