@@ -460,6 +460,7 @@ namespace Evdanix.Genie.Utilities
 						{
 							genericControl.Text = genericControl.Text.ToUpper();
 						}
+						genericControl.Text = HttpUtility.HtmlEncode(genericControl.Text);
 					}
 					else
 					{
