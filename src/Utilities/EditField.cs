@@ -87,11 +87,14 @@ namespace Evdanix.Genie.Utilities
                     hasDot = true;
                     secondaryName = appName.Substring(0, dotPos);
                     primaryName = appName.Substring(dotPos + 1);
-                    // The user name is split at the dot position found in the app name, so this
-                    // relies on the mapped name having the same prefix length; a shorter mapped
-                    // name makes Substring throw.
-                    userSecondaryName = userName.Substring(0, dotPos);
-                    userPrimaryName = userName.Substring(dotPos + 1);
+                    // The user name is split at its own first dot; without a dot its parts stay
+                    // empty.
+                    int userDotPos = userName.IndexOf(".");
+                    if (userDotPos != -1)
+                    {
+                        userSecondaryName = userName.Substring(0, userDotPos);
+                        userPrimaryName = userName.Substring(userDotPos + 1);
+                    }
                 }	
 			}
 
