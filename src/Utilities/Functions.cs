@@ -820,7 +820,7 @@ namespace Evdanix.Genie.Utilities
 
 			if (currentTextbaseName != LoanTextbase.TextbaseName)
 			{
-				((ArrayList)row[FunctionName.GrandAverageLoanDays]).Add(0);
+				((ArrayList)row[FunctionName.GrandAverageLoanDays]).Add(new decimal(0));
 				return;
 			}
 
