@@ -88,7 +88,10 @@ namespace Evdanix.Genie.Utilities
                                 // the next request tries to load the file again. The exception is
                                 // rethrown with only its message, which drops the original type
                                 // and stack trace.
-                                appCfgs.Add(ResUtil.GetCulture(), new GenieAppConfig());
+                                // Readers outside the lock only ever see a finished dictionary.
+                                Dictionary<string, GenieAppConfig> copy = new Dictionary<string, GenieAppConfig>(appCfgs);
+                                copy.Add(ResUtil.GetCulture(), new GenieAppConfig());
+                                appCfgs = copy;
                             }
                             catch (Exception e)
                             {
@@ -112,7 +115,7 @@ namespace Evdanix.Genie.Utilities
         /// </summary>
         public static void Reload()
         {
-            appCfgs.Clear();
+            appCfgs = new Dictionary<string, GenieAppConfig>();
         }
 
         public void SaveConfig()
