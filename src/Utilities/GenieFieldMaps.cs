@@ -43,24 +43,21 @@ namespace Evdanix.Genie.Utilities
         {
             get
             {
-                if (!gfmCfgs.ContainsKey(ResUtil.GetCulture()))
+                lock (syncRoot)
                 {
-                    lock (syncRoot)
+                    if (!gfmCfgs.ContainsKey(ResUtil.GetCulture()))
                     {
-                        if (!gfmCfgs.ContainsKey(ResUtil.GetCulture()))
+                        try
                         {
-                            try
-                            {
-                                gfmCfgs.Add(ResUtil.GetCulture(), new GenieFieldMaps());
-                            }
-                            catch (Exception e)
-                            {
-                                throw new Exception(e.Message); 
-                            }
+                            gfmCfgs.Add(ResUtil.GetCulture(), new GenieFieldMaps());
+                        }
+                        catch (Exception e)
+                        {
+                            throw new Exception(e.Message); 
                         }
                     }
+                    return gfmCfgs[ResUtil.GetCulture()];
                 }
-                return gfmCfgs[ResUtil.GetCulture()];
             }
         }
         /// <summary>
@@ -289,7 +286,10 @@ namespace Evdanix.Genie.Utilities
 
         public void Reload()
         {
-            gfmCfgs.Clear();
+            lock (syncRoot)
+            {
+                gfmCfgs.Clear();
+            }
         }
         
     }
