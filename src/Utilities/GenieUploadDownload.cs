@@ -80,7 +80,9 @@ namespace Evdanix.Genie.Utilities
             {
               try
               {
-                editCfgs.Add(ResUtil.GetCulture(), new EditScreensConfig());
+                Dictionary<string, EditScreensConfig> newCfgs = new Dictionary<string, EditScreensConfig>(editCfgs);
+                newCfgs.Add(ResUtil.GetCulture(), new EditScreensConfig());
+                editCfgs = newCfgs;
               }
               catch (Exception ex)
               {
@@ -151,7 +153,7 @@ namespace Evdanix.Genie.Utilities
     /// </summary>
     public void Reload()
     {
-      editCfgs.Clear();
+      editCfgs = new Dictionary<string, EditScreensConfig>();
     }
   }
  #endregion
