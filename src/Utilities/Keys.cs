@@ -184,6 +184,7 @@ namespace Evdanix.Genie.Utilities
             Keys.SetCurrentRole("");
             Keys.SetCurrentGroup("");
             Keys.SetCurrentConstraint("");
+            Keys.SetCurrentBorrID("");
 
             // create new instance of webservice
             GenieKey_SOAP keyservice = new GenieKey_SOAP();
@@ -195,6 +196,12 @@ namespace Evdanix.Genie.Utilities
             string query, authType, username_tag;
             string KeyTbPassword = GetKeyTbPassword();
             string displayMessage = "";
+
+            // a quote would end the quoted value in the key table query
+            if (username != null && username.Contains("'"))
+            {
+                return ResUtil.GetString("LoginError_InvalidUser");
+            }
 
             // first try with field KeyRoleLogin, assuming that the user just entered a role name
             authType = "role";
