@@ -42,10 +42,10 @@ namespace Evdanix.Genie.Utilities
             {
                 if(!string.IsNullOrEmpty(eachPair))
                 {
-                    // A pair with no '=' has no second element, so indexing it throws. A value
-                    // holding '=' keeps only the text before the second '='.
-                    string[] namedPair=eachPair.Split('=');
-                    ParamPair ap=new ParamPair(namedPair[0],namedPair[1]);
+                    // A pair with no '=' gets an empty value. A value holding '=' is kept whole,
+                    // since only the first '=' splits name from value.
+                    string[] namedPair=eachPair.Split(new char[]{'='},2);
+                    ParamPair ap=new ParamPair(namedPair[0],namedPair.Length>1 ? namedPair[1] : "");
                     QueryList.Add(ap);
                 }
 
@@ -148,8 +148,8 @@ namespace Evdanix.Genie.Utilities
 
                  // Search rows are numbered triples QB<n>, QF<n> and QI<n>: boolean, field,
                  // criteria. Only one digit of the index is read, so "QF12" is treated as row 1.
-                 // Names shorter than two characters make Substring throw.
-                 if(eachPair.PName.Substring(0,2)=="QF" && eachPair.PValue.ToUpper()==field.ToUpper())
+                 // Names shorter than two characters are not search rows.
+                 if(eachPair.PName.StartsWith("QF",StringComparison.Ordinal) && eachPair.PValue.ToUpper()==field.ToUpper())
                  {
                      // With several rows on the same field, the last one found wins.
                      index =eachPair.PName.Substring(2,1);
@@ -187,7 +187,7 @@ namespace Evdanix.Genie.Utilities
             int maxIndex=0;
             foreach(ParamPair eachPair in QueryList)
             {
-                if(eachPair.PName.Substring(0,2)=="QF")
+                if(eachPair.PName.StartsWith("QF",StringComparison.Ordinal))
                 {
                     // Any name starting with "QF" must have a digit in the third position, or
                     // int.Parse throws.
