@@ -18,8 +18,8 @@ namespace Evdanix.Genie.Utilities
 	internal sealed class QueryConfig
 	{
         /// <summary>
-        /// One configuration per UI culture, built on first use. The lock and second check make
-        /// sure concurrent first requests create it only once.
+        /// One configuration per UI culture, built on first use. The lock guards every read and
+        /// write of the cache and makes sure concurrent first requests create it only once.
         /// </summary>
         private static volatile Dictionary<string, QueryConfig> queryCfgs = new Dictionary<string, QueryConfig>();
         private static object syncRoot=new Object();
@@ -66,28 +66,27 @@ namespace Evdanix.Genie.Utilities
         {
             get
             {
-                if (!queryCfgs.ContainsKey(ResUtil.GetCulture()))
+                QueryConfig cfg;
+                lock (syncRoot)
                 {
-                    lock (syncRoot)
+                    if (!queryCfgs.TryGetValue(ResUtil.GetCulture(), out cfg))
                     {
-                        if (!queryCfgs.ContainsKey(ResUtil.GetCulture()))
+                        try
                         {
-                            try
-                            {
-                                queryCfgs.Add(ResUtil.GetCulture(), new QueryConfig());
-                            }
-                            catch (Exception ex)
-                            {
-                                // Rewrapping keeps only the message and drops the original
-                                // exception type and stack trace.
-                                throw new Exception(ex.Message);
-                            }
-
+                            cfg = new QueryConfig();
+                            queryCfgs.Add(ResUtil.GetCulture(), cfg);
                         }
+                        catch (Exception ex)
+                        {
+                            // Rewrapping keeps only the message and drops the original
+                            // exception type and stack trace.
+                            throw new Exception(ex.Message);
+                        }
+
                     }
                 }
 
-                return queryCfgs[ResUtil.GetCulture()];
+                return cfg;
             }
         }
 
@@ -239,7 +238,10 @@ namespace Evdanix.Genie.Utilities
         {
             // Only the cache is cleared; each culture reloads its file on its next Instance
             // access.
-            queryCfgs.Clear();
+            lock (syncRoot)
+            {
+                queryCfgs.Clear();
+            }
         }
 
 
