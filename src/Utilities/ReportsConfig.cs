@@ -72,7 +72,9 @@ namespace Evdanix.Genie.Utilities
 						{
 							try
 							{
-								reportCfgs.Add(ResUtil.GetCulture(), new ReportsConfig());
+								Dictionary<string, ReportsConfig> copy = new Dictionary<string, ReportsConfig>(reportCfgs);
+								copy.Add(ResUtil.GetCulture(), new ReportsConfig());
+								reportCfgs = copy;
 							}
 							catch (Exception e)
 							{
@@ -534,7 +536,7 @@ namespace Evdanix.Genie.Utilities
 		/// </summary>
 		public void Reload()
 		{
-            reportCfgs.Clear();
+            reportCfgs = new Dictionary<string, ReportsConfig>();
 		}
 
 		/// <summary>
