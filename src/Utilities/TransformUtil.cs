@@ -95,6 +95,7 @@ namespace Evdanix.Genie.Utilities
                 }
                 catch (Exception ex)
                 {
+                    fStream.Dispose();
                     throw ex;
                 }
 
