@@ -331,10 +331,10 @@ namespace Evdanix.Genie
 			XmlNode page = WppXml.SelectSingleNode("/inm:Results/inm:Recordset/@page", nsmgr);
 			XmlNode pageCount = WppXml.SelectSingleNode("/inm:Results/inm:Recordset/@pageCount", nsmgr);
 
-			SetCount = Convert.ToInt16(setCount.InnerText);
-            TotalRecs = Convert.ToInt16(queryCount.InnerText);
-			CurrentPage = Convert.ToInt16(page.InnerText);
-			PageCount = Convert.ToInt16(pageCount.InnerText);
+			SetCount = Convert.ToInt32(setCount.InnerText);
+            TotalRecs = Convert.ToInt32(queryCount.InnerText);
+			CurrentPage = Convert.ToInt32(page.InnerText);
+			PageCount = Convert.ToInt32(pageCount.InnerText);
 
 			if (TotalRecs != 0)
 			{
