@@ -208,6 +208,11 @@ namespace Evdanix.Genie
                 string fileType = PostedFile.ContentType;
                 int fileSize = PostedFile.ContentLength;
 
+                if (uploadType.ToLower() != "configfile" && Utils.IsServerExecutable(FileName))
+                {
+                    throw new InvalidOperationException("File type not permitted.");
+                }
+
                 //	Append the physical file path.
                 string uploadDirectory = Request.PhysicalApplicationPath;
                 if(uploadDirectory.EndsWith("\\"))

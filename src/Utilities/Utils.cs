@@ -460,6 +460,18 @@ namespace Evdanix.Genie.Utilities {
 			return true;
 		}
 
+		private static readonly string[] serverExecutableExtensions = {
+			".aspx", ".asp", ".asa", ".ashx", ".asmx", ".ascx", ".asax", ".axd", ".master",
+			".svc", ".soap", ".rem", ".cshtml", ".vbhtml", ".config", ".cer", ".cdx",
+			".shtml", ".shtm", ".stm", ".htr", ".idc", ".xamlx", ".php", ".exe", ".dll",
+			".bat", ".cmd" };
+
+		// An uploaded file with one of these extensions could be run by the web server.
+		public static bool IsServerExecutable(string FileName) {
+			string ext = Path.GetExtension(FileName.TrimEnd('.', ' ')).ToLower();
+			return Array.IndexOf(serverExecutableExtensions, ext) >= 0;
+		}
+
 		public static int GetCartCount() {
 			DataTable catCart = (DataTable) HttpContext.Current.Session["CatalogCart"];
 			if ((catCart != null) && (catCart.Rows.Count > 0)) {
