@@ -838,7 +838,7 @@ namespace Evdanix.Genie
                     xw.WriteStartElement("inm", localField, "http://www.evdanix.com/webpublisher/query");
                     if (sw != "")
                     {
-                        xw.WriteString(sw.Replace("<", "&lt;"));
+                        xw.WriteString(sw);
                     }
                     xw.WriteEndElement();
                 }
@@ -847,7 +847,7 @@ namespace Evdanix.Genie
                     foreach (DataRowView dr in dvLocal)
                     {
                         xw.WriteStartElement("inm", localField, "http://www.evdanix.com/webpublisher/query");
-                        xw.WriteString(((string)dr[localField + "_Column"]).Replace("<", "&lt;"));
+                        xw.WriteString((string)dr[localField + "_Column"]);
                         xw.WriteEndElement();
                     }
                 }
