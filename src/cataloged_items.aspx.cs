@@ -95,7 +95,7 @@ namespace Evdanix.Genie
                 {
                     str = str + this.labelCatISBN + ": ";
                 }
-                str = str + this.orderInfo.ItemNumber;
+                str = str + HttpUtility.HtmlEncode(this.orderInfo.ItemNumber);
             }
             if (this.orderInfo.CatTitle != "")
             {
@@ -103,7 +103,7 @@ namespace Evdanix.Genie
                 {
                     str = str + " or ";
                 }
-                str = str + this.labelCatTitle + ": " + this.orderInfo.CatTitle;
+                str = str + this.labelCatTitle + ": " + HttpUtility.HtmlEncode(this.orderInfo.CatTitle);
             }
             return str;
         }
