@@ -79,7 +79,7 @@ namespace Evdanix.Genie {
             EditTipsHead.Text = ResUtil.GetString("ScreenTips_EditHeader");
             EditTipsBody.Text = ResUtil.GetString("ScreenTips_EditBody");
 
-            if (!String.IsNullOrEmpty(Request.Params["RecordID"])) {
+            if (Utils.IsPlainID(Request.Params["RecordID"])) {
                 //loading existing record
                 thisID = Request.Params["RecordID"];
                 nRecordOffset = GetOffset(thisID);
