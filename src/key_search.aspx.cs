@@ -126,8 +126,8 @@ namespace Evdanix.Genie {
 							QryMark = QryMark + " " + FieldOp + " ";
 						}
 						QryMark = QryMark + FieldName;
-						if (val.StartsWith("=")) {
-							QryMark = QryMark + val;
+						if (formData[key].Trim().StartsWith("=")) {
+							QryMark = QryMark + "=" + HttpContext.Current.Server.UrlEncode(formData[key].Trim().Substring(1));
 						} else {
 							QryMark = QryMark + " CT " + val;
 						}
