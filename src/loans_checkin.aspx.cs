@@ -147,7 +147,7 @@ namespace Evdanix.Genie
 				{
 					if (bcField != "")
 						bcField += " / = ";
-					bcField = bcField + "'" + value + "'";
+					bcField = bcField + "'" + value.Replace("'", " ") + "'";
 				}
 			}
 
