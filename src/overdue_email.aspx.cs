@@ -51,7 +51,7 @@ namespace Evdanix.Genie
         {
             if (!Keys.CanSearch(LoanTextbase.TextbaseName)) { Response.Redirect("access_denied.aspx"); }
 
-            if (string.IsNullOrEmpty(Request.Params["LoanID"]))
+            if (!Utils.IsPlainID(Request.Params["LoanID"]))
             {
                 Response.Redirect("loans_search.aspx");
             }
