@@ -76,7 +76,7 @@ namespace Evdanix.Genie
 				Response.Redirect("access_denied.aspx");
 			}
 
-			if (string.IsNullOrEmpty(Request.Params["RecordID"]))
+			if (!Utils.IsPlainID(Request.Params["RecordID"]))
 			{
 				Response.Redirect("serials_search.aspx?Type=route");
 			}
