@@ -46,7 +46,7 @@ namespace Evdanix.Genie
 		private void Page_Load(object sender, System.EventArgs e)
 		{
 			// Abort if no record ID is specified.
-			if(string.IsNullOrEmpty(Request.Params["RecordID"]))
+			if(!Utils.IsPlainID(Request.Params["RecordID"]))
 			{
 				Response.Redirect("serials_search.aspx?Type=route");
 			}
@@ -73,7 +73,7 @@ namespace Evdanix.Genie
 			}
 			else
 			{
-				Body.Text = "<b>" + ResUtil.GetString("ErrorText_SerialFindID", RecordID) + "</b>";
+				Body.Text = "<b>" + ResUtil.GetString("ErrorText_SerialFindID", HttpUtility.HtmlEncode(RecordID)) + "</b>";
 			}
 		}		
 	}
