@@ -68,7 +68,7 @@ namespace Evdanix.Genie
             if (borrID != null)
                 borrID = borrID.Replace("'", "");
             XmlElement elem = borTextbase.QueryX("find 'BorrID' = '" + 
-				                                        borrID,
+				                                        borrID + "'",
 				                                        fieldsToReturn,
 				                                        null);
 			
