@@ -65,7 +65,7 @@ namespace Evdanix.Genie
 			EditTipsBody.Text = ResUtil.GetString("ScreenTips_EditBody");
 
 			//Requested serial ID
-			if (Request.Params["RecordID"] != null && Request.Params["RecordID"] != "")
+			if (Utils.IsPlainID(Request.Params["RecordID"]))
 			{
 				thisID = Request.Params["RecordID"];
 				nRecordOffset = GetOffset(thisID);
