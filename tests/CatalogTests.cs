@@ -187,6 +187,9 @@ namespace Genie.Tests
                 site.Get("CartMethods.aspx?action=add&id=" + first + "&Return=catalog_cart.aspx");
                 Assert.Equal("catalog_cart.aspx", site.Page);
                 site.Get("CartMethods.aspx?action=add&id=" + second + "&Return=catalog_cart.aspx");
+                // with no return page and no referrer the request still goes back into the site
+                site.Get("CartMethods.aspx?action=add&id=" + second);
+                Assert.Equal("catalog_search.aspx", site.Page);
                 site.Get("catalog_cart.aspx?AC=QBE_QUERY");
                 Assert.Contains("2 record(s) found", site.Html);
 
@@ -240,6 +243,14 @@ namespace Genie.Tests
                 Assert.Equal("items_report.aspx", site.Page);
                 Assert.Contains("3 record(s) found", site.Html);
                 Assert.Contains("items_edit.aspx?CatalogID=" + id, site.Html);
+
+                // an item at a new location adds it to the record, and one location stays the primary
+                site.Get("items_edit.aspx?CatalogID=" + id + "&Opener=CatalogEdit");
+                site.Post(Values(), "EditScreenControl1$duplicate");
+                site.Post(Values("txtItemBarCode", barcode + "8", "txtItemLocation", "Annex"), "EditScreenControl1$add");
+                string locations = Regex.Match(site.Html, "name=\"LocationList\"[^>]*value=\"([^\"]*)\"").Groups[1].Value;
+                Assert.Contains("Annex", locations);
+                Assert.Single(Regex.Matches(locations, "\\*"));
             }
         }
 

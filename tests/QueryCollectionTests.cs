@@ -19,6 +19,17 @@ namespace Genie.Tests
         }
 
         [Fact]
+        public void AValueKeepsItsEqualsSignsAFlagHasNoValueAndAOneLetterNameIsNoSearchRow()
+        {
+            var qc = new QueryCollection("catalog_report.aspx?QY=find CatID=12&Print&N=5&QF1=Title&QI1=rivers");
+
+            Assert.Equal("find CatID=12", qc.GetParamVal("QY"));
+            Assert.Equal("", qc.GetParamVal("Print"));
+            qc.ReplaceSearch("Title", "lakes");
+            Assert.Equal("lakes", qc.GetParamVal("QI1"));
+        }
+
+        [Fact]
         public void ReplaceSearchEditsTheRowOfTheFieldOrAddsAnAndRow()
         {
             var qc = new QueryCollection("TN=Catalog&QB1=AND&QF1=Title&QI1=rivers&QF3=Author&QI3=Smith");

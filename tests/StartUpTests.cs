@@ -22,6 +22,18 @@ namespace Genie.Tests
             }
             using (var site = SiteClient.SignedIn("sam", "sam", "GenieAbout.aspx"))
                 Assert.Contains("Circulation, Staff", site.Html);
+            // a sign-in in the same browser forgets the borrower of the one before it
+            using (var site = new SiteClient())
+            {
+                site.Get("opac.aspx");
+                site.Get("UserData.aspx?AC=QBE_QUERY&Type=UserData");
+                site.Get("login.aspx");
+                site.Post(Login("pat", "pat"), "LoginBtn");
+                Assert.Contains("Pat Quinn", site.Html);
+                site.Get("login.aspx");
+                site.Post(Login("public", "public"), "LoginBtn");
+                Assert.Contains("No borrower is linked to your login.", site.Html);
+            }
         }
 
         [Fact]
@@ -138,6 +150,14 @@ namespace Genie.Tests
                     Assert.Contains("key_search.aspx", site.Html);   // the menu is kept
                     site.Get("ConfigurePage.aspx");
                     Assert.Contains("value=\"555-0199\"", site.Html);
+
+                    // the mail password is saved, and the page sends it back to no browser, not even in its view state
+                    site.Post(new Dictionary<string, string> { { "SecurityCheckBox", "on" } }, null, "SecurityCheckBox");
+                    site.Post(new Dictionary<string, string> { { "SecurityCheckBox", "on" }, { "Username", "mailer" }, { "Password", "Mail-Secret-7" } }, "SaveButton");
+                    Assert.Contains("Mail-Secret-7", File.ReadAllText(config));
+                    site.Get("ConfigurePage.aspx");
+                    string state = System.Text.RegularExpressions.Regex.Match(site.Html, "id=\"__VIEWSTATE\" value=\"([^\"]*)\"").Groups[1].Value;
+                    Assert.DoesNotContain("Mail-Secret-7", site.Html + System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(state)));
                 }
                 finally
                 {
