@@ -66,7 +66,7 @@ namespace Evdanix.Genie
             }
 
             // which catalog are we editing items for?
-            if (!String.IsNullOrEmpty(Request.Params["CatalogID"]))
+            if (Utils.IsPlainID(Request.Params["CatalogID"]))
                 catID = Request.Params["CatalogID"];
 
             // if a catalog wasn't selected send it back to the catalog quick find
