@@ -52,7 +52,7 @@ namespace Evdanix.Genie {
             if (!Utilities.Keys.CanEdit(ReserveTextbase.TextbaseName))
                 Response.Redirect("access_denied.aspx");
 
-            if (Request.Params["CatalogID"] != null && Request.Params["CatalogID"] != "")
+            if (Utilities.Utils.IsPlainID(Request.Params["CatalogID"]))
                 catID = Request.Params["CatalogID"];
             if (catID == "")
                 Response.Redirect("catalog_search.aspx");
