@@ -330,17 +330,17 @@ namespace Evdanix.Genie
                             if (catTitle == "")
                             {
                                 itemsFeedback.Text += Evdanix.Genie.Utilities.ResUtil.GetString("ErrorText_TitleNone",
-                                    itemID);
+                                    HttpUtility.HtmlEncode(itemID));
                             }
                             else
                             {
-                                itemsFeedback.Text += catTitle;
+                                itemsFeedback.Text += HttpUtility.HtmlEncode(catTitle);
                             }
                         }
                         else
                         {
                             itemsFeedback.Text += Evdanix.Genie.Utilities.ResUtil.GetString("ErrorText_NotFound",
-                                itemID);
+                                HttpUtility.HtmlEncode(itemID));
                         }
 
                         elements = xDoc.GetElementsByTagName(ItemTextbase.UserItemLoanPolicy,
@@ -363,12 +363,12 @@ namespace Evdanix.Genie
                         {
                             itemsFeedback.Text += "<li>" +
                                                   Evdanix.Genie.Utilities.ResUtil.GetString("ErrorText_NotFound",
-                                                      itemID) + "</li>";
+                                                      HttpUtility.HtmlEncode(itemID)) + "</li>";
                         }
                         else
                         {
                             itemsFeedback.Text += "<li>" + Evdanix.Genie.Utilities.ResUtil.GetString("ErrorText_Error",
-                                                                eX.Message) + "</li>";
+                                                                HttpUtility.HtmlEncode(eX.Message)) + "</li>";
                         }
                     }
                 }
