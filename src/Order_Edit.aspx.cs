@@ -613,7 +613,7 @@ namespace Evdanix.Genie
 
 			try 
 			{
-				numDeleted = orderTextbase.DeleteX("find '" + OrderTextbase.UserOrdOrderNumber + "' = '" + orderSession.CurrentOrderNumber + "'", outputList);
+				numDeleted = orderTextbase.DeleteX("find '" + OrderTextbase.UserOrdOrderNumber + "' = \"" + orderSession.CurrentOrderNumber.Replace("\"", " ") + "\"", outputList);
 			}
 			catch (Exception Ex) 
 			{
@@ -773,7 +773,7 @@ namespace Evdanix.Genie
 				if (!string.IsNullOrEmpty(OrderNumber))
 				{
 					// query textbase by order number
-					XmlElement xRecSet = orderTextbase.QueryX("find '" + OrderTextbase.UserOrdOrderNumber + "' = '" + OrderNumber + "'", outputList, outputList);
+					XmlElement xRecSet = orderTextbase.QueryX("find '" + OrderTextbase.UserOrdOrderNumber + "' = \"" + OrderNumber.Replace("\"", " ") + "\"", outputList, outputList);
 					int numRecs = orderTextbase.NumRecs(xRecSet);
 						
 					if (numRecs >= 1) 
@@ -1657,7 +1657,7 @@ namespace Evdanix.Genie
 				{
 					try 
 					{
-						XmlElement xRecSet = orderTextbase.QueryX("find '" + OrderTextbase.UserOrdOrderNumber + "' = '" + tbOrdNum.Text.Trim() + "'", outputList, null);
+						XmlElement xRecSet = orderTextbase.QueryX("find '" + OrderTextbase.UserOrdOrderNumber + "' = \"" + tbOrdNum.Text.Trim().Replace("\"", " ") + "\"", outputList, null);
 						string ExistingOrderNum = orderTextbase.GetEntriesX("OrdOrderNumber", xRecSet);
 						if ((ExistingOrderNum != "")) 
 						{
