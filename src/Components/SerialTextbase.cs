@@ -646,7 +646,7 @@ namespace Evdanix.Genie.Components
 				return 0;
 			}
 			int ret = 0;
-			string qry = "find '" + UserSerRouteList + "' = '" + sBorrName + "'";
+			string qry = "find '" + UserSerRouteList + "' = \"" + sBorrName.Replace("\"", " ") + "\"";
 			ret = DoBatchModify(qry, UserSerRouteList, "", sBorrName, BatchModActions.deleteEntry, BatchModEntries.matching, "");
 			return ret;
 		}
@@ -663,7 +663,7 @@ namespace Evdanix.Genie.Components
 			{
 				return 0;
 			}
-			string qry = "find '" + UserSerRouteList + "' = '" + sOldName + "'";
+			string qry = "find '" + UserSerRouteList + "' = \"" + sOldName.Replace("\"", " ") + "\"";
 			int ret = DoBatchModify(qry, UserSerRouteList, sNewName, sOldName, BatchModActions.substEntry, BatchModEntries.matching, "");
 			return ret;
 		}
