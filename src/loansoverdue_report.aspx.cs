@@ -260,6 +260,9 @@ namespace Evdanix.Genie {
 		
 		private void DoQuery()
 		{
+			TextbaseData.Reset();
+			SetSchema();
+
 			// check query string for query
 			string query;
 			if (QueryStringCtrl.Value == "") {
@@ -272,9 +275,6 @@ namespace Evdanix.Genie {
 			} else {
 				query = QueryStringCtrl.Value;
 			}
-
-			TextbaseData.Reset();
-			SetSchema();
 
 			string QueryString =  Utilities.GenieAppConfig.Instance.GetWebApplicationHostUrl() 
 								+ Utilities.Keys.WppDll()
