@@ -918,8 +918,8 @@ namespace Evdanix.Genie
 						{
 							EditScreenControl1.ImageUpload.FileLink.Visible = false;
 							EditScreenControl1.ImageUpload.UploadLink.Text = EditScreenControl1.ImageUpload.NewImageText;
-							Session["ImageName"] = EditScreenControl1.ImageUpload.FileLink.Text;
 						}
+						Session["ImageName"] = EditScreenControl1.ImageUpload.FileLink.Text;
                     }
                     if (EditScreenControl1.DocumentUpload != null && EditScreenControl1.DocumentUpload.FileLink != null)
                     {
@@ -930,10 +930,10 @@ namespace Evdanix.Genie
                         if (EditScreenControl1.DocumentUpload.FileLink.Text == "")
                         {
                             EditScreenControl1.DocumentUpload.FileLink.Text = tocTextbase.GetNameByID(thisTextbase.GetEntriesX("SerToCID", xn));
-                            Session["DocumentName"] = EditScreenControl1.DocumentUpload.FileLink.Text;
                         }
                         else
                             EditScreenControl1.DocumentUpload.FileLink.Text = tocTextbase.GetNameByID(thisTextbase.GetEntriesX("SerToCID", xn));
+                        Session["DocumentName"] = EditScreenControl1.DocumentUpload.FileLink.Text;
 
                         if (EditScreenControl1.DocumentUpload.FileLink.Text == "")
                         {
