@@ -339,10 +339,12 @@ namespace Evdanix.Genie.Utilities
             GenieKey_SOAP keyservice = new GenieKey_SOAP();
             keyservice.Credentials = GetCredentials();
 
-            KeyData[0].KeyUserPassword = FormsAuthentication.HashPasswordForStoringInConfigFile(password, "sha1"); 
+            // the record of the new user that CheckUser found in this session
+            GenieKey_recordsettypeRecord[] userData = keyservice.query("find KeyID = " + HttpContext.Current.Session["KeyNewUserID"], null, null, KeyTbPassword);
+            userData[0].KeyUserPassword = FormsAuthentication.HashPasswordForStoringInConfigFile(password, "sha1"); 
 
             // Update key with new hashed pw
-            KeyResult = keyservice.update(KeyData, fields, KeyTbPassword);
+            KeyResult = keyservice.update(userData, fields, KeyTbPassword);
 
             return KeyResult.summary.succeeded != "0";
         }
