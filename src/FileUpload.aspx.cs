@@ -210,18 +210,19 @@ namespace Evdanix.Genie
 					string recErrMsg = "";
 					try
 					{
-						if (recordID != String.Empty)
-						{
-							recErrMsg = UpdateTextbase();
-						}
-						
-						if ((recordID == string.Empty) && (TextbaseName.CompareTo(SerialTextbase.TextbaseName) == 0 ))
-						{
-							recErrMsg = UpdateTextbase();
-						}
-			        
+						// the records name the file only once it is saved
 						if (UploadFile() == true)
 						{
+							if (recordID != String.Empty)
+							{
+								recErrMsg = UpdateTextbase();
+							}
+
+							if ((recordID == string.Empty) && (TextbaseName.CompareTo(SerialTextbase.TextbaseName) == 0 ))
+							{
+								recErrMsg = UpdateTextbase();
+							}
+
 							if (recErrMsg != String.Empty)
 							{
 								lblUploadMsg.Text = recErrMsg;
