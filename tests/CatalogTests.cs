@@ -172,6 +172,10 @@ namespace Genie.Tests
                 site.Post(Values(), null, "EditScreenControl1$imageremove");
                 Assert.DoesNotContain("RecordImages/" + image, site.Html);
                 Assert.Contains("<inm:CatImage />", site.Wpp("Catalog", "find CatID = " + id));
+                site.Get(WebUtility.HtmlDecode(Regex.Match(site.Get("catalog_edit.aspx?RecordID=" + id), "NewWindow\\(&#39;(fileupload\\.aspx[^#]*UploadType=image[^#]*)&#39;").Groups[1].Value));
+                site.Post(Values(), "btnUpload", null, "fileSource", "cover.aspx", Encoding.ASCII.GetBytes("GIF89a"));
+                Assert.Contains("File type not permitted.", site.Html);
+                Assert.Contains("<inm:CatImage />", site.Wpp("Catalog", "find CatID = " + id));   // names no file that was not saved
                 File.Delete(Path.Combine(SiteContext.Root, "RecordImages", image));
                 File.Delete(Path.Combine(SiteContext.Root, "Documents", document));
             }

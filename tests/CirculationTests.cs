@@ -236,6 +236,8 @@ namespace Genie.Tests
                 Assert.Contains("window.close()", site.Html);
                 Assert.Contains(Mails(start), m => m.Contains("Please return " + word) && m.Contains("Garden Journal</b>"));
             }
+            using (var fresh = SiteClient.SignedIn("staff", "staff", "loansoverdue_report.aspx"))   // no search in this visit
+                Assert.Contains("0 record(s) found", fresh.Html);
         }
 
         [Fact]

@@ -103,6 +103,19 @@ namespace Genie.Tests
                 string calendar = site.Get(Regex.Match(site.Html, "src=\"([^\"]*btn_calendar.gif)\"").Groups[1].Value);
                 Assert.True(calendar.StartsWith("GIF") && calendar[6] >= 16);
                 Assert.Contains("setCount=\"0\"", site.Wpp("Orders", "find OrdCatTitle ct " + word + " Three"));
+
+                // an order number with an apostrophe is saved once and then found as taken
+                for (int i = 0; i < 2; i++)
+                {
+                    site.Get("orders_edit.aspx");
+                    site.Post(Values("txtOrdOrderNumber", word + "-O'Neil", "txtOrdSuppID", "1", "txtOrdCatTitle", word + " Four", "txtOrdListPrice", "5"), "EditScreenControl1$additem");
+                    site.Post(Values(), "EditScreenControl1$add");
+                    Assert.Contains(i == 0 ? "The record was added." : "This order number already exists.", site.Html);
+                }
+                site.Get("orders_edit.aspx?RecordID=" + Field(site.Wpp("Orders", "find OrdCatTitle ct " + word + " Four"), "OrdID"));
+                Assert.Contains(word + " Four", site.Html);
+                site.Post(Values(), "EditScreenControl1$delete");
+                Assert.Contains("setCount=\"0\"", site.Wpp("Orders", "find OrdCatTitle ct " + word + " Four"));
             }
         }
 

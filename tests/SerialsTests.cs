@@ -158,6 +158,16 @@ namespace Genie.Tests
             }
         }
 
+        // Uploads a table of contents image on the serial's issue screen; returns its file name.
+        private static string UploadToC(SiteClient site, string id)
+        {
+            string toc = Unique("ToC") + ".gif";
+            site.Get("serials_edit.aspx?RecordID=" + id);
+            site.Get(WebUtility.HtmlDecode(Regex.Match(site.Html, "NewWindow\\(&#39;(fileupload\\.aspx[^#]*UploadType=tocimage[^#]*)&#39;").Groups[1].Value));
+            site.Post(Values(), "btnUpload", null, "fileSource", toc, Encoding.ASCII.GetBytes("GIF89a"));
+            return toc;
+        }
+
         [Fact]
         public void EditScreenChecksInSkipsClearsTheRouteDateAndACataloguerCreatesAnItemForTheIssue()
         {
@@ -181,6 +191,7 @@ namespace Genie.Tests
                 site.Post(Values(), "EditScreenControl1$save");
                 Assert.Empty(Entries(Serial(site, id), "SerDateToRoute"));
 
+                string toc = UploadToC(site, id);
                 using (var cataloger = SiteClient.SignedIn("cataloger", "cataloger", "serials_edit.aspx?RecordID=" + id))
                 {
                     cataloger.Post(Values(), null, "EditScreenControl1$createitemforissue");
@@ -190,7 +201,9 @@ namespace Genie.Tests
                     items.LoadXml(cataloger.Get("/ics-wpd/exec/icswppro.dll?AC=QBE_QUERY&XM=1&TN=Items&QY=" + WebUtility.UrlEncode("find ItemCatID=" + catId)));
                     Assert.Equal("3", items.GetElementsByTagName("ItemVolume", "*")[0].InnerText);
                     Assert.Equal("1", items.GetElementsByTagName("ItemIssue", "*")[0].InnerText);
+                    Assert.Equal(Entries(Serial(site, id), "SerToCID"), new List<string> { items.GetElementsByTagName("ItemToCID", "*")[0].InnerText });
                 }
+                File.Delete(Path.Combine(SiteContext.Root, "ToCImages", toc));
             }
         }
 
@@ -209,6 +222,20 @@ namespace Genie.Tests
                 site.Post(Values("ReportControl1$SearchResultGrid$ctl02$chkSelection", "on"), null, "ReportControl1$TopActionBar$RemoveButton");
                 Assert.Empty(Entries(Serial(site, id), "SerRouteList"));
 
+                // A borrower's new name and the borrower's deletion reach the route lists, for a name with an apostrophe too.
+                string name = Unique("O'Hara ");
+                site.Get("borrower_edit.aspx");
+                site.Post(Values("txtBorrName", name), "EditScreenControl1$add");
+                string borrower = Regex.Match(site.Url.Query, "RecordID=(\\d+)").Groups[1].Value;
+                site.Get("serials_edit.aspx?RecordID=" + id);
+                site.Post(Values("txtSerRouteList", name), "EditScreenControl1$save");
+                site.Get("borrower_edit.aspx?RecordID=" + borrower);
+                site.Post(Values("txtBorrName", name + " Jr"), "EditScreenControl1$save");
+                Assert.Equal(new[] { name + " Jr" }, Entries(Serial(site, id), "SerRouteList"));
+                using (var cataloger = SiteClient.SignedIn("cataloger", "cataloger", "borrower_edit.aspx?RecordID=" + borrower))
+                    cataloger.Post(Values(), "EditScreenControl1$delete");
+                Assert.Empty(Entries(Serial(site, id), "SerRouteList"));
+
                 site.Get("serials_edit.aspx?RecordID=" + id);
                 site.Post(Values("txtSerRouteList", "Priya Patel\r\nTom Brown"), "EditScreenControl1$save");
                 site.Post(Values(), null, "EditScreenControl1$checkinserial");
@@ -220,10 +247,7 @@ namespace Genie.Tests
                 Assert.Contains("<b>" + title + "</b>", site.Html);
 
                 // A table of contents uploaded on the issue screen is the one the routing e-mail sends.
-                string toc = Unique("ToC") + ".gif";
-                site.Get("serials_edit.aspx?RecordID=" + id);
-                site.Get(WebUtility.HtmlDecode(Regex.Match(site.Html, "NewWindow\\(&#39;(fileupload\\.aspx[^#]*UploadType=tocimage[^#]*)&#39;").Groups[1].Value));
-                site.Post(Values(), "btnUpload", null, "fileSource", toc, Encoding.ASCII.GetBytes("GIF89a"));
+                string toc = UploadToC(site, id);
                 Assert.Contains("window.close()", site.Html);
 
                 DateTime before = DateTime.Now.AddSeconds(-1);

@@ -54,6 +54,7 @@ namespace Genie.Tests
             using (var site = SiteClient.SignedIn("newbie", "first-pass", "GenieAbout.aspx"))
             {
                 Assert.Contains("New user", site.Html);
+                SiteClient.SignedIn("alice", "alice", "GenieAbout.aspx").Dispose();   // another user signs in meanwhile
                 site.Post(new Dictionary<string, string> { { "UserPass", "first-pass" }, { "ConfirmBox", "other" } }, "LoginBtn");
                 Assert.Equal("login.aspx", site.Page);
                 site.Post(new Dictionary<string, string> { { "UserPass", "first-pass" }, { "ConfirmBox", "first-pass" } }, "LoginBtn");
@@ -61,6 +62,8 @@ namespace Genie.Tests
             }
             using (var again = SiteClient.SignedIn("newbie", "first-pass", "GenieAbout.aspx"))
                 Assert.Contains("Staff", again.Html);
+            using (var other = SiteClient.SignedIn("alice", "alice", "GenieAbout.aspx"))
+                Assert.Equal("GenieAbout.aspx", other.Page);
         }
 
         [Fact]
